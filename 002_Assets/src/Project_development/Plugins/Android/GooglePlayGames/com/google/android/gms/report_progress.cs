@@ -1,0 +1,4 @@
+namespace GooglePlayGames
+{
+    internal delegate void ReportProgress(string id, double progress, System.Action<bool> callback);
+}

@@ -1,0 +1,7 @@
+namespace Zenbenia {
+	namespace Xml {
+		public interface IGXMLTableKey <TYPE_KEY> {
+			TYPE_KEY	GetKeyValue();
+		}
+	}
+}
