@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 
 using Zenbenia.Unity;
 using Zenbenia.Unity.Motion;

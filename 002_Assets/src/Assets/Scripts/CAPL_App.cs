@@ -99,7 +99,7 @@ namespace CA
         public static bool DebugMode = false;
         public static string url
         {
-            get { return "https://game.example/"; }
+            get { return System.Environment.GetEnvironmentVariable("CA_SERVER_URL") ?? "https://game.example/"; }
         }
 
         public static Lang lang = Lang.KR;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Zenbenia;
 using Zenbenia.Unity;
 using Zenbenia.Unity.IO;
-using Zenbenia.Unity.GEvent;
+using static Zenbenia.Unity.GEvent;
 using Zenbenia.Json;
 using Zenbenia.Util;
 using Newtonsoft.Json.Linq;

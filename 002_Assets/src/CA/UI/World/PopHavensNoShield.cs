@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Zenbenia.Unity;
-using Zenbenia.Unity.GEvent;
+using static Zenbenia.Unity.GEvent;
 using Zenbenia.Unity.IO;
 using CA.App.CAResource;
 using SelvetroUtil;

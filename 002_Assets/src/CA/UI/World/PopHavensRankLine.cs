@@ -2,7 +2,7 @@ using UnityEngine;
 using Zenbenia;
 using Zenbenia.Unity;
 using Zenbenia.Unity.IO;
-using Zenbenia.Unity.GEvent;
+using static Zenbenia.Unity.GEvent;
 using CA.ServerData;
 using CA.UI.Haviour;
 

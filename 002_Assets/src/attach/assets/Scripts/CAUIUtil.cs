@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using CaGameLib;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 using CA.UI;
 using CA.ServerData;
 using Zenbenia;

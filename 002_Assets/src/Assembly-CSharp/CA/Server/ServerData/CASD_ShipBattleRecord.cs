@@ -9,7 +9,7 @@ using Zenbenia.Util;
 
 
 using CA;
-using CA.CACFG;
+using static CA.CACFG;
 namespace CA.ServerData
 {
 	public class CASD_ShipBattleRecord

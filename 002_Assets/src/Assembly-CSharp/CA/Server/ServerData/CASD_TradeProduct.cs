@@ -1,6 +1,6 @@
 using System;
 using CaGameLib;
-using CA.CACFG;
+using static CA.CACFG;
 using Zenbenia.Json;
 using Newtonsoft.Json.Linq;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Zenbenia.Unity;
 using CA.UI;
-using Zenbenia.Unity.GEvent;
+using static Zenbenia.Unity.GEvent;
 using CA.ServerData;
 using CA;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Zenbenia.Unity.Motion;
 using Zenbenia.Unity;
-using Zenbenia.Unity.GEvent;
+using static Zenbenia.Unity.GEvent;
 using CA.UI;
 using CA.ServerData;
 using Zenbenia.Util;

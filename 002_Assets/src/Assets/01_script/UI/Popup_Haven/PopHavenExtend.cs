@@ -1,6 +1,6 @@
 using UnityEngine;
 using Zenbenia.Unity;
-using Zenbenia.Unity.GEvent;
+using static Zenbenia.Unity.GEvent;
 using Zenbenia.Unity.Motion;
 using Zenbenia.Util;
 using CA;

@@ -6,7 +6,7 @@ using UnityEngine;
 
 using Zenbenia;
 using Zenbenia.Unity;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 using CA.CATable;
 using CA.ServerData;
 

@@ -1,5 +1,5 @@
 using System;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 using CA.ServerData;
 using UnityEngine;
 using Zenbenia.Unity;

@@ -226,7 +226,7 @@ namespace CaGameLib
             byte[] decompressed;
             if (decompress) decompressed = DeCompress(source);
             else decompressed = source;
-            if (source.Length < 4) return decrypted;
+            if (decompressed.Length < 4) return decrypted;
 
             using (var ms = new MemoryStream(decompressed))
             {

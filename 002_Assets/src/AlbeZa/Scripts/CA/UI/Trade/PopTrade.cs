@@ -8,7 +8,7 @@ using Zenbenia.Unity;
 using Zenbenia.Json;
 using Zenbenia.Util;
 
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 
 using CA.ServerData;
 using CA.Graphic;

@@ -4,7 +4,7 @@ using UnityEngine;
 using Newtonsoft.Json;
 using Zenbenia;
 using Zenbenia.Unity;
-using Zenbenia.Unity.GEvent;
+using static Zenbenia.Unity.GEvent;
 
 using CA;
 using CA.Library;

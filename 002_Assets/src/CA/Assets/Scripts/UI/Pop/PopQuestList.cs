@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 using Newtonsoft.Json.Linq;
 using Zenbenia;
 using Zenbenia.Json;

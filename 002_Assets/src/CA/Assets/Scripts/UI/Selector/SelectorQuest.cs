@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 using Newtonsoft.Json.Linq;
 using Zenbenia;
 using Zenbenia.Json;

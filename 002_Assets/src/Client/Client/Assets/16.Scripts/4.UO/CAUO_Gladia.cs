@@ -4,7 +4,7 @@ using Zenbenia.Json;
 using Zenbenia.Unity;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 
 namespace CA
 {

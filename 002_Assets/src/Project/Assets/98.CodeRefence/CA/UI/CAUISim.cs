@@ -11,7 +11,7 @@ using Zenbenia.Json;
 using Zenbenia.Util;
 using Newtonsoft.Json.Linq;
 using CaGameLib;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 using CA.ServerData;
 using CA.UI.Service;
 using CA.PopOperateItem;

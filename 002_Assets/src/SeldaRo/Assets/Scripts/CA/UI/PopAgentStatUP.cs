@@ -6,7 +6,7 @@ using Zenbenia;
 using Zenbenia.Json;
 using Zenbenia.Unity;
 using Zenbenia.Util;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 using CA.CATable;
 using CA.ServerData;
 

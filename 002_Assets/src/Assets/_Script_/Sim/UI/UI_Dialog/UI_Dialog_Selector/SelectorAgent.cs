@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Zenbenia.Unity;
-using CaGameLib.CONSTANT;
+using static CaGameLib.CONSTANT;
 
 
 namespace CA.UI

@@ -13,15 +13,6 @@ namespace Zenbenia {
 		}
 	#endregion
 	#region IEvent
-		public interface IEventDispatcher {
-			void		addEventListener(string type, GEvent.EventFunction func);
-			void		removeEventListener(string type, GEvent.EventFunction func);
-			bool		hasListener();
-			void		dispatchEvent(string sType);
-			void		dispatchEvent<T>(string sType, T v);
-			void		dispatchEvent(GEvent evt);
-			void		Dispose(EventManager evtm = null);
-		}
 		public interface IBackButton {
 			void OnBackButton();
 		}

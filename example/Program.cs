@@ -1,0 +1,162 @@
+// The host's part, as Unity would be: tells the Unity stand-in which root behaviour each scene
+// holds, loads 00_LogIn and runs frames. And the device: prints the screen (the active widgets'
+// texts, the paths of active buttons) and takes typed input on standard input:
+//   tap PATH          tap the object at PATH (e.g. LogIn/Panel/btnLogin)
+//   type PATH TEXT    enter TEXT into the input (or label) at PATH
+//   wait [N]          run N frames (60)
+//   screen            print the screen
+//   quit
+// The game server stand-in must be running: see the README.
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+static class Example
+{
+    static readonly string[,] Scenes =
+    {
+        { "00_LogIn", "LogIn" }, { "10_Lobby", "LobbyMain" }, { "30_SimCore_", "SimMain" },
+        { "20_ActCore_", "AC" }, { "90_Clear", "SceneClear" },
+    };
+
+    static void Main()
+    {
+        // By name, so the host runs while some root behaviours are still out of the build.
+        Type[] types = typeof(CaGameLib.CONSTANT).Assembly.GetTypes();
+        for (int i = 0; i < Scenes.GetLength(0); i++)
+        {
+            Type t = types.FirstOrDefault(x => x.Name == Scenes[i, 1] && typeof(MonoBehaviour).IsAssignableFrom(x));
+            if (t != null) UnityHost.RegisterScene(Scenes[i, 0], t);
+            else Console.WriteLine("scene " + Scenes[i, 0] + ": root behaviour " + Scenes[i, 1] + " not in the build");
+        }
+
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CA_SERVER_URL")))
+            Console.WriteLine("CA_SERVER_URL is not set: the game talks to its own server's address");
+        UnityHost.LoadFirstScene("00_LogIn");
+        Settle();
+        PrintScreen();
+
+        string line;
+        while (!UnityHost.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            string[] w = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) continue;
+            switch (w[0])
+            {
+                case "tap":
+                    GameObject go = w.Length > 1 ? Find(w[1]) : null;
+                    if (go == null) { Console.WriteLine("no active object at " + (w.Length > 1 ? w[1] : "(no path)")); continue; }
+                    go.SendMessage("OnClick");
+                    break;
+                case "type":
+                    if (!Enter(w.Length > 1 ? Find(w[1]) : null, w.Length > 2 ? w[2] : "")) { Console.WriteLine("no input at " + (w.Length > 1 ? w[1] : "(no path)")); continue; }
+                    break;
+                case "wait":
+                    UnityHost.Run(w.Length > 1 && int.TryParse(w[1], out int n) ? n : 60);
+                    break;
+                case "screen":
+                    break;
+                case "quit":
+                    return;
+                default:
+                    Console.WriteLine("commands: tap PATH | type PATH TEXT | wait N | screen | quit");
+                    continue;
+            }
+            Settle();
+            PrintScreen();
+        }
+    }
+
+    // Runs frames until nothing is pending: the screen has stayed the same for 30 frames and a
+    // fifth of a second (replies from the server take real time), at most 600 frames.
+    static void Settle()
+    {
+        string last = null;
+        int same = 0;
+        var since = System.Diagnostics.Stopwatch.StartNew();
+        UnityHost.RunUntil(() =>
+        {
+            string now = Screen();
+            if (now != last) { last = now; same = 0; since.Restart(); }
+            else same++;
+            if (same < 30 || since.ElapsedMilliseconds < 200) { System.Threading.Thread.Sleep(1); return false; }
+            return true;
+        }, 600);
+    }
+
+    static bool Enter(GameObject go, string text)
+    {
+        if (go == null) return false;
+        UIInput input = go.GetComponent<UIInput>();
+        if (input != null) { input.value = text; return true; }
+        UILabel label = go.GetComponent<UILabel>();
+        if (label != null) { label.text = text; return true; }
+        return false;
+    }
+
+    // The active object at a path of names from a root object.
+    static GameObject Find(string path)
+    {
+        string[] names = path.Split('/');
+        List<GameObject> level = UnityHost.RootObjects.ToList();
+        GameObject found = null;
+        foreach (string name in names)
+        {
+            found = level.FirstOrDefault(g => g != null && g.name == name && g.activeInHierarchy);
+            if (found == null) return null;
+            level = Children(found).ToList();
+        }
+        return found;
+    }
+
+    static IEnumerable<GameObject> Children(GameObject go)
+    {
+        for (int i = 0; i < go.transform.childCount; i++) yield return go.transform.GetChild(i).gameObject;
+    }
+
+    static void PrintScreen()
+    {
+        Console.Write("---- screen ----\n" + Screen() + "----\n");
+    }
+
+    static string Screen()
+    {
+        var text = new System.Text.StringBuilder();
+        foreach (GameObject go in UnityHost.RootObjects.ToList()) Print(go, go.name, text);
+        return text.ToString();
+    }
+
+    static void Print(GameObject go, string path, System.Text.StringBuilder text)
+    {
+        if (go == null || !go.activeInHierarchy) return;
+        UIInput input = go.GetComponent<UIInput>();
+        UILabel label = go.GetComponent<UILabel>();
+        if (input != null) text.Append("[input] " + path + (string.IsNullOrEmpty(input.value) ? "" : " = \"" + input.value + "\"") + "\n");
+        else if (label != null && label.enabled && !string.IsNullOrEmpty(label.text)) text.Append("\"" + label.text + "\"  (" + path + ")\n");
+        if (IsButton(go)) text.Append("[button] " + path + "\n");
+        foreach (GameObject child in Children(go).ToList()) Print(child, path + "/" + child.name, text);
+    }
+
+    // A UIButton, or any enabled component that answers OnClick.
+    static readonly Dictionary<Type, bool> clickable = new Dictionary<Type, bool>();
+
+    static bool IsButton(GameObject go)
+    {
+        return go.GetComponents<Component>().Any(c => c != null && (!(c is Behaviour b) || b.enabled) && Clickable(c.GetType()));
+    }
+
+    static bool Clickable(Type t)
+    {
+        if (!clickable.TryGetValue(t, out bool yes))
+        {
+            yes = typeof(UIButton).IsAssignableFrom(t);
+            for (Type b = t; !yes && b != null; b = b.BaseType)
+                yes = b.GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null;
+            clickable[t] = yes;
+        }
+        return yes;
+    }
+}

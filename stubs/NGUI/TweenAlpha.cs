@@ -1,0 +1,48 @@
+// Stand-in for NGUI's TweenAlpha (NGUI/Scripts/Tweening/TweenAlpha.cs): tweens the alpha of the
+// widget or panel (UIRect) on the object.
+using UnityEngine;
+
+public class TweenAlpha : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+
+	UIRect mRect;
+	float mValue = 1f;
+
+	/// <summary>The current alpha.</summary>
+	public float value
+	{
+		get
+		{
+			if (mRect == null) mRect = GetComponent<UIRect>();
+			return mRect != null ? mRect.alpha : mValue;
+		}
+		set
+		{
+			if (mRect == null) mRect = GetComponent<UIRect>();
+			mValue = value;
+			if (mRect != null) mRect.alpha = value;
+		}
+	}
+
+	protected override void OnUpdate (float factor, bool isFinished)
+	{
+		value = Mathf.Lerp(from, to, factor);
+	}
+
+	/// <summary>Tween the object's alpha from what it is to alpha over the duration.</summary>
+	static public TweenAlpha Begin (GameObject go, float duration, float alpha)
+	{
+		TweenAlpha comp = UITweener.Begin<TweenAlpha>(go, duration);
+		comp.from = comp.value;
+		comp.to = alpha;
+
+		if (duration <= 0f)
+		{
+			comp.Sample(1f, true);
+			comp.enabled = false;
+		}
+		return comp;
+	}
+}
