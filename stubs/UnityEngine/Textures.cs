@@ -51,6 +51,32 @@ namespace UnityEngine
             _data = data;
         }
 
+        /// <summary>The pixels, from the raw RGBA32 data (blank where there is none).</summary>
+        public Color32[] GetPixels32()
+        {
+            Color32[] pixels = new Color32[_width * _height];
+            if (_data != null && _data.Length >= pixels.Length * 4)
+            {
+                for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color32(_data[i * 4], _data[i * 4 + 1], _data[i * 4 + 2], _data[i * 4 + 3]);
+            }
+            return pixels;
+        }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            _data = new byte[colors.Length * 4];
+            for (int i = 0; i < colors.Length; i++)
+            {
+                _data[i * 4] = colors[i].r; _data[i * 4 + 1] = colors[i].g; _data[i * 4 + 2] = colors[i].b; _data[i * 4 + 3] = colors[i].a;
+            }
+        }
+
+        /// <summary>Reads the screen into the texture: nothing is drawn here, so the pixels are blank.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            _data = new byte[_width * _height * 4];
+        }
+
         /// <summary>Uploading to the graphics card: nothing to do here.</summary>
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
@@ -138,5 +164,10 @@ namespace UnityEngine
         }
 
         public Texture2D texture { get { return _texture; } }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return new Sprite(texture);
+        }
     }
 }

@@ -121,7 +121,7 @@ namespace CA.ServerData
 
                             item.Id_Haven = 0;
                             arr_item.Add((CAUO_Item_Equip)item);
-                            item.SetFromServerJS(j_item);
+                            item.SetFromServerJS(j_item, null);
                         }
                     }
 

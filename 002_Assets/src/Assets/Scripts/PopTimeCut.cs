@@ -1,5 +1,5 @@
-using ALROREN;
-using ALROREN.UI;
+using CA;
+using CA.UI;
 using Zenbenia.Unity;
 
 public class PopTimeCut : GMonoBehaviour

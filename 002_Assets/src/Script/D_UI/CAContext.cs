@@ -1073,7 +1073,7 @@ namespace CA.UI
 			CAUO_Agent ag = uo.AgentId > 0 ? CAPlay.GetAgent(uo.AgentId) : null;
 			if (isUseEquipDirect && ag == null && uo_eq != null) {
 				CreateButton("UICommon/Button/btn_small_blue_124x41", CAText.Get("AGENT_EQUIP_SET"), (ev) => {
-					CAUIUtil.ViewEquipToAgent(uo_eq);
+					CAUIUtil.ViewEquipToAgent(uo_eq, null);
 				});
 			}
 

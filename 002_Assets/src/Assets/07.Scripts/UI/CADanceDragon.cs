@@ -31,9 +31,9 @@ namespace CA.UI
 		{
 			if (iFrame <= FRAME_STOP)
 			{
-				ActiveOff( go_dragon_stop );
-				ActiveOn( sp_dragon_r );
-				ActiveOn( sp_dragon_y );
+				GUnity.ActiveOff( go_dragon_stop );
+				GUnity.ActiveOn( sp_dragon_r );
+				GUnity.ActiveOn( sp_dragon_y );
 				
 				int iFrameWithDragon = ((int)(iFrame / 8.571428f) % 7) + 1;
 				
@@ -42,8 +42,8 @@ namespace CA.UI
 			}
 			else
 			{
-				ActiveOn( go_dragon_stop );
-				ActiveOff( sp_dragon_r ); ActiveOff( sp_dragon_y );
+				GUnity.ActiveOn( go_dragon_stop );
+				GUnity.ActiveOff( sp_dragon_r ); GUnity.ActiveOff( sp_dragon_y );
 			}
 		}
 	}

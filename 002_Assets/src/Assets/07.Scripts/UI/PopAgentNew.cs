@@ -127,7 +127,7 @@ namespace CA.UI
 				       (cfg.FaceY - 512.0f) * scale + 140 );
 			}
 
-			CATextDialog.NewDialog( transform, bIsNew ? CAD_DialogAgent.TYPE.GET_AGENT_01 : CAD_DialogAgent.TYPE.SEE_DRAGON_OFFICE_UPGRADE_01, ag, -55, 150, 600 );
+			CATextDialog.NewDialog( transform, bIsNew ? CAD_DialogAgent.TYPE.GET : CAD_DialogAgent.TYPE.UPGRADE, ag, -55, 150, 600 );
 			
 			CAPlay.snd.SFXPlay( "Mus/ost_13_rewardA.mp3", CAPlay.snd.base_volume_bgm );
 		}

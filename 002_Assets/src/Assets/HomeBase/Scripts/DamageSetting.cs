@@ -28,7 +28,7 @@ namespace CA.Act
         public float pushY;
         public int stiffTime;
         public int stunFrame;
-        private IMPACT_TYPE _impactType = IMPACT_TYPE.NONE;
+        private IMPACT_TYPE _impactType = IMPACT_TYPE.Normal;
 
         private int _add_push_x;
         private int _add_push_y;
@@ -44,9 +44,9 @@ namespace CA.Act
         {
             get
             {
-                if (pushY > 0 && _impactType == IMPACT_TYPE.NONE)
+                if (pushY > 0 && _impactType == IMPACT_TYPE.Normal)
                 {
-                    return pushX == 0 || (pushY / pushX) > 5.5 ? IMPACT_TYPE.KNOCK : IMPACT_TYPE.KNOCK_UP;
+                    return pushX == 0 || (pushY / pushX) > 5.5 ? IMPACT_TYPE.Fly : IMPACT_TYPE.Upper;
                 }
 
                 return _impactType;

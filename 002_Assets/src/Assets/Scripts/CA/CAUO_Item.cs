@@ -3,7 +3,6 @@ namespace CA
     using System;
     using System.Collections.Generic;
     using Zenbenia.Json;
-    using Zenbenia.Text;
     using Zenbenia.Unity;
     using Newtonsoft.Json.Linq;
     public abstract class CAUO_Item : CAUO_InHaven

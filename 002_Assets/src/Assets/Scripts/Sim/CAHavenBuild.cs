@@ -1,7 +1,6 @@
 using Zenbenia.Unity;
 using Zenbenia.Unity.IO;
 using CAG = CaGameLib.CONSTANT;
-using CAT = CA.CONSTANT_TEXT;
 using Zenbenia.Unity.SpineUtil;
 using CaGameLib;
 namespace CA.Sim
@@ -215,7 +214,7 @@ namespace CA.Sim
           }
           if (isDIsplaySign && _sign == null)
           {
-            _sign = GMonoBehaviour.LoadResource<CASignSleep>("Scenes/Sim/HavenDisplay/CASignSleep");
+            _sign = GMonoBehaviour.LoadResource<CASignSleep>("Scenes/Sim/HavenDisplay/CASignSleep", null);
             _sign.SetLinkedBuild(this);
             this.dispatchEvent<UnityEngine.GameObject>(EVENT_ADD_HAVEN_UI, _sign.gameObject);
           }
@@ -229,7 +228,7 @@ namespace CA.Sim
           }
           if (isDIsplaySign && _sign == null)
           {
-            _sign = CASignWork.New(build);
+            _sign = CASignWork.New(build, null);
             _sign.SetLinkedBuild(this);
             this.dispatchEvent<UnityEngine.GameObject>(EVENT_ADD_HAVEN_UI, _sign.gameObject);
           }

@@ -153,7 +153,7 @@ namespace CA.UI
 
 					var	ityp = CAResourceSet.GetItemType(i, true);
 
-					if (ityp == CAItemType.unknown)
+					if (ityp == CAItemType.none)
 					{
 						continue;
 					}

@@ -8,7 +8,6 @@ using Zenbenia.Json;
 using Zenbenia.Util;
 using Newtonsoft.Json.Linq;
 using CA.ServerData;
-using CA.Char;
 using CA.UI.Haviour;
 using CA.UI.World;
 

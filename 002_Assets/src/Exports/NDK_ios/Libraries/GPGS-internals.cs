@@ -49,6 +49,6 @@ namespace Com.Google.Android.Gms.Games.Stats
         /// <summary>
         /// Get the player stats.
         /// </summary>
-        PlayerStats getPlayerStats();
+        GooglePlayGames.BasicApi.PlayerStats getPlayerStats();
     }
 }

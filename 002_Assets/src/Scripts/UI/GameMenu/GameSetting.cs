@@ -49,7 +49,7 @@ public class GameSetting : GMonoBehaviour
     //----------------------------------------------------------------------------------------------------------------------------Functions
     private void ApplyAndRefresh()
     {
-        CAGameSetting.Save(applyToDevice:true);
+        CAGameSetting.Save(bApply:true);
         Refresh();
     }
 

@@ -145,7 +145,7 @@ namespace CA.Act
             }
         }
 
-        public void Func_SkillUseOrReserve(ChrState cs, int idx_sk_from_0, bool coolPass)
+        public void Func_SkillUseOrReserve(ChrState cs, int idx_sk_from_0, bool coolPass = false)
         {
             if (observerFrame > 0)
             {

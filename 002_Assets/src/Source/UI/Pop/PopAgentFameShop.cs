@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using Zenbenia;
 using Zenbenia.Unity;
-using Zenbenia.Debug;
-using Zenbenia.Timer;
 using UI = Zenbenia.Unity.GNGUI;
 
 using CA;

@@ -9,6 +9,7 @@ using CA;
 using CA.App;
 using CA.Graphic;
 using CA.ServerData;
+using CA.UI;
 
 
 public class PopAgentFameShopLine : GScrollItem

@@ -674,7 +674,7 @@ namespace Zenbenia.Unity
 
 
 
-        public static T New<T>(string path_prefab, Transform parent_transform, string name_of_object = null)
+        public static T New<T>(string path_prefab, Transform parent_transform = null, string name_of_object = null)
         {
             T v = LoadResource<T>(path_prefab, parent_transform, name_of_object);
 

@@ -388,7 +388,7 @@ public class PopEquipUpgrade : GMonoBehaviour
 			CAUO_Item_Equip	eq_new	= CAUO_Item_Equip.New(s_tid);
 			if (eq_new != null)
 			{
-				eq_new.SetFromServerJS(oup);
+				eq_new.SetFromServerJS(oup, null);
 
 				// 保有している同じ機器取得する
 				CAUO_Item	uo	= CAPlay.GetItem(eq_new.Id, 0);

@@ -14,8 +14,6 @@ using Zenbenia.Util;
 using UnityEngine;
 
 using CA.Graphic;
-using CA.Graphic.Agent;
-using CA.Graphic.Ship;
 
 namespace CA
 {

@@ -1,12 +1,9 @@
 using Zenbenia.Util;
 using Zenbenia.Json;
 using Zenbenia.Unity;
-using Zenbenia.Unity.GUI;
 using Zenbenia.Net;
 
 using UnityEngine;
-using org.unigine.core.data;
-using PROTO_ID = org.unigine.core.data.EnumProtocolCAProto.PROTO_ID;
 using CaGameLib;
 using CA.App;
 using CA.UI.Haviour;

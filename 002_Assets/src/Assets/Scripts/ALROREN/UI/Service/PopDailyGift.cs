@@ -3,7 +3,7 @@ using Zenbenia.Unity;
 using Zenbenia.Unity.Motion;
 using UnityEngine;
 
-namespace ALROREN.UI.Service
+namespace CA.UI.Service
 {
     public class PopDailyGift : GMonoBehaviour
     {
@@ -38,7 +38,7 @@ namespace ALROREN.UI.Service
             eventManager.AddEventListener(btn_close_2, EVENT_CLICK, new GEvent.EventFunction(ev => { Dispose(null); }));
         }
 
-        private void Init(ALROREN.Service.CASvr_DailyGift daily_gift, bool bGet)
+        private void Init(CA.Service.CASvr_DailyGift daily_gift, bool bGet)
         {
             if (tx_bg != null)
             {
@@ -51,7 +51,7 @@ namespace ALROREN.UI.Service
             // Today's reward is shown separately, centred and animated.
             if (bGet && daily_gift.list.Count > 0)
             {
-                ALROREN.Service.CASvr_DailyGift.Set today = daily_gift.list[0];
+                CA.Service.CASvr_DailyGift.Set today = daily_gift.list[0];
                 List<CAItemSlot> slots = CAItemSlot.GetFromAttach(today.attach, null);
                 float term = TERM_ICON_TODAY;
                 float totalWidth = slots.Count * term;
@@ -78,7 +78,7 @@ namespace ALROREN.UI.Service
             {
                 if (!(bGet && i == 0))
                 {
-                    ALROREN.Service.CASvr_DailyGift.Set gift = daily_gift.list[i];
+                    CA.Service.CASvr_DailyGift.Set gift = daily_gift.list[i];
                     GameObject lineObject = Object.Instantiate<GameObject>(go_line_org);
                     PopDailyGiftLine line = lineObject.GetComponent<PopDailyGiftLine>();
                     if (line == null)

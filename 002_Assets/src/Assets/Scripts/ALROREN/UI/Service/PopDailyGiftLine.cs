@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Zenbenia.Unity;
 using UnityEngine;
 
-namespace ALROREN.UI.Service
+namespace CA.UI.Service
 {
     public class PopDailyGiftLine : GScrollItem
     {
@@ -15,10 +15,10 @@ namespace ALROREN.UI.Service
         public UITexture tx_checker;
         public UITexture tx_bg;
 
-        private ALROREN.Service.CASvr_DailyGift.Set _data;
+        private CA.Service.CASvr_DailyGift.Set _data;
         private int _day_count;
 
-        public void Init(ALROREN.Service.CASvr_DailyGift.Set dgs, int i_cnt)
+        public void Init(CA.Service.CASvr_DailyGift.Set dgs, int i_cnt)
         {
             _data = dgs;
             _day_count = i_cnt;

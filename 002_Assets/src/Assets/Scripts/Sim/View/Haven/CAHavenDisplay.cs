@@ -1,5 +1,4 @@
 using Zenbenia;
-using Zenbenia.Image;
 using Zenbenia.Json;
 using Zenbenia.Unity;
 using Zenbenia.Unity.Motion;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zenbenia;
-using Zenbenia.Exception;
 using Zenbenia.Js;
 using Zenbenia.Unity;
 using static Zenbenia.Unity.GEvent;

@@ -16,7 +16,6 @@ using Ionic.Zip;
 
 using static Zenbenia.Unity.GMonoBehaviour;
 
-using POINT_DIRECTION = CaGameLib.CONSTANT.POINT_DIRECTION ;
 
 namespace CA.UI {
 	public class PopHavenInfo : GMonoBehaviour {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using GN = Zenbenia.Unity.GNGUI;
 using GEvent = Zenbenia.Unity.GEvent;
-using CAPOI_ServerData = CA.PopOperateItem.CASD_PopOperateItem;
 using System;
 using System.Collections.Generic;
 using Zenbenia.Unity;

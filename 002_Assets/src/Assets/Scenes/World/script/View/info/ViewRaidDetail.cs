@@ -5,7 +5,6 @@ using Zenbenia.Util;
 using Zenbenia.Json;
 using Zenbenia.Unity;
 using Zenbenia.Unity.IO;
-using Zenbenia.Unity.GUI;
 using CaGameLib;
 using CA.App;
 using CA.ServerData;

@@ -576,7 +576,7 @@ namespace CA.UI
 			{
 				if (_dialog != null)
 					_dialog.Dispose();
-				_dialog = CATextDialog.NewDialog(transform, ag.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.INJURY : CA.Texts.CAD_DialogAgent.TYPE.IDLE, ag, -55, 150, 180);
+				_dialog = CATextDialog.NewDialog(transform, ag.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.VIEW_HURT : CA.Texts.CAD_DialogAgent.TYPE.VIEW, ag, -55, 150, 180);
 			}
 		}
 

@@ -225,7 +225,7 @@ namespace CA.UI{
             if (agents.Count > 0) {
                 ViewShipDetailAgentSlot slot = agents[CAPlay.random.Next(agents.Count)];
                 RemoveDialog();
-                _dialog = CATextDialog.NewDialog(slot.transform, slot.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.REPORT_ALIVE : CA.Texts.CAD_DialogAgent.TYPE.CURRENT, slot.agent, offset_x: 0, offset_y: 30, width: 180);
+                _dialog = CATextDialog.NewDialog(slot.transform, slot.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.VIEW_HURT : CA.Texts.CAD_DialogAgent.TYPE.VIEW, slot.agent, offset_x: 0, offset_y: 30, width: 180);
             }
         }
 
@@ -653,7 +653,7 @@ namespace CA.UI{
                             ViewShipDetailAgentSlot s = _list_chr_slot.Find( (t) => { return t.agent != null && t.agent.Id == l_id_agent; });
                             if (s != null) {
                                 RemoveDialog();
-                                _dialog = CATextDialog.NewDialog(s.transform, s.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.REPORT_ALIVE : CA.Texts.CAD_DialogAgent.TYPE.CURRENT, s.agent, offset_x: 0, offset_y: 30, width: 180);
+                                _dialog = CATextDialog.NewDialog(s.transform, s.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.VIEW_HURT : CA.Texts.CAD_DialogAgent.TYPE.VIEW, s.agent, offset_x: 0, offset_y: 30, width: 180);
                             }
                         }
                     }

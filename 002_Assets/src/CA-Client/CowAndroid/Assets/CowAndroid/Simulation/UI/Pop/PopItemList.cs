@@ -170,7 +170,7 @@ namespace CA.UI
 				tx_gauge_item_count.alpha = f_rate_item > 0 ? 1f : 0f;
 			}
 
-			string c = CAText.GetTextColorString(f_rate_item, 0.8f);
+			string c = CAText.GetTextColorString(f_rate_item, 0.8f, 1f);
 			GNGUI.SetText(lb_item_count, string.Format("{0}{1} / {2}", c, hv.items.Count, hv.limit_item));
 		}
 
