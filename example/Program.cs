@@ -16,21 +16,22 @@ using UnityEngine;
 
 static class Example
 {
-    static readonly string[,] Scenes =
+    // Each scene: its name, its root behaviour, and the other behaviours its root object holds.
+    static readonly string[][] Scenes =
     {
-        { "00_LogIn", "LogIn" }, { "10_Lobby", "LobbyMain" }, { "30_SimCore_", "SimMain" },
-        { "20_ActCore_", "AC" }, { "90_Clear", "SceneClear" },
+        new[] { "00_LogIn", "LogIn", "CALogo" }, new[] { "10_Lobby", "LobbyMain" }, new[] { "30_SimCore_", "SimMain" },
+        new[] { "20_ActCore_", "AC" }, new[] { "90_Clear", "SceneClear" },
     };
 
     static void Main()
     {
         // By name, so the host runs while some root behaviours are still out of the build.
         Type[] types = typeof(CaGameLib.CONSTANT).Assembly.GetTypes();
-        for (int i = 0; i < Scenes.GetLength(0); i++)
+        foreach (string[] scene in Scenes)
         {
-            Type t = types.FirstOrDefault(x => x.Name == Scenes[i, 1] && typeof(MonoBehaviour).IsAssignableFrom(x));
-            if (t != null) UnityHost.RegisterScene(Scenes[i, 0], t);
-            else Console.WriteLine("scene " + Scenes[i, 0] + ": root behaviour " + Scenes[i, 1] + " not in the build");
+            Type[] t = scene.Skip(1).Select(n => types.FirstOrDefault(x => x.Name == n && typeof(MonoBehaviour).IsAssignableFrom(x))).ToArray();
+            if (t.All(x => x != null)) UnityHost.RegisterScene(scene[0], t[0], t.Skip(1).ToArray());
+            else Console.WriteLine("scene " + scene[0] + ": " + string.Join(", ", scene.Skip(1)) + " not all in the build");
         }
 
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CA_SERVER_URL")))

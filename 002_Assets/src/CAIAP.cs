@@ -105,7 +105,7 @@ namespace CA.UI.Shop
 		public static List<CAIAPProduct> ParseServerData(JObject result)
 		{
 			List<CAIAPProduct> products = null;
-			JArray productArray = GJSConvert.FirstArrayInTree(result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.PRODUCTS));
+			JArray productArray = GJSConvert.FirstArrayInTree(result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.BILLING_PRODUCT_FULL));
 			if (productArray != null) {
 				products = new List<CAIAPProduct> ();
 				for (int i = 0, iCount = productArray.Count; i < iCount; i++)

@@ -38,11 +38,9 @@ namespace CA.Util { }
 namespace CACFGSourceProcessor { }
 namespace CaObject { }
 namespace GameStructure { }
-namespace Json { }
 namespace MaterialUI { }
 namespace NGUI.Meta { }
 namespace SelvetroUtil.Unity { }
-namespace Util { }
 namespace Zenbenia.Asset { }
 namespace Zenbenia.Debugs { }
 namespace Zenbenia.GInput { }

@@ -9,6 +9,8 @@
 //   /PATH       -> the JSON of data/PATH.json, in the form CAWebResult reads:
 //                    {"ErrCode":0,"Result":{...}}
 //                  (e.g. POST /auth/login -> data/auth/login.json)
+//   /PATH       -> data/PATH.gz.json GZip-compressed, where that stands instead (the game's file
+//                  endpoints, such as file/template, send compressed JSON)
 //   a missing file -> HTTP 404.
 //
 // A data file that must answer by the request holds cases instead of a reply:
@@ -20,6 +22,8 @@
 // The first case whose "when" fields all equal the request's fields is answered with its "reply";
 // none -> "default" (none given -> 404). The request's fields are those of the body, read as
 // a JSON object or as a form (a=1&b=2), plus the query string's.
+//
+// In a data file, {SERVER} stands for this server's own address (http://127.0.0.1:PORT/).
 //
 // The folder holding data/ and cdn/ is this project's (env CA_SERVER_ROOT to use another).
 
@@ -40,6 +44,7 @@ using Microsoft.Extensions.Logging;
 static class GameServer
 {
     static string root;
+    static string self;
 
     static void Main(string[] args)
     {
@@ -52,6 +57,7 @@ static class GameServer
         root = Path.GetFullPath(root);
 
         string url = "http://127.0.0.1:" + port + "/";
+        self = url;
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = root });
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.WebHost.UseUrls(url);
@@ -92,7 +98,16 @@ static class GameServer
                     JsonNode chosen = cases.FirstOrDefault(c => Matches(c["when"] as JsonObject, fields))?["reply"] ?? o["default"];
                     text = chosen?.ToJsonString();
                 }
-                if (text != null) reply = System.Text.Encoding.UTF8.GetBytes(text);
+                if (text != null) reply = System.Text.Encoding.UTF8.GetBytes(text.Replace("{SERVER}", self));
+            }
+            string gz = Inside(Path.Combine(root, "data", path + ".gz.json"));
+            if (reply == null && gz != null && File.Exists(gz))
+            {
+                using var packed = new MemoryStream();
+                using (var zip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionLevel.Optimal))
+                    zip.Write(await File.ReadAllBytesAsync(gz));
+                reply = packed.ToArray();
+                type = "application/octet-stream";
             }
         }
 

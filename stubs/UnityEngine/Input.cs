@@ -15,6 +15,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
+        Escape = 27,
         B = 98,
         D = 100,
         G = 103,

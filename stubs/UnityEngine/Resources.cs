@@ -61,6 +61,7 @@ namespace UnityEngine
             {
                 return Cached(type.Name + ":" + path, () => Placeholder(type, path));
             }
+            Debug.LogWarning("Resources.Load(\"" + path + "\"): nothing there");
             return null;
         }
 

@@ -17,7 +17,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<InvokeEntry> _invokes = new List<InvokeEntry>();
         private static readonly List<Object> _pendingDestroy = new List<Object>();
-        private static readonly Dictionary<string, Type> _scenes = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type[]> _scenes = new Dictionary<string, Type[]>();
         private static string _pendingScene;
         private static int _phase;
         private static string _resourcesRoot;
@@ -38,14 +38,17 @@ namespace UnityEngine
 
         // ---- host API ------------------------------------------------------------------
 
-        /// <summary>Names the root behaviour that a scene holds (created when the scene loads).</summary>
-        public static void RegisterScene(string sceneName, Type rootBehaviour)
+        /// <summary>Names the root behaviour that a scene holds (created when the scene loads), and the other
+        /// behaviours the scene's root object holds beside it.</summary>
+        public static void RegisterScene(string sceneName, Type rootBehaviour, params Type[] others)
         {
             if (rootBehaviour == null || !typeof(MonoBehaviour).IsAssignableFrom(rootBehaviour))
             {
                 throw new ArgumentException("a scene's root must be a MonoBehaviour type: " + rootBehaviour);
             }
-            _scenes[sceneName] = rootBehaviour;
+            var types = new List<Type> { rootBehaviour };
+            types.AddRange(others);
+            _scenes[sceneName] = types.ToArray();
         }
 
         /// <summary>Loads a scene at once: its root object is created and gets Awake/OnEnable.</summary>
@@ -417,8 +420,8 @@ namespace UnityEngine
 
         private static void LoadSceneNow(string sceneName)
         {
-            Type root;
-            if (!_scenes.TryGetValue(sceneName, out root))
+            Type[] types;
+            if (!_scenes.TryGetValue(sceneName, out types))
             {
                 Debug.LogError("Scene '" + sceneName + "' couldn't be loaded: not registered with UnityHost.RegisterScene.");
                 return;
@@ -430,10 +433,10 @@ namespace UnityEngine
             _pendingDestroy.RemoveAll(o => o._destroyed);
             _activeScene = sceneName;
             // The scene as its file holds it: the root behaviour with its serialized fields wired, then brought in.
-            GameObject scene = new GameObject(root.Name, false);
-            scene.AddComponent(root);
+            GameObject scene = new GameObject(types[0].Name, false);
+            foreach (Type t in types) scene.AddComponent(t);
             Resources.Wire(scene, 0);
-            Object.Instantiate(scene).name = root.Name;
+            Object.Instantiate(scene).name = types[0].Name;
         }
 
         // ---- coroutines ----------------------------------------------------------------

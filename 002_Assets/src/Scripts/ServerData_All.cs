@@ -4,8 +4,8 @@ using CaGameLib;
 namespace CA.ServerData
 {
     using Graphic;
-    using Util;
-    using Json;
+    using Zenbenia.Util;
+    using Zenbenia.Json;
 
     public class CASD_RewardBase
     {

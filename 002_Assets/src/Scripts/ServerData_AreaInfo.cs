@@ -84,11 +84,11 @@ namespace CA.ServerData
             {
                 Zenbenia.Json.GJSConvert.ToArray(ref TradeTypes,     tx, "TradeTypes", false);
 
-                isBuyFood       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.BUY_FOOD);
-                isBuyRscA       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.BUY_RSC_A);
-                isBuyRscB       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.BUY_RSC_B);
-                isBuyRscC       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.BUY_RSC_C);
-                isBuyRscD       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.BUY_RSC_D);
+                isBuyFood       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.FOOD);
+                isBuyRscA       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.A);
+                isBuyRscB       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.B);
+                isBuyRscC       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.C);
+                isBuyRscD       = Zenbenia.Util.GArray.Has(TradeTypes, (int)CaGameLib.CONSTANT.TRADE_TYPE.D);
             }
             
 

@@ -82,7 +82,7 @@ namespace CA.UI
 			}
 			if(req.PriceFood  > 0) list_view_use.AddLine(CAItemType.food,   (long)req.PriceFood).CheckUserStatus(hv);
             if(req.PriceNyang > 0) list_view_use.AddLine(CAItemType.nyang,   (long)req.PriceNyang).CheckUserStatus(hv);
-            foreach (var v in list_view_use.AddLines(req.PriceRefine))
+            foreach (var v in list_view_use.AddLines(req.PriceRefine, false))
             {
                 v.CheckUserStatus(hv);
             }
@@ -165,7 +165,7 @@ namespace CA.UI
 		#region SetOnClick Event
         private void OnClickClose(GEvent evt)
         {
-			StartDispose();
+			StartDispose(null);
         }
 
 		private void OnClickCommand(GEvent evt)

@@ -102,7 +102,7 @@ namespace CA.UI
 		/// </summary>
 		/// <param name="parent_transform">Parent transform.</param>
 		/// <param name="name">Name.</param>
-		public static CAItemSlot New(Transform parent_transform,string name=null)
+		public static CAItemSlot New(Transform parent_transform=null,string name=null)
 		{
 			if(__object_original==null)
 				__object_original=Resources.Load(PREFAB) as GameObject;
@@ -462,7 +462,7 @@ namespace CA.UI
 		/// </summary>
 		/// <param name="obj_config">Object config.</param>
 		/// <param name="i_count">Count.</param>
-		public CAItemSlot SetByConfig(CACFG_Row obj_config,long i_count)
+		public CAItemSlot SetByConfig(CACFG_Row obj_config,long i_count=1)
 		{
 			this.config=obj_config;
 			this.count=i_count;

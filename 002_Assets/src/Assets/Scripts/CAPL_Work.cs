@@ -51,7 +51,7 @@ namespace CA
 		{
 			get
 			{
-				return WorkerType == CONSTANT.WORKER_TYPE.AGENT && WorkType == CONSTANT.WORK_TYPE.MEDICAL;
+				return WorkerType == CONSTANT.WORKER_TYPE.HOSPITAL && WorkType == CONSTANT.WORK_TYPE.REPAIR;
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace CA
 		{
 			get
 			{
-				return WorkerType == CONSTANT.WORKER_TYPE.AGENT && WorkType == CONSTANT.WORK_TYPE.RELEASE_COCOON;
+				return WorkerType == CONSTANT.WORKER_TYPE.HOSPITAL && WorkType == CONSTANT.WORK_TYPE.CREATE;
 			}
 		}
 
@@ -67,13 +67,13 @@ namespace CA
 		{
 			get
 			{
-				return WorkerType == CONSTANT.WORKER_TYPE.SHIP && WorkType == CONSTANT.WORK_TYPE.UPGRADE;
+				return WorkerType == CONSTANT.WORKER_TYPE.DOCKYARD && WorkType == CONSTANT.WORK_TYPE.UPGRADE;
 			}
 		}
 
 		public bool isProduction/// 생산 작업
 		{
-			get { return WorkerType == CONSTANT.WORKER_TYPE.SHIP || WorkerType == CONSTANT.WORKER_TYPE.WORKSHOP || WorkerType == CONSTANT.WORKER_TYPE.FORGE; }
+			get { return WorkerType == CONSTANT.WORKER_TYPE.DOCKYARD || WorkerType == CONSTANT.WORKER_TYPE.WORKSHOP || WorkerType == CONSTANT.WORKER_TYPE.FORGE; }
 		}
 
 		public override int remain_sec///남은시간
@@ -168,11 +168,11 @@ namespace CA
 			bool isUpgrade = cfg != null && cfg.isUpgrade;
 			switch (wk.WorkerType)
 			{
-				case CONSTANT.WORKER_TYPE.BUILD://건물
+				case CONSTANT.WORKER_TYPE.BUILDER://건물
 					{///건물 이름
 						return cfg == null ? row.Name : CAText.Get(isUpgrade ? "NAME_WORK_BUILD_UPGRADE" : "NAME_WORK_BUILD_NEW", cfg.Name);
 					}
-				case CONSTANT.WORKER_TYPE.SHIP://함선
+				case CONSTANT.WORKER_TYPE.DOCKYARD://함선
 					{///대포 이름
 						if (cfg != null && cfg.config_type == CACFG.Type.create_canon)
 						{
@@ -189,7 +189,7 @@ namespace CA
 					{///공방 이름
 						return cfg == null ? row.Name : CAText.Get(isUpgrade ? "NAME_WORK_WORKSHOP_UPGRADE" : "NAME_WORK_WORKSHOP_NEW", cfg.Name);
 					}
-				case CONSTANT.WORKER_TYPE.AGENT://에이전트
+				case CONSTANT.WORKER_TYPE.HOSPITAL://에이전트
 					{///고치 부화기하기
 						return CAText.Get("NAME_WORK_COCOON", row.Name);
 					}
@@ -219,8 +219,8 @@ namespace CA
 			bool isUpgrade = cfg != null && cfg.isUpgrade;
 			switch (wk.WorkerType)
 			{
-				case CONSTANT.WORKER_TYPE.BUILD: return isUpgrade ? TYPE.build_upgrade : TYPE.build_new;
-				case CONSTANT.WORKER_TYPE.SHIP:
+				case CONSTANT.WORKER_TYPE.BUILDER: return isUpgrade ? TYPE.build_upgrade : TYPE.build_new;
+				case CONSTANT.WORKER_TYPE.DOCKYARD:
 					if (cfg != null && cfg.config_type == CACFG.Type.create_canon)
 					{
 						return isUpgrade ? TYPE.canon_upgrade : TYPE.canon_new;
@@ -228,7 +228,7 @@ namespace CA
 					return isUpgrade ? TYPE.ship_upgrade : TYPE.ship_new;
 				case CONSTANT.WORKER_TYPE.FORGE: return isUpgrade ? TYPE.forge_upgrade : TYPE.forge_new;
 				case CONSTANT.WORKER_TYPE.WORKSHOP: return isUpgrade ? TYPE.workshop_upgrade : TYPE.workshop_new;
-				case CONSTANT.WORKER_TYPE.AGENT: return TYPE.cocoon;
+				case CONSTANT.WORKER_TYPE.HOSPITAL: return TYPE.cocoon;
 			}
 			return TYPE.none;
 		}

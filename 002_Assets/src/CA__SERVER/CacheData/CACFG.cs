@@ -147,7 +147,7 @@ namespace CA {
 		public static CACFG_Table_Item_Equip table = null;
 
 		public CACFG_Item_Equip(JToken tx):base(tx) {
-			config_type = Type.item_equip;
+			config_type = CACFG.Type.item_equip;
 
 			//NumRandom
 			GJSConvert.To(ref NumRandom, tx, "NumRandom");
@@ -277,7 +277,7 @@ namespace CA {
 		public static CACFG_Table_Item_Material table = null;
 
 		public CACFG_Item_Material(JToken tx):base(tx) {
-			config_type = Type.item_material;
+			config_type = CACFG.Type.item_material;
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace CA {
 		public static CACFG_Table_Item_Use table = null;
 
 		public CACFG_Item_Use(JToken tx):base(tx) {
-			config_type = Type.item_use;
+			config_type = CACFG.Type.item_use;
 
 			//ShipStackCount
 			GJSConvert.To(ref ShipStackCount, tx, "ShipStackCount");
@@ -476,7 +476,7 @@ namespace CA {
 		public static CACFG_Table_Research table = null;
 
 		public CACFG_Research(JToken tx):base(tx) {
-			config_type = Type.research;
+			config_type = CACFG.Type.research;
 
 			//Tgroup, TYPE_GROUP
 			GJSConvert.To(ref Tgroup, tx, "Tgroup");
@@ -755,7 +755,7 @@ namespace CA {
 		public readonly int Hp;
 
 		public CACFG_Ship(JToken tx):base(tx) {
-			config_type = Type.ship;
+			config_type = CACFG.Type.ship;
 
 			//Tgroup
 			Tgroup = GJSConvert.ToEnum<CaGameLib.CONSTANT.SHIP_GROUP>(tx, "Tgroup");

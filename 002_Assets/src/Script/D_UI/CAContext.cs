@@ -258,7 +258,7 @@ namespace CA.UI
 					fslot_w = Math.Max(fslot_w, ci.x + 30 + BG_PADDING_W);
 
 					ci.SetContextCustom(OnClickSubIcon, ci);
-					ci.ActiveOnRefresh();
+					ci.ActiveOn();
 
 					if (i % 6 == 5) _last_y -= 65;
 				}
@@ -889,7 +889,7 @@ namespace CA.UI
 				// 수리 해야 해체가 가능함 (복구를 위해서)
 				PopBasic popb = PopSinglePrice.NewForNyang(
 					CAText.Get("TITLE_BUILD_REPAIR_PREV_REMOVE"), CAText.Get("MSG_BUILD_REPAIR_PREV_REMOVE"),
-					build.HpRepairCost);
+					build.HpRepairCost, false);
 				popb.addEventListener("OnYes", (evt_yes) => {
 					CAUIUtil.BuildRepairExec(l_build_Id);
 				});

@@ -253,16 +253,16 @@ namespace CA {
 			private void SetTypePos(CONSTANT.ATTACK_RANGE type) {
 				int idx = 0;
 				switch (type) {
-					case CONSTANT.ATTACK_RANGE.SHORT:
+					case CONSTANT.ATTACK_RANGE.E1_SHORT:
 						idx = 0;
 						break;
-					case CONSTANT.ATTACK_RANGE.MEELE:
+					case CONSTANT.ATTACK_RANGE.MELEE:
 						idx = 1;
 						break;
-					case CONSTANT.ATTACK_RANGE.RENGE:
+					case CONSTANT.ATTACK_RANGE.RANGE:
 						idx = 2;
 						break;
-					case CONSTANT.ATTACK_RANGE.FAR:
+					case CONSTANT.ATTACK_RANGE.E3_LONG:
 						idx = 3;
 						break;
 				}

@@ -47,7 +47,7 @@ namespace Zenbenia.Util
          * Enum 的名称. 服务器返回的 json 节点名与 Enum 名称一致
          * ex. EnumToString(PACKET_CODE.SHOP_TRADE_INFO) => "SHOP_TRADE_INFO"
          */
-		public static string EnumToString(Enum e)
+		public static string EnumToString(this Enum e)
 		{
 			return e.ToString();
 		}

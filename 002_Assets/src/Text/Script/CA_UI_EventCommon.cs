@@ -155,16 +155,16 @@ public class CASelectboxAgentPos : CAButtonWithList {
 
 		switch(button.button_id_int){
 		case 0:
-			type_selected		= ATTACK_RANGE.ALL;
+			type_selected		= ATTACK_RANGE.E0_NONE;
 			break;
 		case 1:
 			type_selected		= ATTACK_RANGE.TANK;
 			break;
 		case 2:
-			type_selected		= ATTACK_RANGE.SHORT;
+			type_selected		= ATTACK_RANGE.E1_SHORT;
 			break;
 		case 3:
-			type_selected		= ATTACK_RANGE.LONG;
+			type_selected		= ATTACK_RANGE.E3_LONG;
 			break;
 		case 4:
 			type_selected		= ATTACK_RANGE.SUPPORT;

@@ -15,10 +15,10 @@ public class CAPositionSet : GScrollItem{
 		string s_path	= string.Empty;
 
 		switch(type){
-		case ATTACK_RANGE.ALL:		s_path = "Image/Button/btn_allpos_press_51x51";	break;
+		case ATTACK_RANGE.E0_NONE:		s_path = "Image/Button/btn_allpos_press_51x51";	break;
 		case ATTACK_RANGE.TANK:		s_path = "Image/UI_Icon/ChaPosition_Tank";		break;
-		case ATTACK_RANGE.SHORT:	s_path = "Image/UI_Icon/ChaPosition_Short";		break;
-		case ATTACK_RANGE.LONG:		s_path = "Image/UI_Icon/ChaPosition_Long";		break;
+		case ATTACK_RANGE.E1_SHORT:	s_path = "Image/UI_Icon/ChaPosition_Short";		break;
+		case ATTACK_RANGE.E3_LONG:		s_path = "Image/UI_Icon/ChaPosition_Long";		break;
 		case ATTACK_RANGE.SUPPORT:	s_path = "Image/UI_Icon/ChaPosition_support";	break;
 		}
 

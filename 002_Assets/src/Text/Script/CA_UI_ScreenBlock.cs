@@ -16,7 +16,7 @@ public class CAScreenBlock : GMonoBehaviour{
 	bool _isNeedSetToBlack;
 	private CAScreenBlock(){
 	}
-	public static CAScreenBlock New(Transform parent , bool bNGUI){
+	public static CAScreenBlock New(Transform parent , bool bNGUI = true){
 		CAScreenBlock block			= GMonoBehaviour.New<CAScreenBlock>(CAScreenBlock.PREFAB,parent,null);
 		block.Init(bNGUI);
 		return block;

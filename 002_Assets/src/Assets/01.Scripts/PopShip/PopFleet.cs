@@ -1,4 +1,5 @@
 using UnityEngine;
+using Zenbenia.Unity;
 using Zenbenia.Unity.Motion;
 using Newtonsoft.Json.Linq;
 using Zenbenia.Json;
@@ -141,7 +142,7 @@ namespace CA.UI
             
             if (gauge_hunt != null)
             {
-                int l_actingCount = CAPlay.user.GetActingCount(CONSTANT.ACT_TYPE.SEARCH);
+                int l_actingCount = CAPlay.user.GetActingCount(CONSTANT.ACT_TYPE.HUNTING);
                 int l_totalSlotCount = CAPlay.user.SlotCountHunting;
 
                 gauge_hunt.SetCount(l_actingCount, l_totalSlotCount);
@@ -150,7 +151,7 @@ namespace CA.UI
 
             if (gauge_dispatch != null)
             {
-                int l_actingCount = CAPlay.user.GetActingCount(CONSTANT.ACT_TYPE.TRANSPORT);
+                int l_actingCount = CAPlay.user.GetActingCount(CONSTANT.ACT_TYPE.DISPATCH);
                 int l_totalSlotCount = CAPlay.user.SlotCountDispatch;
 
                 gauge_dispatch.SetCount(l_actingCount, l_totalSlotCount);
@@ -286,7 +287,7 @@ namespace CA.UI
                 var ePriceType = jobj.ToEnum<CONSTANT.SPHERE_PRICE_TYPE>("SpherePriceType");
                 var lPriceSp = jobj.ToInt32("Sphere");
 
-                if (ePriceType != CONSTANT.SPHERE_PRICE_TYPE.Slot_Hunt)
+                if (ePriceType != CONSTANT.SPHERE_PRICE_TYPE.HUNTING_SLOT)
                     return;
 
                 // 더 슬롯 추가가 불가능한 경우. 가격 표시지만 값이 0인 경우로 판단.
@@ -343,7 +344,7 @@ namespace CA.UI
                 var lPriceSp = jobj.ToInt32("Sphere");
 
                 // 아무튼 오류 나지 않게.
-                if (ePriceType != CONSTANT.SPHERE_PRICE_TYPE.Slot_Dispatch)
+                if (ePriceType != CONSTANT.SPHERE_PRICE_TYPE.DISPATCH_SLOT)
                     return;
 
                 // 더 슬롯 추가가 불가능한 경우. 가격 표시지만 값이 0인 경우로 판단.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using CaGameLib;
+using Zenbenia.Unity;
 
 namespace CA.UI
 {

@@ -68,7 +68,7 @@ namespace CA.UI
 		{
 			base.Awake ();
 			
-			ActiveOff( tx_chr );
+			GUnity.ActiveOff( tx_chr );
 			
 			eventManager.AddEventListener( CAPlay.user, "OnAgentUpdate", OnAgentUpdate );
 			
@@ -82,15 +82,15 @@ namespace CA.UI
 			
 			// 신규 얻기
 			isNew = bIsNew;
-			SetActive( go_title_new, bIsNew );
-			SetActive( go_fx_new, bIsNew );
+			GUnity.SetActive( go_title_new, bIsNew );
+			GUnity.SetActive( go_fx_new, bIsNew );
 			
 			GMotion m = GMotion.New( go_fx_new, 30, false );
 			m.first_scales = 0;
 			m.SetMotionScales( 1, 0.8f );
 			// 강화
-			SetActive( go_title_upgrade, !bIsNew );
-			SetActive( go_fx_upgrade, !bIsNew );
+			GUnity.SetActive( go_title_upgrade, !bIsNew );
+			GUnity.SetActive( go_fx_upgrade, !bIsNew );
 			
 			m = GMotion.New( go_fx_upgrade, 30, false );
 			m.first_scales = 0;
@@ -106,7 +106,7 @@ namespace CA.UI
 			{
 				if (gtx.hasTexture)
 				{					
-					SetActive( tx_chr, true );
+					GUnity.SetActive( tx_chr, true );
 					
 					GMotion m1 = GMotion.New(tx_chr, 60, false);
 					m1.first_color = new Color(0f, 0f, 0f);
@@ -121,8 +121,8 @@ namespace CA.UI
 			{
 				float scale = cfg.Scale;
 				
-				SetScales( tx_chr, scale );
-				SetXY( tx_chr,
+				GUnity.SetScales( tx_chr, scale );
+				GUnity.SetXY( tx_chr,
 				       (512.0f - cfg.FaceX) * scale,
 				       (cfg.FaceY - 512.0f) * scale + 140 );
 			}

@@ -538,14 +538,15 @@ namespace CA.UI
 		}
 		
 		
-		public void SetTitleAlertAni()
+		public PopBasic SetTitleAlertAni()
 		{
-			if (label_title == null) return;
+			if (label_title == null) return this;
 			
 			GMotion.New( label_title, 120, false ).
 				SetMotionColorRGB( 1f, 0.25f, 0.25f, 0.3f, 0, 30 ).
 					SetMotionColorRGB( 1f, 1f, 1f, 0.3f, 60, 30 ).
 						SetLoop( true );
+			return this;
 		}
 	}
 }

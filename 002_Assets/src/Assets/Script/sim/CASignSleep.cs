@@ -20,7 +20,7 @@ namespace CA.Sim
 			
 			if(_haven_build==null || _haven_build.build == null) return;
 			
-			CA.UI.CAUIUtil.DisplayBuildWorkSelector(transform, _haven_build.build);
+			CA.CAUIUtil.DisplayBuildWorkSelector(transform, _haven_build.build);
 		}
 	}
 }

@@ -320,18 +320,18 @@ namespace CA
             {
                 case CAUO_Agent.INJURY.eye_s:
                 case CAUO_Agent.INJURY.eye_b:
-                    return CaGameLib.CONSTANT.AGENT_BODY.eye;
+                    return CaGameLib.CONSTANT.AGENT_BODY.E0_HEAD;
                 case CAUO_Agent.INJURY.body_s:
                 case CAUO_Agent.INJURY.body_b:
-                    return CaGameLib.CONSTANT.AGENT_BODY.body;
+                    return CaGameLib.CONSTANT.AGENT_BODY.E1_TRUNK;
                 case CAUO_Agent.INJURY.arm_s:
                 case CAUO_Agent.INJURY.arm_b:
-                    return CaGameLib.CONSTANT.AGENT_BODY.arm;
+                    return CaGameLib.CONSTANT.AGENT_BODY.E2_ARM;
                 case CAUO_Agent.INJURY.leg_s:
                 case CAUO_Agent.INJURY.leg_b:
-                    return CaGameLib.CONSTANT.AGENT_BODY.leg;
+                    return CaGameLib.CONSTANT.AGENT_BODY.E3_LEG;
             }
-            return CaGameLib.CONSTANT.AGENT_BODY.eye;
+            return CaGameLib.CONSTANT.AGENT_BODY.E0_HEAD;
         }
 
         public static readonly BUILD_TGROUP[] BUILD_TGROUP_WORKABLE = new BUILD_TGROUP[]{ BUILD_TGROUP.HOSPITAL, BUILD_TGROUP.FORGE, BUILD_TGROUP.WORKSHOP,
@@ -396,7 +396,7 @@ namespace CA
         {
             switch (st)
             {
-                case CaGameLib.CONSTANT.ACTOR_STAT.ATK: return CAText.Get("AGENT_BASE_STAT_NAME_ATK");
+                case CaGameLib.CONSTANT.ACTOR_STAT.DPS: return CAText.Get("AGENT_BASE_STAT_NAME_ATK");
                 case CaGameLib.CONSTANT.ACTOR_STAT.DEF: return CAText.Get("AGENT_BASE_STAT_NAME_DEF");
                 case CaGameLib.CONSTANT.ACTOR_STAT.HP: return CAText.Get("AGENT_BASE_STAT_NAME_HP");
                 case CaGameLib.CONSTANT.ACTOR_STAT.TECH: return CAText.Get("AGENT_BASE_STAT_NAME_TECH");
@@ -408,7 +408,7 @@ namespace CA
         {
             switch (st)
             {
-                case CaGameLib.CONSTANT.ACTOR_STAT.ATK: return CAText.Get("AGENT_BASE_STAT_HELP_ATK");
+                case CaGameLib.CONSTANT.ACTOR_STAT.DPS: return CAText.Get("AGENT_BASE_STAT_HELP_ATK");
                 case CaGameLib.CONSTANT.ACTOR_STAT.DEF: return CAText.Get("AGENT_BASE_STAT_HELP_DEF");
                 case CaGameLib.CONSTANT.ACTOR_STAT.HP: return CAText.Get("AGENT_BASE_STAT_HELP_HP");
                 case CaGameLib.CONSTANT.ACTOR_STAT.TECH: return CAText.Get("AGENT_BASE_STAT_HELP_TECH");

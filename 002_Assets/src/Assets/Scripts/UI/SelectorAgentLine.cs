@@ -159,10 +159,10 @@ namespace CA.UI
 					if (agent.isActing) {
 						CAOP_Acting ac = agent.acting;
 						switch (ac.ActType) {
-						case CONSTANT.ACT_TYPE.ACT_HUNT:
+						case CONSTANT.ACT_TYPE.HUNTING:
 							str = CAText.Get("NAME_ACTING_HUNT", CACFG.GetName(ac.ActTid));
 							break;
-						case CONSTANT.ACT_TYPE.ACT_DISPATCH:
+						case CONSTANT.ACT_TYPE.DISPATCH:
 							str = CAText.Get("NAME_ACTING_DISPATCH", CACFG.GetName(ac.ActTid));
 							break;
 						default:

@@ -153,7 +153,7 @@ namespace CA.UI
 				}
 				else
 				{
-					var	code_msg_result = CONSTANT.PACKET_CODE.KEY_MSGS.EnumToString();
+					var	code_msg_result = CONSTANT.PACKET_CODE.HUNTING_FULL.EnumToString();
 					
 					var	j_msg_result = ret.result.FirstTokenInTree(code_msg_result);
 
@@ -173,7 +173,7 @@ namespace CA.UI
 				}
 				else
 				{
-					var	code_msg_result = CONSTANT.PACKET_CODE.KEY_MSGS_DISPATCH_BOARD.EnumToString();
+					var	code_msg_result = CONSTANT.PACKET_CODE.DISPATCH_FULL.EnumToString();
 					
 					var	j_msg_result = ret.result.FirstTokenInTree(code_msg_result);
 

@@ -167,7 +167,7 @@ namespace CA.UI
       }
       foreach (var bd in bds)
       {
-        var cf = SelectorBuildLine.New(bd);
+        var cf = SelectorBuildLine.New(bd, null);
         list_view.AddLine(cf, false);
         cf.SetScales(lineScale);
         eventManager.AddEventListener(cf, "OnPrepareSubWindow", OnLinePrepareSubWindow);

@@ -207,7 +207,7 @@ namespace CA.UI {
                     
                 case LIST_MODE.acting_hunt: // 사냥 활동 배들
                     {
-                        ships = haven.GetShipsActing(CONSTANT.ACT_TYPE.HUNT);
+                        ships = haven.GetShipsActing(CONSTANT.ACT_TYPE.HUNTING);
                     }
                     break;
 
@@ -240,10 +240,10 @@ namespace CA.UI {
 
                     if (!s1.isActing && !s2.isActing) { // 둘 다 활동 중이 아니다. 속성을 타는 항해 종류에 따라 우선 순위를 달리한다.
                         if (mode == LIST_MODE.act_start_dispatch || mode == LIST_MODE.act_start_single) {
-                            return s1.Tgroup == s2.Tgroup ? 0 : s1.Tgroup == CONSTANT.SHIP_GROUP.BLUE ? -1 : 1;
+                            return s1.Tgroup == s2.Tgroup ? 0 : s1.Tgroup == CONSTANT.SHIP_GROUP.GATHER ? -1 : 1;
                         }
                         else if (mode == LIST_MODE.act_start_hunt) {
-                            return s1.Tgroup == s2.Tgroup ? 0 : s1.Tgroup == CONSTANT.SHIP_GROUP.BLUE ? 1 : -1;
+                            return s1.Tgroup == s2.Tgroup ? 0 : s1.Tgroup == CONSTANT.SHIP_GROUP.GATHER ? 1 : -1;
                         }
                         else {
                             return 0;

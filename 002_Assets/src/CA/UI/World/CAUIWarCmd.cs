@@ -105,7 +105,7 @@ namespace CA.UI.World
 		/// </summary>
 		protected void OnClickWarGeneral(GEvent evt)
 		{
-			CheckWarEnable(CaGameLib.CONSTANT.PVP_TYPE.GENERAL, this.PrepareGeneral);
+			CheckWarEnable(CaGameLib.CONSTANT.PVP_TYPE.BATTLE, this.PrepareGeneral);
 		}
 
 		/// <summary>
@@ -113,7 +113,7 @@ namespace CA.UI.World
 		/// </summary>
 		protected void OnClickWarPillage(GEvent evt)
 		{
-			CheckWarEnable(CaGameLib.CONSTANT.PVP_TYPE.PILLAGE, this.PreparePillage);
+			CheckWarEnable(CaGameLib.CONSTANT.PVP_TYPE.COMBAT, this.PreparePillage);
 		}
 
 		protected void OnRecvWarEnter(JObject root, CASD_ActEnter.ACT_TYPE t)
@@ -168,7 +168,7 @@ namespace CA.UI.World
 			if(wrlt.CheckError(false, false))
 				return;
 
-			JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.RES_WAR_GENERAL_PRICE));
+			JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.PVP_BATTLE_PRICE));
 
 			if(jo_war == null)
 				return;
@@ -296,7 +296,7 @@ namespace CA.UI.World
 			if(wrlt.CheckError(false, false))
 				return;
 
-			JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.RES_WAR_PILLAGE_PRICE));
+			JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.PVP_COMBAT_PRICE));
 
 			if(jo_war == null)
 				return;
@@ -424,7 +424,7 @@ namespace CA.UI.World
 				GNGUI.BringForward(sa);
 
 				// 하는 일이 있거나 피로도가 0인 에이전트는 정찰에서 제외
-				sa.SetList(CAPlay.view_haven_Id, CaGameLib.CONSTANT.ATTACK_RANGE.UNDEFINED, CaGameLib.CONSTANT.ATTACK_TYPE.UNDEFINED);
+				sa.SetList(CAPlay.view_haven_Id, CaGameLib.CONSTANT.ATTACK_RANGE.E0_NONE, CaGameLib.CONSTANT.ATTACK_TYPE.E0_NONE);
 
 				eventManager.AddEventListener(sa, "OnAgentCommand", OnSelectorAgentForScout);
 			});
@@ -450,7 +450,7 @@ namespace CA.UI.World
 				if(wrlt.CheckError(false, false))
 					return;
 
-				JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.RES_WAR_SCOUT_PRICE));
+				JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.PVP_SCOUT_PRICE));
 
 				if(jo_war == null)
 					return;
@@ -495,7 +495,7 @@ namespace CA.UI.World
 			if(wrlt.CheckError(false, false))
 				return;
 
-			JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.RES_WAR_SCOUT_RUN));
+			JObject jo_war = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.PVP_SCOUT_RESULT));
 
 			if(jo_war == null)
 				return;

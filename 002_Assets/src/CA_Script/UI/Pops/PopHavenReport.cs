@@ -120,7 +120,7 @@ namespace CA.UI
 
 			// Tasks
 			list_job.Init(last_haven.Id, ViewListJob.LIST_MODE.all, false);
-			list_job.RefreshList(isForce: true);
+			list_job.RefreshList(true);
 
 			GUnity.SetActive(lb_no_list_job, list_job.CountLine <= 0);
 

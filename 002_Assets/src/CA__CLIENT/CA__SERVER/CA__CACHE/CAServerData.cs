@@ -19,7 +19,7 @@ namespace CA.ServerData {
 		}
 
 		public static CASD_ActEnter Get(JToken jt, ACT_TYPE type = ACT_TYPE.none) {
-			string s = GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.QUEST_ACT_START2);
+			string s = GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.ACT_ID_TID);
 			var tx = GJSConvert.FirstTokenInTree(jt, s);
 			if (tx == null) return null;
 

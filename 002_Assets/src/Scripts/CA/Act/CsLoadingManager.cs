@@ -1087,7 +1087,7 @@ namespace CA.Act
 			if (LoadingScene.instance != null) LoadingScene.instance.SetPer(100);
 			
 			//**loading Scene, Hide로 모두 처리함
-			if (LoadingScene.instance != null) LoadingScene.instance.Hide();
+			if (LoadingScene.instance != null) LoadingScene.instance.Hide(true);
 			aowStageChangeProcess = false;
 		}
 		

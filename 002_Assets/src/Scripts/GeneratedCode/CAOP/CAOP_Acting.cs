@@ -28,8 +28,8 @@ namespace CA
 
 
 
-		public	bool		isTypeHunt		{ get { return ActType == CONSTANT.ACT_TYPE.Hunt; } }
-		public	bool		isTypeDispatch	{ get { return ActType == CONSTANT.ACT_TYPE.Dispatch; } }
+		public	bool		isTypeHunt		{ get { return ActType == CONSTANT.ACT_TYPE.HUNTING; } }
+		public	bool		isTypeDispatch	{ get { return ActType == CONSTANT.ACT_TYPE.DISPATCH; } }
 
 
 
@@ -86,8 +86,8 @@ namespace CA
 
 				switch( ActType )
 				{
-					case CONSTANT.ACT_TYPE.Hunt:		return CAText.Get( "NAME_ACTING_HUNT",		db.Name );
-					case CONSTANT.ACT_TYPE.Dispatch:	return CAText.Get( "NAME_ACTING_DISPATCH",	db.Name  );
+					case CONSTANT.ACT_TYPE.HUNTING:		return CAText.Get( "NAME_ACTING_HUNT",		db.Name );
+					case CONSTANT.ACT_TYPE.DISPATCH:	return CAText.Get( "NAME_ACTING_DISPATCH",	db.Name  );
 					default:							return db.Name;
 				}
 			}

@@ -65,7 +65,7 @@ namespace CA.UI
         public static DisplayFileDownloadMini NewOnline(string s_file, EmptyFunction func)
         {
             DisplayFileDownloadMini d = DisplayFileDownloadMini.New(CAApp.URL_CDN + "ca_online/", CAPath.data_path);            	
-            d.AddFile(s_file);
+            d.AddFile(s_file, 0);
             GDownloader.DownloadNow(d, func);
             return d;
         }
@@ -80,7 +80,7 @@ namespace CA.UI
             {
                 foreach (string file in files)
                 {
-                    d.AddFile(file);
+                    d.AddFile(file, 0);
                 }
             }            
             GDownloader.DownloadNow(d, func);

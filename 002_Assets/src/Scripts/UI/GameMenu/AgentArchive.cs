@@ -53,7 +53,7 @@ public class AgentArchive : GMonoBehaviour
         CAPlay.net.Req_User_Gallery().Add(wrlt => 
         {
             if (wrlt.CheckError()) return;
-            JArray jarr = GJSConvert.FirstArrayInTree(wrlt.result, CONSTANT.PACKET_CODE.User_Gallery_List.ToString());
+            JArray jarr = GJSConvert.FirstArrayInTree(wrlt.result, CONSTANT.PACKET_CODE.GALLERY_FULL.ToString());
             if (jarr != null)
             {
                 _data = CASvr_Gallery.Parse(jarr);

@@ -643,10 +643,10 @@ namespace CA.UI {
 				isSelected=false;
 				string s_nm_act="";
 				switch(o_acting.ActType) {
-				case CaGameLib.CONSTANT.ACT_TYPE.hunt:
+				case CaGameLib.CONSTANT.ACT_TYPE.HUNTING:
 					s_nm_act=CAText.Get("NAME_ACTING_HUNT",new string[]{CACFG.GetName(o_acting.ActTid)});
 					break;
-				case CaGameLib.CONSTANT.ACT_TYPE.dispatch:
+				case CaGameLib.CONSTANT.ACT_TYPE.DISPATCH:
 					s_nm_act=CAText.Get("NAME_ACTING_DISPATCH",new string[]{CACFG.GetName(o_acting.ActTid)});
 					break;
 				default:

@@ -181,7 +181,7 @@ namespace Zenbenia.Unity
         /// bResetPosition: 位置と回転を親の原点に, bResetScale: 拡大率を 1 に
         /// layer は親に合わせる
         /// </summary>
-        public static void AddChildTo(this GameObject child, GameObject parent, bool bResetPosition = true, bool bResetScale = true)
+        public static GameObject AddChildTo(this GameObject child, GameObject parent, bool bResetPosition = true, bool bResetScale = true)
         {
             Transform t = child.transform;
             t.parent = parent.transform;
@@ -197,6 +197,7 @@ namespace Zenbenia.Unity
             }
 
             child.layer = parent.layer;
+            return child;
         }
 
         public static void AddChildTo(this GameObject child, Component parent, bool bResetPosition = true, bool bResetScale = true)

@@ -8,10 +8,10 @@ namespace CA.UI
 	{
 		public const string EVENT_END_SCRIPT = "OnEndScript";
 
-		CASD_Script.MENU		_menu			= null;
+		CASD_Script.MENU		_menu			= CASD_Script.MENU.none;
 		GEvent.EventFunction	_OnEndScripts	= null;
 
-		public static CAUISimTalkChecker New(CASD_Script.MENU menu, GEvent.EventFunction OnEndScripts)
+		public static CAUISimTalkChecker New(CASD_Script.MENU menu, GEvent.EventFunction OnEndScripts = null)
 		{
 			GameObject	go	= new GameObject();
 			go.name			= GetNextName("CAUISimTalkChecker");

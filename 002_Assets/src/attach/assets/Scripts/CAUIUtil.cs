@@ -57,7 +57,7 @@ namespace CA
 				SpherePrice sp = arrSp.Find(
 					(SpherePrice s) =>
 					{
-						return s.SpherePriceType == SPHERE_PRICE_TYPE.Research;
+						return s.SpherePriceType == SPHERE_PRICE_TYPE.RESEARCH;
 					}
 				);
 
@@ -96,7 +96,7 @@ namespace CA
 					if (wrlt.CheckError(true))
 						return;
 
-					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.CASHOP_ITEM_USE));
+					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.RESULT_PAYWORK_TIMECUT));
 					CASD_TimeCutResult r_timecut = new CASD_TimeCutResult(jt_timecut);
 					string s_tid_rx = jt_timecut != null ? jt_timecut.ToString("Tid") : string.Empty;
 					if (s_tid_rx == rs.Tid)
@@ -162,16 +162,16 @@ namespace CA
 
 
 			List<CAWebResultCallBack> arr_cb = null;
-			SPHERE_PRICE_TYPE sphere_price_type = SPHERE_PRICE_TYPE.Hunt;
+			SPHERE_PRICE_TYPE sphere_price_type = SPHERE_PRICE_TYPE.HUNTING;
 			switch(acting.ActType)
 			{
-			case ACT_TYPE.Hunt:
+			case ACT_TYPE.HUNTING:
 				arr_cb = CAPlay.net.Req_Hunt_TimeCut_GetPrice(acting.Id);
-				sphere_price_type = SPHERE_PRICE_TYPE.Hunt;
+				sphere_price_type = SPHERE_PRICE_TYPE.HUNTING;
 				break;
-			case ACT_TYPE.Dispatch:
+			case ACT_TYPE.DISPATCH:
 				arr_cb = CAPlay.net.Req_Dispatch_TimeCut_GetPrice(acting.Id);
-				sphere_price_type = SPHERE_PRICE_TYPE.Dispatch;
+				sphere_price_type = SPHERE_PRICE_TYPE.DISPATCH;
 				break;
 			default:
 				return;
@@ -231,10 +231,10 @@ namespace CA
 			List<CAWebResultCallBack> arr_cb = null;
 			switch(acting.ActType)
 			{
-			case ACT_TYPE.Hunt:
+			case ACT_TYPE.HUNTING:
 				arr_cb = CAPlay.net.Req_Hunt_TimeCut_Excute(acting.Id, bSphere);
 				break;
-			case ACT_TYPE.Dispatch:
+			case ACT_TYPE.DISPATCH:
 				arr_cb = CAPlay.net.Req_Dispatch_TimeCut_Excute(acting.Id, bSphere);
 				break;
 
@@ -251,7 +251,7 @@ namespace CA
 					if (wrlt.CheckError(true))
 						return;
 
-					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.CASHOP_ACTING_TIMECUT));
+					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.RESULT_PAYACT_TIMECUT));
 					CASD_TimeCutResult r_timecut = new CASD_TimeCutResult(jt_timecut);
 					long l_acting_Id = jt_timecut != null ? jt_timecut.ToInt64("ActId") : 0;
 					if (l_acting_Id == acting.Id)
@@ -294,7 +294,7 @@ namespace CA
 			}
 
 			int i_price_sum = arr_bd.Sum((CAUO_Building bd)=>{return bd.HpRepairCost;});
-			PopBasic pop = PopSinglePrice.NewForNyang(CAText.Get("TITLE_BUILD_REPAIR"), CAText.Get("MSG_BUILD_REPAIR_ALL"), i_price_sum);
+			PopBasic pop = PopSinglePrice.NewForNyang(CAText.Get("TITLE_BUILD_REPAIR"), CAText.Get("MSG_BUILD_REPAIR_ALL"), i_price_sum, false);
 			pop.addEventListener("OnYes", 
 				(GEvent evt_yes)=>
 				{
@@ -334,10 +334,10 @@ namespace CA
 			long l_acting_Id = acting.Id;
 			switch (acting.ActType)
 			{
-			case ACT_TYPE.Hunt:
+			case ACT_TYPE.HUNTING:
 				ProcActingHuntComplete(l_acting_Id, false);
 				break;
-			case ACT_TYPE.Dispatch:
+			case ACT_TYPE.DISPATCH:
 				ProcActingDispatchComplete(l_acting_Id, false);
 				break;
 			}
@@ -388,7 +388,7 @@ namespace CA
 				SpherePrice sp = arrSp.Find(
 					(SpherePrice s) =>
 					{
-						return s.SpherePriceType == SPHERE_PRICE_TYPE.Transport && s.Id == l_Id_trans;
+						return s.SpherePriceType == SPHERE_PRICE_TYPE.TRANSPORT && s.Id == l_Id_trans;
 					}
 				);
 
@@ -423,7 +423,7 @@ namespace CA
 					if (wrlt.CheckError(true))
 						return;
 
-					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.CASHOP_ITEM_TRANSPORT_TIMECUT));
+					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.RESULT_PAYTRANSPORT_TIMECUT));
 					CASD_TimeCutResult r_timecut = new CASD_TimeCutResult(jt_timecut);
 					DisplayTimeCutResult(r_timecut, s_name_work);
 					CAOP_Transport ts_cb = CAPlay.GetTransport(l_id_transport);
@@ -471,7 +471,7 @@ namespace CA
 				), 240);
 				return true;
 			}
-			int i_dispatch_cnt = CAPlay.user.GetActingCount(ACT_TYPE.Dispatch);
+			int i_dispatch_cnt = CAPlay.user.GetActingCount(ACT_TYPE.DISPATCH);
 			if (i_dispatch_cnt >= CAPlay.user.SlotCountDispatch)
 			{
 				PopBasic.Alert(null, CAText.Get("MSG_CANNOT_DISPATCH_SLOT_MAX"));
@@ -490,7 +490,7 @@ namespace CA
 				                       ), 240);
 				return true;
 			}
-			int i_dispatch_cnt = CAPlay.user.GetActingCount(ACT_TYPE.Hunt);
+			int i_dispatch_cnt = CAPlay.user.GetActingCount(ACT_TYPE.HUNTING);
 			if (i_dispatch_cnt >= CAPlay.user.SlotCountHunting)
 			{
 				PopBasic.Alert(null, CAText.Get("MSG_CANNOT_HUNT_SLOT_MAX"));
@@ -540,14 +540,14 @@ namespace CA
 
 		private static void OnRecvCompleteHunt(long l_acting_Id, JObject root)
 		{
-			JToken jt_failed = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.ACTING_COMPLETE_HUNT_FAIL));
+			JToken jt_failed = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.HUNTING_FAIL));
 			if (jt_failed != null)
 			{
 				REWARD_TYPE[] arrRT = jt_failed.ToEnumArray<REWARD_TYPE>("RewardTypes");
-				DisplayActingResultFail(ACT_TYPE.Hunt, l_acting_Id, CAText.Get("TITLE_HUNT_RESULT_FAILED"), CAText.Get("MSG_ACTING_RESULT_FAILED"), arrRT);
+				DisplayActingResultFail(ACT_TYPE.HUNTING, l_acting_Id, CAText.Get("TITLE_HUNT_RESULT_FAILED"), CAText.Get("MSG_ACTING_RESULT_FAILED"), arrRT);
 				return;
 			}
-			JToken jt_complete = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.ACTING_COMPLETE_HUNT));
+			JToken jt_complete = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.HUNTING_RESULT));
 			CASD_ActResult act_result = new CASD_ActResult(jt_complete);
 			CASD_ActResult_Reward rwd_result = act_result.reward_total;
 
@@ -558,14 +558,14 @@ namespace CA
 
 		private static void OnRecvCompleteDispatch(long l_acting_Id, JObject root)
 		{
-			JToken jt_failed = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.ACTING_COMPLETE_DISPATCH_FAIL));
+			JToken jt_failed = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.DISPATCH_FAIL));
 			if (jt_failed != null)
 			{
 				REWARD_TYPE[] arrRT = jt_failed.ToEnumArray<REWARD_TYPE>("RewardTypes");
-				DisplayActingResultFail(ACT_TYPE.Dispatch, l_acting_Id, CAText.Get("TITLE_HUNT_RESULT_FAILED"), CAText.Get("TITLE_DISPATCH_RESULT_FAILED"), arrRT);
+				DisplayActingResultFail(ACT_TYPE.DISPATCH, l_acting_Id, CAText.Get("TITLE_HUNT_RESULT_FAILED"), CAText.Get("TITLE_DISPATCH_RESULT_FAILED"), arrRT);
 				return;
 			}
-			JToken jt_complete = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.ACTING_COMPLETE_DISPATCH));
+			JToken jt_complete = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.DISPATCH_RESULT));
 			CASD_ActResult act_result = new CASD_ActResult(jt_complete);
 
 			PopReward pop = PopReward.New(act_result, false, CAPlay.trans).SetFrameForDispose(0);
@@ -586,32 +586,32 @@ namespace CA
 				{
 					switch (RewardTypesFailed[i])
 					{
-					case REWARD_TYPE.Nyang:
+					case REWARD_TYPE.NYANG:
 						hasNyang = true;
 						sb_text_exp.Append("\r\n");
 						sb_text_exp.Append(CAText.Get("MSG_ACTING_FAILED_NYANG"));
 						break;
-					case REWARD_TYPE.Cocoon:
+					case REWARD_TYPE.COCOON:
 						hasMeDid = true;
 						sb_text_exp.Append("\r\n");
 						sb_text_exp.Append(CAText.Get("MSG_ACTING_FAILED_COCOON"));
 						break;
-					case REWARD_TYPE.Food:
+					case REWARD_TYPE.FOOD:
 						isOutSpace = true;
 						sb_text_exp.Append("\r\n");
 						sb_text_exp.Append(CAText.Get("MSG_ACTING_FAILED_FOOD"));
 						break;
-					case REWARD_TYPE.Item:
+					case REWARD_TYPE.ITEM:
 						isOutSpace = true;
 						sb_text_exp.Append("\r\n");
 						sb_text_exp.Append(CAText.Get("MSG_ACTING_FAILED_ITEM"));
 						break;
-					case REWARD_TYPE.RscRaw:
+					case REWARD_TYPE.RESOURCE_RAW:
 						isOutSpace = true;
 						sb_text_exp.Append("\r\n");
 						sb_text_exp.Append(CAText.Get("MSG_ACTING_FAILED_RSC_RAW"));
 						break;
-					case REWARD_TYPE.RscSingle:
+					case REWARD_TYPE.RESOURCE_REFINED:
 						isOutSpace = true;
 						sb_text_exp.Append("\r\n");
 						sb_text_exp.Append(CAText.Get("MSG_ACTING_FAILED_RSC"));
@@ -670,10 +670,10 @@ namespace CA
 					pop.OnClickButtonOK(null);
 					switch (at)
 					{
-					case ACT_TYPE.Hunt:
+					case ACT_TYPE.HUNTING:
 						ProcActingHuntComplete(l_acting_Id, true);
 						break;
-					case ACT_TYPE.Dispatch:
+					case ACT_TYPE.DISPATCH:
 						ProcActingDispatchComplete(l_acting_Id, true);
 						break;
 					}
@@ -748,7 +748,7 @@ namespace CA
 					if (wrlt.CheckError(true))
 						return;
 
-					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.CASHOP_ITEM_USE));
+					JToken jt_timecut = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.RESULT_PAYWORK_TIMECUT));
 					CASD_TimeCutResult r_timecut = new CASD_TimeCutResult(jt_timecut);
 					long l_work_Id = jt_timecut != null ? jt_timecut.ToInt64("WorkId") : 0;
 					if (l_work_Id == work.Id)
@@ -803,7 +803,7 @@ namespace CA
 
 		public static void OnRecvCompleteWork(JToken root)
 		{
-			JToken jt_list = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.COMP_WORKLIST));
+			JToken jt_list = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.WORKED_LIST));
 			if (jt_list==null || jt_list.Type != Newtonsoft.Json.Linq.JTokenType.Array)
 				return;
 			JArray arr_jo_complist = (JArray)jt_list;
@@ -1054,7 +1054,7 @@ namespace CA
 					pop_itemequip_ready.SetTitleIcon(titleIcon);
 					titleIcon.OnViewArea();
 					pop_itemequip_ready.BringForward(true);
-					pop_itemequip_ready.SetList(eq.Id_Haven, ATTACK_RANGE.All, ATTACK_TYPE.None);
+					pop_itemequip_ready.SetList(eq.Id_Haven, ATTACK_RANGE.E0_NONE, ATTACK_TYPE.E0_NONE);
 					if (OnDipose != null)
 						pop_itemequip_ready.addEventListener("OnDispose", OnDipose);
 				}
@@ -1397,7 +1397,7 @@ namespace CA
 					if (wrlt.CheckError())
 						return;
 
-					JToken jt = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.REPARE_PRICE));
+					JToken jt = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.SHIP_REPAIR_PRICE));
 					if (jt != null)
 					{
 						int Nyang = jt.To<int>("Nyang");
@@ -1441,7 +1441,7 @@ namespace CA
 			CAPlay.net.Req_Gladia_UnsetPrice(l_id_agent, i_slot_no).Add(
 				delegate(CAWebResult wrlt)
 				{
-					JToken jt = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.GLADIATOR_UNSET_PRICE));
+					JToken jt = wrlt.result.FirstTokenInTree(GString.EnumToString(PACKET_CODE.GLADIA_UNEQUIP_PRICE));
 					if (jt != null)
 					{
 						int Nyang = jt.To<int>("Nyang");
@@ -2007,7 +2007,7 @@ namespace CA
 			{
 				List<SpherePrice> list = new List<SpherePrice>();
 				
-				JToken jt_list = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.SPHERE_PRICE_FOR_TIMECUT));
+				JToken jt_list = root.FirstTokenInTree(GString.EnumToString(PACKET_CODE.SPHERE_PRICE_LIST));
 				if (jt_list == null || jt_list.Type != Newtonsoft.Json.Linq.JTokenType.Array)
 					return list;
 				

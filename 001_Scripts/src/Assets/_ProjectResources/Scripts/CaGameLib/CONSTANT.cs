@@ -52,6 +52,7 @@ namespace CaGameLib
 			ACTING = 1 << 12,
 			INVASION = 1 << 13,
 			GLADIA = 1 << 14,
+			QUEST = 1 << 15,
 		}
 
 		public enum LOGIN_PROVIDER : byte
@@ -438,7 +439,15 @@ namespace CaGameLib
 			E4_ICE,
 			E5_LIGHTNING,
 			E6_HOLY,
-			E7_DARK
+			E7_DARK,
+			PHYSICAL,
+			MAGIC,
+			SPIRIT,
+			UNIQUE,
+			TEC_FIRE,
+			TEC_WATER,
+			TEC_LEAF,
+			TEC_LIGHT,
 		}
 
 		public enum ATTACK_RANGE : byte
@@ -448,6 +457,12 @@ namespace CaGameLib
 			E2_MIDDLE,
 			E3_LONG,
 			E4_REAR,
+			TANK,
+			MELEE,
+			RANGE,
+			SUPPORT,
+			ASSAULT,
+			ZONE,
 		}
 
 		public enum PACKET_CODE
@@ -546,6 +561,59 @@ namespace CaGameLib
 			FRIEND_INFO,
 			FRIEND_RAID_FULL,
 			FRIEND_SEARCH_FULL,
+
+			// user/global info (CAUser.ParseServerData)
+			Sv_G_userProfile,
+			Sv_G_saveUserResearches,
+			Sv_G_resetUserResearches,
+			Sv_G_zSaveAndContinueService,
+			Sv_G_getItems,
+			Sv_G_user_mail_unread_count,
+			Sv_G_getHavenAll,
+			Sv_G_setQuestCounts,
+			Sv_G_userZeroClear,
+			Sv_G_setHolds,
+			Sv_G_getHolds,
+			Sv_G_getOperationCompletes,
+			Sv_G_getOperations,
+			Sv_G_getMoveOperationCompletes,
+			Sv_G_getMoveOperations,
+			Sv_G_getScripts,
+			Sv_G_syncronizeScripts,
+			Sv_G_get_pvp_revenge_ticket,
+			Sv_G_pvp_update,
+			Sv_G_get_daily_gifts,
+			Sv_G_bout_history_unread_count,
+			Sv_G_get_friends_num,
+			Sv_G_getFriends,
+
+			// bout
+			PVP_BOUT_USER_PARTY_LIST,
+			PVP_BOUT_RANKING_TOP,
+			PVP_BOUT_RANKING,
+			PVP_BOUT_TICKET_REWARD_COUNT,
+			PVP_BOUT_RECORD,
+			PC_PVP_JOIN_PARTY_SHIP_LIST,
+			PC_PVP_JOIN_PARTY_HISTORY_LIST,
+			PC_PVP_JOIN_PARTY_FIANL_SHIP_LIST,
+			WIN_REWARD,
+
+			PvpHistoryRoot, // pvp/history/defence
+			Push_Info, // user/push/info
+			SPHERE, // user/sphere/list
+			Result_Request_BuyProduct, // billing/check_product
+			LIST_DEPOSIT, // product/agent_list
+			CASHOP_AGENT_RESTORE, // agent/restore
+			HAVENAGENT_GRADUATE_INFO, // agent/graduate_info
+			HAVENAGENT_ITEM_USE_RESULT_ARR_EFFECT, // use/effect_item
+			ION_WEAR_ITEM,
+			ANS_COACH_UPGRADE,
+			INDEX_DATA_OBJECT_0, // trade/simple
+			SHOP_TRADE_INFO,
+			SHOP_TRADE_PRODUCT_LIST_ROTATE,
+			SHOP_TRADE_PRODUCT_LIST_CHANGE,
+			orbits,
+			worldorbits,
 
 			///////////////////////////////////////////////////////
 			HAVEN_PACKET = 10000,

@@ -36,8 +36,8 @@ namespace CA.ServerData
 			GJSConvert.To(ref i_log_type, jo, "PvpType", true);
 			switch(i_log_type)
 			{
-				case 2: this.PvpType = CONSTANT.PVP_TYPE.QuestComplete_AttackEnemy; break;
-				case 3: this.PvpType = CONSTANT.PVP_TYPE.QuestFail_EnemyWin; break;
+				case 2: this.PvpType = CONSTANT.PVP_TYPE.COMBAT; break;
+				case 3: this.PvpType = CONSTANT.PVP_TYPE.BATTLE; break;
 			}
 
 			StartDt = CAPlay.ParseServerTime( GJSConvert.ToString(jo, "StartDt") );

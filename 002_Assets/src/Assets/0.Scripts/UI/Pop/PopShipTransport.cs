@@ -518,7 +518,7 @@ namespace CA.UI
                 if (wrlt.CheckError()) return;
 
                 var jt_cost = Zenbenia.Json.GJSConvert.FirstObjectInTree(
-                    wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.TRANS_COST_INFO));
+                    wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.TRANSPORT_FEE_DURATION));
 
                 if(jt_cost != null)
                 {

@@ -185,7 +185,7 @@ namespace CA.UI
 		{
 			_hasMsg 					= true;
 
-			UILabel lb 			= CALabel.GetLabel("UICommon/Label/text_normal");
+			UILabel lb 			= CALabel.GetLabel("UICommon/Label/text_normal", null);
 			
 			lb.pivot					= UIWidget.Pivot.Center;
 			lb.fontSize					= 20;

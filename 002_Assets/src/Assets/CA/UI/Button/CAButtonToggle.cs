@@ -20,8 +20,8 @@ namespace CA.UI{
 		}
 		public override void SetButtonText (string s)
 		{
-			if(on != null) SetText(on.GetComponentInChildren<UILabel>(), s);
-			if(off != null) SetText(off.GetComponentInChildren<UILabel>(), s);
+			if(on != null) GNGUI.SetText(on.GetComponentInChildren<UILabel>(), s);
+			if(off != null) GNGUI.SetText(off.GetComponentInChildren<UILabel>(), s);
 			base.SetButtonText (s);
 		}
 	}

@@ -6,8 +6,8 @@ namespace CA.UI {
 	public class CAAtkTypeSet : GScrollItem{
 		public const string PREFAB = "UICommon/Component/CAAtkTypeSet";
 		public UITexture txt;
-		public CaGameLib.CONSTANT.ATTACK_TYPE type_at_init = CONSTANT.ATTACK_TYPE.GOOD;
-		private CaGameLib.CONSTANT.ATTACK_TYPE _selected_type = CONSTANT.ATTACK_TYPE.GOOD;
+		public CaGameLib.CONSTANT.ATTACK_TYPE type_at_init = CONSTANT.ATTACK_TYPE.E2_CHOP;
+		private CaGameLib.CONSTANT.ATTACK_TYPE _selected_type = CONSTANT.ATTACK_TYPE.E2_CHOP;
 		public CAAtkTypeSet()
 		{
 		}
@@ -15,28 +15,28 @@ namespace CA.UI {
 		{
 			string path = string.Empty;
 			switch(type) {
-			case CONSTANT.ATTACK_TYPE.NONE:
+			case CONSTANT.ATTACK_TYPE.E0_NONE:
 				path = "Image/Button/btn_alltype_press_51x51";
 			break;
-			case CONSTANT.ATTACK_TYPE.GOOD:
+			case CONSTANT.ATTACK_TYPE.E2_CHOP:
 				path = "Image/UI_Icon/ChaAtkType_2";
 				break;
-			case CONSTANT.ATTACK_TYPE.BAD:
+			case CONSTANT.ATTACK_TYPE.E1_BEAT:
 				path = "Image/UI_Icon/ChaAtkType_1";
 				break;
-			case CONSTANT.ATTACK_TYPE.NORMAL:
+			case CONSTANT.ATTACK_TYPE.E3_FIRE:
 				path = "Image/UI_Icon/ChaAtkType_3";
 				break;
-			case CONSTANT.ATTACK_TYPE.WOLD:
+			case CONSTANT.ATTACK_TYPE.E4_ICE:
 				path = "Image/UI_Icon/ChaAtkType_4";
 				break;
-			case CONSTANT.ATTACK_TYPE.STONE:
+			case CONSTANT.ATTACK_TYPE.E5_LIGHTNING:
 				path = "Image/UI_Icon/ChaAtkType_5";
 				break;
-			case CONSTANT.ATTACK_TYPE.FLOWER:
+			case CONSTANT.ATTACK_TYPE.E6_HOLY:
 				path = "Image/UI_Icon/ChaAtkType_6";
 				break;
-			case CONSTANT.ATTACK_TYPE.MOON:
+			case CONSTANT.ATTACK_TYPE.E7_DARK:
 				path = "Image/UI_Icon/ChaAtkType_7";
 				break;
 			}

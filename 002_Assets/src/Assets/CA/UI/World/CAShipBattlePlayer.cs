@@ -62,7 +62,7 @@ namespace CA.UI.World {
 			return sl.Find(s => s.Id == l_Id_Ship);
 		}
 		public void Init(CASD_ShipBattleRecord sbr, CAHavenSimple hv_atk, CAHavenSimple hv_def) {
-			SetText(lb_round, string.Empty);
+			GNGUI.SetText(lb_round, string.Empty);
 			_record = sbr;
 			if(_record == null) {
 				 Dispose();
@@ -116,10 +116,10 @@ namespace CA.UI.World {
 			});
 		}
 		public void RefreshCountTexts() {
-			SetText(lb_count_l, ship_count_remain_left +"/"+_ship_count_left);
-			SetText(lb_count_r, ship_count_remain_right+"/"+_ship_count_right);
-			SetText(lb_destory_count_l, _ship_count_left - ship_count_remain_left);
-			SetText(lb_destory_count_r, _ship_count_right - ship_count_remain_right);
+			GNGUI.SetText(lb_count_l, ship_count_remain_left +"/"+_ship_count_left);
+			GNGUI.SetText(lb_count_r, ship_count_remain_right+"/"+_ship_count_right);
+			GNGUI.SetText(lb_destory_count_l, _ship_count_left - ship_count_remain_left);
+			GNGUI.SetText(lb_destory_count_r, _ship_count_right - ship_count_remain_right);
 		}
 		private void Refresh(bool bLeft, bool bAnimate = true) {
 			var _sl = bLeft ? _ships_left : _ships_right;
@@ -140,7 +140,7 @@ namespace CA.UI.World {
 			}
 			if(bAnimate) {
 				GMotion.RemoveAllMotion(go);
-				GMotion.New(go, 30, false).SetMotionScales(sc);
+				GMotion.New(go, 30, false).SetMotionScales(sc, 0);
 			}else{
 				GUnity.SetScales(go, sc);
 			}
@@ -166,7 +166,7 @@ namespace CA.UI.World {
 		private void SetRound(int i_round) {
 			_round = i_round;
 			_damage_count_round = 0;
-			SetText(lb_round, "ROUND "+i_round);
+			GNGUI.SetText(lb_round, "ROUND "+i_round);
 			_isDisplayRound = true;
 		}
 		private void OnEndRound() {
@@ -224,7 +224,7 @@ namespace CA.UI.World {
 							sp = CAPlay.rsc.LoadSpineData(strDmg,"spine.atlas","spine.json");
 							if(_dic_eff != null) _dic_eff.Add(strDmg, sp);
 						}
-						var spsp = GSpine.New(null);
+						var spsp = GSpine.New();
 						spsp.gameObject.AddChildTo(bDefIsInvader ? go_eff_l : go_eff_r);
 						eventManager.AddEventListener(spsp, "OnSpineInited",e=>{
 							if(spsp.GetAni("ef") == null) spsp.Dispose(null);

@@ -33,14 +33,14 @@ namespace CA.UI.World {
 		public override void Update () {
 			base.Update ();
 			if(_hp != null && _hp.Update()) {
-				SetText(lb_hp, _hp.value_display);
+				GNGUI.SetText(lb_hp, _hp.value_display);
 			}
 		}
 		public void Init(CASD_ShipBattleRecord.Ship dt, bool bReverse) {
 			if(dt == null) return;
 			Id = dt.Id;
 			hp = dt != null ? dt.hp : 0;
-			SetText(lb_name, dt.Name);
+			GNGUI.SetText(lb_name, dt.Name);
 			config_ship = dt.ship;
 			config_cannon = dt.canon;
 			if(bReverse) go_ship.SetScaleX(go_ship.scaleX() * -1);

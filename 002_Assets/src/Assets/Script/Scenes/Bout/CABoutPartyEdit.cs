@@ -183,7 +183,7 @@ namespace CA.PvpBout
     {
      selParty.SetDefaultSelectId(l_Id_Agent_Prev);
     }
-    selParty.SetAgentList(arr_ag);
+    selParty.SetAgentList(arr_ag, true);
     selParty.window_view_position = CAUIWindow.VIEW_POSITION.RIGHT;
     GNGUI.BringForward(selParty, true);
     eventManager.AddEventListener(selParty, EVENT_DISPOSE, OnDisposeTarget);

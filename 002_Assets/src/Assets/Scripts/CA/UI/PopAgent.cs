@@ -448,7 +448,7 @@ namespace CA.UI
         return;
       }
 
-      PopSelectorGladia pop = PopSelectorGladia.New();
+      PopSelectorGladia pop = PopSelectorGladia.New(string.Empty);
       pop.InitForHaven(ViewListItem.LIST_MODE.gladia, this.Id_Haven);
      }
 

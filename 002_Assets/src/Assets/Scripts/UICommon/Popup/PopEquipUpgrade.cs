@@ -158,7 +158,7 @@ public class PopEquipUpgrade : GMonoBehaviour
 					if (wrlt.CheckError()) { this.Dispose(); return; }
 
 					bool	b = false;
-					JObject	oup = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.GAME_EQUIP_EN_PRICE_RESULT));
+					JObject	oup = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.ITEM_ENHANCE_BEFORE));
 					if (GJSConvert.Has(oup, "Sphere"))	// お玉情報があればよければ
 					{
 						// お玉情報
@@ -290,7 +290,7 @@ public class PopEquipUpgrade : GMonoBehaviour
 		{
 			// ポップ業個数足りない
 			new CAPopFactory(
-				CAText.Get("TITLE_NOT_ENOUGH_ITEMS")
+				CAText.Get("TITLE_NOT_ENOUGH_ITEMS"), null
 			)	.AddIconsTIDCount(this._need_material)
 				.EndWithAlert();
 			return;

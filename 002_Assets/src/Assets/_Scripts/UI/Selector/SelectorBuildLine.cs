@@ -302,7 +302,7 @@ namespace CA.UI
 		}
 		void OnChangeHOI()
 		{
-			if ( build == null || build.Tgroup != CaGameLib.BUILD_TGROUP.HOL )
+			if ( build == null || build.Tgroup != CA.BUILD_TGROUP.HOL )
 				return;
 			
 			var haven = CAPlay.GetHaven( Id_Haven );
@@ -393,7 +393,7 @@ namespace CA.UI
 				sa.view_mode = SelectorAgent.VIEW_MODE.LINE;
 				sa.SetTitle( CAText.Get("TITLE_BUILD_MANAGER_SELECT", build.Name_Build) );
 				sa.BringForward(true);
-				sa.SetList( Id_Haven );
+				sa.SetList( Id_Haven, CONSTANT.ATTACK_RANGE.E0_NONE, CONSTANT.ATTACK_TYPE.E0_NONE );
 				eventManager.AddEventListener( sa, "OnAgentSelect", OnSelectorAgentSelect );
 				eventManager.AddEventListener( sa, "OnAgentCommand", OnSelectorAgentCommand );
 				_selector_agent = sa;
@@ -442,7 +442,7 @@ namespace CA.UI
 				{
 					listBeforeBD.Sort( ( s1,s2 ) => s1.MinBdLv.CompareTo( s2.MinBdLv ) );
 					var ccbd = listBeforeBD[0];
-					var buildDB = haven.GetBuildFreeFirst( CaGameLib.BUILD_TGROUP.BUILDER, ccbd.MinBdLv );
+					var buildDB = haven.GetBuildFreeFirst( CA.BUILD_TGROUP.BUILDER, ccbd.MinBdLv );
 					if ( buildDB == null )
 					{
 						PopBasic.Alert( CAText.Get( "CREATE_NO_WORKER_TITLE" ), CAText.Get( "MSG_CANNOT_UPGRADE_BUILD", ccbd.MinBdLv ) );

@@ -425,15 +425,15 @@ public class CAUser : CAUserSimple {
         JObject jo_slot_count = GJSConvert.GetObject(jo, "SlotCount");
         if(jo_slot_count != null)
         {
-            warning_flag |= GJSConvert.To(ref SlotCountHunting, jo_slot_count, ((int) CONSTANT.TRANSPORT_TYPE.HUNTER).ToString());
-            warning_flag |= GJSConvert.To(ref SlotCountDispatch, jo_slot_count, ((int) CONSTANT.TRANSPORT_TYPE.INSUFFICIENT_RESOURCE).ToString());
+            warning_flag |= GJSConvert.To(ref SlotCountHunting, jo_slot_count, ((int) CONSTANT.ACT_TYPE.HUNTING).ToString());
+            warning_flag |= GJSConvert.To(ref SlotCountDispatch, jo_slot_count, ((int) CONSTANT.ACT_TYPE.DISPATCH).ToString());
         }
 
         JObject jo_slot_openable = GJSConvert.GetObject(jo, "SlotOpenable");
         if(jo_slot_openable != null)
         {
-            warning_flag |= GJSConvert.To(ref SlotOpenableHunting, jo_slot_openable, ((int) CONSTANT.TRANSPORT_TYPE.HUNTER).ToString());
-            warning_flag |= GJSConvert.To(ref SlotOpenableDispatch, jo_slot_openable, ((int) CONSTANT.TRANSPORT_TYPE.INSUFFICIENT_RESOURCE).ToString());
+            warning_flag |= GJSConvert.To(ref SlotOpenableHunting, jo_slot_openable, ((int) CONSTANT.ACT_TYPE.HUNTING).ToString());
+            warning_flag |= GJSConvert.To(ref SlotOpenableDispatch, jo_slot_openable, ((int) CONSTANT.ACT_TYPE.DISPATCH).ToString());
         }
         
         int opt_tmp = null == _Option ? 0 : _Option.value;
@@ -508,7 +508,7 @@ public class CAUser : CAUserSimple {
                 _research_progress = null;
                 foreach(CAUO_Research res in research.Values)
                 {
-                    if(res.status != CONSTANT.RESEARCH_STATUS.COMPLETED)
+                    if(res.status != WorkStatus.completed)
                     {
                         _research_progress = res;
                         break;
@@ -894,7 +894,7 @@ public class CAUser : CAUserSimple {
                 break;
             }
 
-            if(hv.GetWorkCount(CONSTANT.WORKER_TYPE.CRAFT, receipe.Tid) > 0)
+            if(hv.GetWorkCount(CONSTANT.WORKER_TYPE.WORKSHOP, receipe.Tid) > 0)
             {
                 b_found = true;
                 break;

@@ -97,7 +97,7 @@ namespace CA.UI
                 this.btn_back.EnableButtonMode();
             }
 
-            this.list_dp.Init(l_Id_Haven, md);
+            this.list_dp.Init(l_Id_Haven, md, false);
             this.list_dp.RefreshList(false);
             CAUISimTalkChecker.New(CASD_Script.MENU.jobs, null);
         }

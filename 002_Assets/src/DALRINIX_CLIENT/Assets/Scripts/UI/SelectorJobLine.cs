@@ -78,32 +78,32 @@ namespace CA.UI
                 //모드 설명 표시
                 switch (this.work.WorkerType)
                 {
-                    case CaGameLib.CONSTANT.WORKER_TYPE.BUILD:
+                    case CaGameLib.CONSTANT.WORKER_TYPE.BUILDER:
                         CACFG_Row cfg = CACFG.GetConfig(this.work.TargetTid);
                         if (cfg != null && cfg is CACFG_Create)
                         {
                             s_name = (cfg as CACFG_Create).isUpgrade ? CAText.Get("SelectorCreate.MODE.build_upgrade") : CAText.Get("SelectorCreate.MODE.build_new");
                         }
                         break;
-                    case CaGameLib.CONSTANT.WORKER_TYPE.ITEM_EQUIP:
+                    case CaGameLib.CONSTANT.WORKER_TYPE.FORGE:
                         CACFG_Row eq = CACFG.GetConfig(this.work.TargetTid);
                         if (eq != null && eq is CACFG_Create)
                         {
                             s_name = (eq as CACFG_Create).isUpgrade ? CAText.Get("SelectorCreate.MODE.item_equip_upgrade") : CAText.Get("SelectorCreate.MODE.item_equip_new");
                         }
                         break;
-                    case CaGameLib.CONSTANT.WORKER_TYPE.ITEM_USE:
+                    case CaGameLib.CONSTANT.WORKER_TYPE.WORKSHOP:
                         CACFG_Row us = CACFG.GetConfig(this.work.TargetTid);
                         if (us != null && us is CACFG_Create)
                         {
                             s_name = CAText.Get("SelectorCreate.MODE.item_use_new");
                         }
                         break;
-                    case CaGameLib.CONSTANT.WORKER_TYPE.COCOON:
+                    case CaGameLib.CONSTANT.WORKER_TYPE.HOSPITAL:
 
                         s_name = (wk.isAgentMedical) ? CAText.Get("TEXT_WORK_AGENT_MEDICAL") : CAText.Get("TEXT_WORK_COCOON");
                         break;
-                    case CaGameLib.CONSTANT.WORKER_TYPE.SHIP:
+                    case CaGameLib.CONSTANT.WORKER_TYPE.DOCKYARD:
                         CACFG_Row sh = CACFG.GetConfig(this.work.TargetTid);
                         if (sh != null)
                         {
@@ -133,7 +133,7 @@ namespace CA.UI
                     case CaGameLib.CONSTANT.ACT_TYPE.DISPATCH:
                         s_name = CAText.Get("TEXT_ACTING_DISPATCH");
                         break;
-                    case CaGameLib.CONSTANT.ACT_TYPE.HUNT:
+                    case CaGameLib.CONSTANT.ACT_TYPE.HUNTING:
                         s_name = CAText.Get("TEXT_ACTING_HUNT");
                         break;
                 }

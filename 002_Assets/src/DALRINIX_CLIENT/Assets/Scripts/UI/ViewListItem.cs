@@ -788,7 +788,7 @@ namespace CA.UI
         {
             CAItemSlot line = CAItemSlot.New();
             this.list_view.AddLine(line, false);
-            line.SetScales(CAUIViewList.lineScale);
+            line.SetScales(this.lineScale);
             //라인 버튼 뷰 설정
             line.isUseSubButtonContext = this.isUseSubButtonContext;
             line.isViewButton = this.isViewButton;

@@ -219,15 +219,15 @@ namespace CA.UI
             {
                 case LIST_MODE.all: break;
                 case LIST_MODE.acting_all: break;
-                case LIST_MODE.acting_dispatch: arr_operate.RemoveAll((op) => { return (op is CAOP_Acting) && (((CAOP_Acting)op).ActType != CONSTANT.ACT_TYPE.Dispatch); }); break;
-                case LIST_MODE.acting_hunt: arr_operate.RemoveAll((op) => { return (op is CAOP_Acting) && (((CAOP_Acting)op).ActType != CONSTANT.ACT_TYPE.Hunt); }); break;
+                case LIST_MODE.acting_dispatch: arr_operate.RemoveAll((op) => { return (op is CAOP_Acting) && (((CAOP_Acting)op).ActType != CONSTANT.ACT_TYPE.DISPATCH); }); break;
+                case LIST_MODE.acting_hunt: arr_operate.RemoveAll((op) => { return (op is CAOP_Acting) && (((CAOP_Acting)op).ActType != CONSTANT.ACT_TYPE.HUNTING); }); break;
 
                 case LIST_MODE.work_all: break;
-                case LIST_MODE.work_build: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.Build); }); break;
-                case LIST_MODE.work_forge: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.Forge); }); break;
-                case LIST_MODE.work_workshop: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.Workshop); }); break;
-                case LIST_MODE.work_shipyard: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.Shipyard); }); break;
-                case LIST_MODE.work_hospital: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.Hospital); }); break;
+                case LIST_MODE.work_build: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.BUILDER); }); break;
+                case LIST_MODE.work_forge: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.FORGE); }); break;
+                case LIST_MODE.work_workshop: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.WORKSHOP); }); break;
+                case LIST_MODE.work_shipyard: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.DOCKYARD); }); break;
+                case LIST_MODE.work_hospital: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (((CAOP_Work)op).WorkerType != CONSTANT.WORKER_TYPE.HOSPITAL); }); break;
                 case LIST_MODE.medical: arr_operate.RemoveAll((op) => { return (op is CAOP_Work) && (!((CAOP_Work)op).isAgentMedical); }); break;
             }
             if (mode != LIST_MODE.medical)

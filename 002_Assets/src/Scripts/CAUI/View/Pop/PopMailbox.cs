@@ -133,7 +133,7 @@ namespace CA.UI
 
                     List<CASvr_Mail> arr_m_del = new List<CASvr_Mail>();
 
-                    JToken jt_all_mail = Zenbenia.Json.GJSConvert.FirstTokenInTree(result.result, GString.EnumToString(CONSTANT.PACKET_CODE.mail_list_all));
+                    JToken jt_all_mail = Zenbenia.Json.GJSConvert.FirstTokenInTree(result.result, GString.EnumToString(CONSTANT.PACKET_CODE.MAIL_FULL));
                     if (jt_all_mail != null)
                     {
                         _list_mail_data.Clear();
@@ -141,7 +141,7 @@ namespace CA.UI
                     }
 
                     //주고받은 메일만 갱신 수행.
-                    JToken jt = Zenbenia.Json.GJSConvert.FirstTokenInTree(result.result, GString.EnumToString(CONSTANT.PACKET_CODE.mail_list_add));
+                    JToken jt = Zenbenia.Json.GJSConvert.FirstTokenInTree(result.result, GString.EnumToString(CONSTANT.PACKET_CODE.MAIL_LIST));
                     RefreshMailData(jt, arr_m_del);
 
                     if (result.request_code == CANet.REQ.MAIL_RECEIVE)
@@ -180,7 +180,7 @@ namespace CA.UI
                 if (jt_mail == null || jt_mail.Type != JTokenType.Object)
                     continue;
                 int Id = 0;
-                Zenbenia.Json.GJSConvert.To(out Id, jt_mail, "Id");
+                Zenbenia.Json.GJSConvert.To(ref Id, jt_mail, "Id");
                 if (Id == 0) continue;
                 bool bIsDeleted = Zenbenia.Json.GJSConvert.ToBoolean(jt_mail, "IsDeleted", false);
                 List<CASvr_Mail> list_data = bIsDeleted ? arr_m_recv : _list_mail_data;

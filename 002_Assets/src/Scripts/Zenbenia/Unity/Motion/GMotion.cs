@@ -630,7 +630,7 @@ namespace Zenbenia.Unity.Motion
 
 
         // 透過率を、指定フレーム後に指定座標に動かす (X軸)
-        public GMotion SetMotionAlpha( float last  , float easing )
+        public GMotion SetMotionAlpha( float last  , float easing = 0 )
         {
             return SetMotionAlpha( last , easing , 0 , _max_frame );
         }

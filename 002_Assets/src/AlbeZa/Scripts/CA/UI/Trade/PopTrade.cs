@@ -465,7 +465,7 @@ public class PopTrade : GMonoBehaviour
 				line.SetSingle(itt);
 				
 				// NOTE: 글라는 별도의 판매태그를 가진다
-				CaGameLib.CONSTANT.TRADE_TYPE tt = ( itt is CAUO_Gladia )? CaGameLib.CONSTANT.TRADE_TYPE.GLADIA : CaGameLib.CONSTANT.TRADE_TYPE.EQUIPABLE;
+				CaGameLib.CONSTANT.TRADE_TYPE tt = ( itt is CAUO_Gladia )? CaGameLib.CONSTANT.TRADE_TYPE.GLADIA : CaGameLib.CONSTANT.TRADE_TYPE.EQUIP;
 				line.isTraderBuy = _trader.CheckBuy(tt);
 			}
 			else
@@ -501,7 +501,7 @@ public class PopTrade : GMonoBehaviour
 				// 방어구
 				case CACFG.Type.item_equip:
 	
-					line.isTraderBuy = _trader.CheckBuy(CaGameLib.CONSTANT.TRADE_TYPE.EQUIPABLE);
+					line.isTraderBuy = _trader.CheckBuy(CaGameLib.CONSTANT.TRADE_TYPE.EQUIP);
 					break;
 				
 				// 재료 + 건설
@@ -511,7 +511,7 @@ public class PopTrade : GMonoBehaviour
 					
 				// 가구
 				case CACFG.Type.item_use:
-					line.isTraderBuy = _trader.CheckBuy(CaGameLib.CONSTANT.TRADE_TYPE.ITEM);
+					line.isTraderBuy = _trader.CheckBuy(CaGameLib.CONSTANT.TRADE_TYPE.USE);
 					break;
 				}
 			}
@@ -712,7 +712,7 @@ public class PopTrade : GMonoBehaviour
 				if(wrlt.CheckError()) return;
 
 				List<CAUIUtil.SpherePrice> arr_price = CAUIUtil.SpherePrice.Parse(wrlt.result);
-				CAUIUtil.SpherePrice spp = arr_price.Find( s=>s.SpherePriceType==CaGameLib.CONSTANT.SPHERE_PRICE_TYPE.SPHERE_REFRESH );
+				CAUIUtil.SpherePrice spp = arr_price.Find( s=>s.SpherePriceType==CaGameLib.CONSTANT.SPHERE_PRICE_TYPE.ITEMSHOP );
 
 				if(spp==null || spp.Sphere<=0)
 				{

@@ -120,7 +120,7 @@ namespace CA.UI.Shop
 			List<CAWebResultCallBack> list = null;
 			if (CAApp.IAP_MARKET == CAApp.AppMarket.ONESTORE)
 			{
-				list = CAPlay.net.Req_Svr_IAP_List(CaGameLib.CONSTANT.DEVICE_PLATFORM.Onestore);
+				list = CAPlay.net.Req_Svr_IAP_List(CaGameLib.CONSTANT.DEVICE_PLATFORM.ONESTORE);
 			}
 			else
 			{
@@ -368,7 +368,7 @@ namespace CA.UI.Shop
 
 		private void OnRecvBuyResult(JObject root)
 		{
-			JObject root2 = GJSConvert.FirstObjectInTree(root, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.CGM2CL_RES_ITEM_OPEN));
+			JObject root2 = GJSConvert.FirstObjectInTree(root, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.BILLING_REWARD));
 			CASvr_Attach cASvr_Attach = new CASvr_Attach();
 			cASvr_Attach.Parse(root2);
 			bool withPackage = false;

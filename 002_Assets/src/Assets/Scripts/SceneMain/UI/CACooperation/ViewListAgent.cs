@@ -163,10 +163,10 @@ namespace CA.UI
 
 			if (arr_agent != null)
 			{
-				if (_type_pos != CaGameLib.CONSTANT.ATTACK_RANGE.EMPTY)
+				if (_type_pos != CaGameLib.CONSTANT.ATTACK_RANGE.E0_NONE)
 				{ arr_agent.RemoveAll(ag => ag.config.Range != _type_pos); }
 
-				if (_type_atk != CaGameLib.CONSTANT.ATTACK_TYPE.EMPTY)
+				if (_type_atk != CaGameLib.CONSTANT.ATTACK_TYPE.E0_NONE)
 				{ arr_agent.RemoveAll(ag => ag.AttackType != _type_atk); }
 
 				switch (type_sort)

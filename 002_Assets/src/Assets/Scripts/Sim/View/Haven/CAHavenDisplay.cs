@@ -194,7 +194,7 @@ namespace CA.Sim
 				if(wret.isNetworkError || wret.ErrCode > 0)
 				{ return; }
 
-				var jt_op_work = wret.result.FirstTokenInTree(CONSTANT.PACKET_CODE.ADD_OPERATION_WORK.EnumToString());
+				var jt_op_work = wret.result.FirstTokenInTree(CONSTANT.PACKET_CODE.WORKING_LIST.EnumToString());
 				if(jt_op_work != null
 					&& jt_op_work.Type == Newtonsoft.Json.Linq.JTokenType.Array)
 				{

@@ -38,9 +38,9 @@ namespace CA.UI {
             CAUISimTalkChecker.New(CASD_Script.MENU.quest);
 
 			CAPlay.net.Req_Haven_Info (Id_Haven, new DB_DATA_TYPE [] {
-				DB_DATA_TYPE.DATA_QUEST,
-				DB_DATA_TYPE.DATA_HAVEN,
-				DB_DATA_TYPE.DATA_ITEM
+				DB_DATA_TYPE.QUEST,
+				DB_DATA_TYPE.HAVEN,
+				DB_DATA_TYPE.HOL_ITEM
 			}).Add (new CAWebResultCallBack ( (CAWebResult wrlt) => {
                 if (_sel_quest != null) {
                     _sel_quest.Dispose();
@@ -103,12 +103,12 @@ namespace CA.UI {
                     else
                         arr_wrlt = CAPlay.net.Req_Quest_Start(qd.Tid);                    
                     arr_wrlt.Add(new CAWebResultCallBack((CAWebResult wrlt) => {
-                        if (wrlt.CheckError(bToastError: true)) {
+                        if (wrlt.CheckError(false)) {
                             return;
                         }
 
                         CASD_ActResult atrlt = null;
-                        JToken jd = GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(PACKET_CODE.ACTION_RESULT));
+                        JToken jd = GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(PACKET_CODE.ACT_PLAY_RESULT));
                         if (jd != null)
                             atrlt = new CASD_ActResult(jd);
 
@@ -117,11 +117,11 @@ namespace CA.UI {
                             CATalk talk		= CATalk.New(script);
                             talk.addEventListener(EVENT_DISPOSE, (GEvent evt_end_talk) => {
                                 if (atrlt != null)
-                                    PopReward.New(atrlt, true).SetFrameForDispose().FinalizePop();
+                                    PopReward.New(atrlt, true).SetFrameForDispose(0).FinalizePop();
                             });
                         }
                         else if (atrlt != null)
-                            PopReward.New(atrlt, true).SetFrameForDispose().FinalizePop();
+                            PopReward.New(atrlt, true).SetFrameForDispose(0).FinalizePop();
 
                         Dispose();
                     }));
@@ -272,7 +272,7 @@ namespace CA.UI {
 				else
 					arr_wrlt = CAPlay.net.Req_Quest_Start(_selected_quest.Tid, arr_ids);
 				arr_wrlt.Add(new CAWebResultCallBack((CAWebResult wrlt) => {
-					if (wrlt.CheckError(bToastError: true)) {
+					if (wrlt.CheckError(false)) {
 						_isPrepareAct = false;
 						return;
 					}

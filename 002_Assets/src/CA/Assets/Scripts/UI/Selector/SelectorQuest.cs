@@ -58,7 +58,7 @@ namespace CA.UI {
 			base.Awake ();
 
 			// CAWindow
-			this.SetAppearPos(CAUIWindow.APPEAR_POS.RIGHT_TOP);
+			this.SetAppearPos(64);
 
             for (int a = 0; a < tabs.Length; a++) {
                 CAButtonToggle tb = tabs[a];
@@ -154,10 +154,10 @@ namespace CA.UI {
 
 			switch (webrlt.request_code) {
 				case CANet.REQ.QUEST_LIST :
-					OnRecvQuestList(webrlt, PACKET_CODE.QUEST_LIST, _quests, false);
+					OnRecvQuestList(webrlt, PACKET_CODE.QUEST_FULL, _quests, false);
 					break;
                 case CANet.REQ.QUEST_REPLAY_LIST:
-                    OnRecvQuestList(webrlt, PACKET_CODE.QUEST_REPLAY_LIST, _quests_replay, true);
+                    OnRecvQuestList(webrlt, PACKET_CODE.QUEST_REPLAY_FULL, _quests_replay, true);
                     break;
                 case CANet.REQ.RESEARCH_COMPLETE :
                     RefreshList();

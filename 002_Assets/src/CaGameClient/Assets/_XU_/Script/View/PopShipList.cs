@@ -100,7 +100,7 @@ namespace CA.UI {
         public override void Start () {
             base.Start();
 
-            CAPlay.net.Req_Haven_Info (Id_Haven, new DB_DATA_TYPE[] {DB_DATA_TYPE.SHIP_OWN, DB_DATA_TYPE.OPERATION}).Add(
+            CAPlay.net.Req_Haven_Info (Id_Haven, new DB_DATA_TYPE[] {DB_DATA_TYPE.SHIP, DB_DATA_TYPE.ACTING}).Add(
                 new CAWebResultCallBack(wrlt => {
                     if (list_dp_ship != null) list_dp_ship.RefreshList();
                     this.UpdateTopInfo();
@@ -121,7 +121,7 @@ namespace CA.UI {
             CAHaven hv = CAPlay.GetHaven(Id_Haven);
             if (hv == null)
                 return;
-            if (gauge_hunt != null) gauge_hunt.SetCount(CAPlay.user.GetActingCount (ACT_TYPE.HUNT), CAPlay.user.SlotCountHunting);
+            if (gauge_hunt != null) gauge_hunt.SetCount(CAPlay.user.GetActingCount (ACT_TYPE.HUNTING), CAPlay.user.SlotCountHunting);
             if (gauge_dispatch != null) gauge_dispatch.SetCount(CAPlay.user.GetActingCount(ACT_TYPE.DISPATCH), CAPlay.user.SlotCountDispatch);
             if (gauge_shipyard != null) gauge_shipyard.SetCount(hv.GetBuildCountWork(BUILD_TGROUP.DOCKYARD), hv.GetBuildCount (BUILD_TGROUP.DOCKYARD, true));
             if (gauge_ship != null) gauge_ship.SetCount(hv.GetShipsTotalSize(), hv.limit_ship);

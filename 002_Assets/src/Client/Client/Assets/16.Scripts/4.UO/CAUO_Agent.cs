@@ -602,17 +602,17 @@ namespace CA
                         }
                         var eInjury = ar_inj[i];
 
-                        if (eInjury == CaGameLib.CONSTANT.AGENT_INJURY.NONE)
+                        if (eInjury == CaGameLib.CONSTANT.AGENT_INJURY.E0_NONE)
                         {
                             continue;
                         }
                         var inj = INJURY.none;
                         switch((CaGameLib.CONSTANT.AGENT_BODY)i)
                         {
-                            case CaGameLib.CONSTANT.AGENT_BODY.BODY: inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.SLIGHT) ? INJURY.body_s : INJURY.body_b; break;
-                            case CaGameLib.CONSTANT.AGENT_BODY.ARM:  inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.SLIGHT) ? INJURY.arm_s  : INJURY.arm_b; break;
-                            case CaGameLib.CONSTANT.AGENT_BODY.LEG:  inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.SLIGHT) ? INJURY.leg_s  : INJURY.leg_b; break;
-                            case CaGameLib.CONSTANT.AGENT_BODY.HEAD: inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.SLIGHT) ? INJURY.eye_s  : INJURY.eye_b; break;
+                            case CaGameLib.CONSTANT.AGENT_BODY.E1_TRUNK: inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.E1_SERIOUS) ? INJURY.body_s : INJURY.body_b; break;
+                            case CaGameLib.CONSTANT.AGENT_BODY.E2_ARM:  inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.E1_SERIOUS) ? INJURY.arm_s  : INJURY.arm_b; break;
+                            case CaGameLib.CONSTANT.AGENT_BODY.E3_LEG:  inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.E1_SERIOUS) ? INJURY.leg_s  : INJURY.leg_b; break;
+                            case CaGameLib.CONSTANT.AGENT_BODY.E0_HEAD: inj = eInjury == (CaGameLib.CONSTANT.AGENT_INJURY.E1_SERIOUS) ? INJURY.eye_s  : INJURY.eye_b; break;
                         }
                         if(inj == INJURY.none)
                         {
@@ -691,8 +691,8 @@ namespace CA
                 switch(config.Range)
                 {
                     case CaGameLib.CONSTANT.ATTACK_RANGE.MELEE:   mul = 1; break;
-                    case CaGameLib.CONSTANT.ATTACK_RANGE.FAR:     mul = 4; break;
-                    case CaGameLib.CONSTANT.ATTACK_RANGE.MIDDLE:  mul = 3; break;
+                    case CaGameLib.CONSTANT.ATTACK_RANGE.E3_LONG:     mul = 4; break;
+                    case CaGameLib.CONSTANT.ATTACK_RANGE.E2_MIDDLE:  mul = 3; break;
                     case CaGameLib.CONSTANT.ATTACK_RANGE.ASSAULT: mul = 1; break;
                     case CaGameLib.CONSTANT.ATTACK_RANGE.ZONE:    mul = 1; break;
                 }

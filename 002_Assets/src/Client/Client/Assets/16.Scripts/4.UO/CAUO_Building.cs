@@ -207,7 +207,7 @@ namespace CA
                 {
                     return null;
                 }
-                return works.FindAll(wk => wk.WorkerType == CaGameLib.CONSTANT.WORKER_TYPE.AGENT && wk.WorkType == CaGameLib.CONSTANT.WORK_TYPE.MEDICAL);
+                return works.FindAll(wk => wk.WorkerType == CaGameLib.CONSTANT.WORKER_TYPE.HOSPITAL && wk.WorkType == CaGameLib.CONSTANT.WORK_TYPE.REPAIR);
             }
         }
 

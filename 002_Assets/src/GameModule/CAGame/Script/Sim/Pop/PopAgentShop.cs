@@ -152,17 +152,17 @@ namespace CA.UI
          
 		private void OnRecvList (CAWebResult wrlt)
 		{
-			 JToken jt = GJSConvert.FirstTokenInTree (wrlt.result, Zenbenia.Util.GString.EnumToString (CONSTANT.PACKET_CODE.TIME_SHOP_AGENT_LIST)); 
+			 JToken jt = GJSConvert.FirstTokenInTree (wrlt.result, Zenbenia.Util.GString.EnumToString (CONSTANT.PACKET_CODE.AGENT_SHOP_NEXT_REFRESH_DT)); 
 			 if (jt != null) 
 			 {
 				 _time_next_refresh = CAPlay.ParseServerTime(GJSConvert.ToString (jt)); 
 			 }
             
             // 일반상점용
-            JToken ja = GJSConvert.FirstTokenInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.LIST_NORMAL)); 
+            JToken ja = GJSConvert.FirstTokenInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.AGENT_PRODUCT_LIST)); 
             // 땜빵 - 명성상점용
             if (ja == null)
-                ja = GJSConvert.FirstTokenInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.LIST_FAME));
+                ja = GJSConvert.FirstTokenInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.AGENT_FAMEPOINT_PRODUCT_LIST));
 
             if (ParseAgentShopList(_datas, ja, false))
             {
@@ -176,7 +176,7 @@ namespace CA.UI
 
 		private void OnRecvPreview (CAWebResult wrlt)
 		{
-			JArray jaPreview = GJSConvert.FirstArrayInTree (wrlt.result, Zenbenia.Util.GString.EnumToString (CONSTANT.PACKET_CODE.LIST_PREVIEW));
+			JArray jaPreview = GJSConvert.FirstArrayInTree (wrlt.result, Zenbenia.Util.GString.EnumToString (CONSTANT.PACKET_CODE.AGENT_PRODUCT_PREVIEW_FULL));
 			if (jaPreview != null) {
 				_datas_preview.Clear ();
 				for (int i = 0, imax = jaPreview.Count; i < imax; i++) {
@@ -428,10 +428,10 @@ namespace CA.UI
                     reward_type = CONSTANT.REWARD_TYPE.SPHERE;
                     break;
                 case "OnBuyFame":
-                    reward_type = CONSTANT.REWARD_TYPE.FAME_POINT;
+                    reward_type = CONSTANT.REWARD_TYPE.FAMEPOINT;
                     break;
                 case "OnBuyItem":
-                    reward_type = CONSTANT.REWARD_TYPE.CHAOS_ITEM;
+                    reward_type = CONSTANT.REWARD_TYPE.ITEM;
                     break;
                 }
 
@@ -443,7 +443,7 @@ namespace CA.UI
 				wcbs.Add (wrlt => {
 					if (wrlt.CheckError (true, false)) return;
 
-                    JToken jt = GJSConvert.FirstTokenInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.NEW_AGENT_ID));
+                    JToken jt = GJSConvert.FirstTokenInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CONSTANT.PACKET_CODE.PURCHASED_AGENT_ID));
 					long l_Id_agent_new = GJSConvert.ToInt64 (jt);
 					if (l_Id_agent_new > 0) {
 						CAUO_Agent agent_new = CAPlay.GetAgent (l_Id_agent_new);

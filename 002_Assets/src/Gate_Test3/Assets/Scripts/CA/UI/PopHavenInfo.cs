@@ -8,6 +8,7 @@ using CA.ServerData;
 using CA.App;
 using CA.Map;
 using Zenbenia;
+using Zenbenia.Json;
 using Zenbenia.Unity;
 using Zenbenia.Unity.Motion;
 using Newtonsoft.Json;
@@ -208,7 +209,7 @@ namespace CA.UI {
 				po.mode = SelectorAgent.MODE.SELECT_ONLY ;
 				po.SetTitle(CAText.Get("CHANGE_REPRE_AGENT")) ;
 				po.BringForward() ;
-				po.SetList(this.Id_Haven, CONSTANT.ATTACK_RANGE.NONE, CONSTANT.ATTACK_TYPE.NONE) ;
+				po.SetList(this.Id_Haven, CONSTANT.ATTACK_RANGE.E0_NONE, CONSTANT.ATTACK_TYPE.E0_NONE) ;
 
 				eventManager.AddEventListener(po, EVENT_DISPOSE, OnDisposeTarget) ;
 				eventManager.AddEventListener(po, "OnAgentCommand", OnSelectorAgentCommand) ;
@@ -312,7 +313,7 @@ namespace CA.UI {
 				if ( wrlt.CheckError() ) {
 					return ;
 				}
-				var jbuild = wrlt.result.FirstObjectInTree(CaGameLib.CONSTANT.PACKET_CODE.RES_EXTEND.ToString()) ;
+				var jbuild = wrlt.result.FirstObjectInTree(CaGameLib.CONSTANT.PACKET_CODE.HAVEN_RESIZE_PRICE.ToString()) ;
 				if ( jbuild.Has("Materials") && jbuild.Has("Sphere") ) {
 					List<CATIDCount> list = CATIDCount.ParseJObject(jbuild.GetObject("Materials")) ;
 					if ( list == null || list.Count <= 0 ) {

@@ -70,7 +70,7 @@ namespace CA {
 
     public class CAElo
     {
-        public CaGameLib.CONSTANT.ELO_GRADE      grade = CaGameLib.CONSTANT.ELO_GRADE.UNRANK;
+        public CaGameLib.CONSTANT.ELO_GRADE      grade = CaGameLib.CONSTANT.ELO_GRADE.E7_UNRANK;
         public int                               grade_sub;
         public long                              point;
         public int                               rank;
@@ -86,13 +86,13 @@ namespace CA {
             string s_sub = 0 == i_grade_sub ? String.Empty : i_grade_sub.ToString();
             switch (grade) 
             {
-            case CONSTANT.ELO_GRADE.MASTER  :          s = CAText.Get("ELO_GRADE.E1_MASTER");       break;
-            case CONSTANT.ELO_GRADE.DIAMOND :          s = CAText.Get("ELO_GRADE.E2_DIAMOND",  s_sub);       break;
-            case CONSTANT.ELO_GRADE.PLATINUM:          s = CAText.Get("ELO_GRADE.E3_PLATINUM", s_sub);       break;
-            case CONSTANT.ELO_GRADE.GOLD    :          s = CAText.Get("ELO_GRADE.E4_GOLD",     s_sub);       break;
-            case CONSTANT.ELO_GRADE.SILVER  :          s = CAText.Get("ELO_GRADE.E5_SILVER",   s_sub);       break;
-            case CONSTANT.ELO_GRADE.BRONZE  :          s = CAText.Get("ELO_GRADE.E6_BRONZE",   s_sub);       break;
-            case CONSTANT.ELO_GRADE.UNRANK  :          s = CAText.Get("ELO_GRADE.E7_UNRANK");       break;
+            case CONSTANT.ELO_GRADE.E1_MASTER  :          s = CAText.Get("ELO_GRADE.E1_MASTER");       break;
+            case CONSTANT.ELO_GRADE.E2_DIAMOND :          s = CAText.Get("ELO_GRADE.E2_DIAMOND",  s_sub);       break;
+            case CONSTANT.ELO_GRADE.E3_PLATINUM:          s = CAText.Get("ELO_GRADE.E3_PLATINUM", s_sub);       break;
+            case CONSTANT.ELO_GRADE.E4_GOLD    :          s = CAText.Get("ELO_GRADE.E4_GOLD",     s_sub);       break;
+            case CONSTANT.ELO_GRADE.E5_SILVER  :          s = CAText.Get("ELO_GRADE.E5_SILVER",   s_sub);       break;
+            case CONSTANT.ELO_GRADE.E6_BRONZE  :          s = CAText.Get("ELO_GRADE.E6_BRONZE",   s_sub);       break;
+            case CONSTANT.ELO_GRADE.E7_UNRANK  :          s = CAText.Get("ELO_GRADE.E7_UNRANK");       break;
             }
             return s;
         }
@@ -113,7 +113,7 @@ namespace CA {
             if (i >= 1 && i <= 7)
                 grade = (CONSTANT.ELO_GRADE)Enum.Parse(typeof(CONSTANT.ELO_GRADE), i.ToString());
             else
-                grade = CONSTANT.ELO_GRADE.UNRANK;
+                grade = CONSTANT.ELO_GRADE.E7_UNRANK;
             grade_as_int = (int)grade;
         }
 

@@ -180,7 +180,7 @@ namespace CA.UI
           _view_script_last = "script/Test.xml";
         }
         pop.SetTexts(string.Empty, "input script file name", _view_script_last);
-        pop.SetButtonTexts(CAText.Get("TEXT_CONFIRM"));
+        pop.SetButtonTexts(CAText.Get("TEXT_CONFIRM"), CAText.Get("TEXT_CANCEL"));
         eventManager.AddEventListener(pop, EVENT_DISPOSE, OnDisposeTarget);
         eventManager.AddEventListener(pop, "OnOk", (GEvent e) =>
         {
@@ -320,15 +320,15 @@ namespace CA.UI
 
       if (CAPlayConst.CheckFlag("flags_help_quest"))
       {
-        CA.UI.TutorialPops.CAHelpClick.New(btn_quest, 0, 35);
+        CAHelpClick.New(btn_quest, 0, 35);
       }
       if (CAPlayConst.CheckFlag("flags_help_research"))
       {
-        CA.UI.TutorialPops.CAHelpClick.New(btn_tech, -30, 25);
+        CAHelpClick.New(btn_tech, -30, 25);
       }
       if (CAPlayConst.CheckFlag("flags_help_build"))
       {
-        CA.UI.TutorialPops.CAHelpClick.New(btn_build, 0, 20);
+        CAHelpClick.New(btn_build, 0, 20);
       }
     }
 
@@ -945,7 +945,7 @@ namespace CA.UI
 
       if (btn_ship != null && hv.op_works != null)
       {
-        int count_arrived = hv.op_works.Count(work => work.WorkerType == WORKER_TYPE.SHIP && work.isComplete);
+        int count_arrived = hv.op_works.Count(work => work.WorkerType == WORKER_TYPE.DOCKYARD && work.isComplete);
         btn_ship.SetCount(count_arrived, CAIndicatorNewCount.Color.orange);
       }
 
@@ -1180,11 +1180,11 @@ namespace CA.UI
       }
 
       // 완료된 기계
-      if (hv.op_works.Find(wk=>wk.WorkerType == WORKER_TYPE.MACHINE && wk.isComplete)!=null)
+      if (hv.op_works.Find(wk=>wk.WorkerType == WORKER_TYPE.BUILDER && wk.isComplete)!=null)
       {
         AddMsgWithMenuRequest(CAUISimNotify.MsgType.NOTIFY_END_CONSTRUCT, CAText.Get("TOPMENU_MSG_END_CONSTRUCT"), MENU_ID.build, ViewListBuild.LIST_MODE.construct);
       }
-      if (hv.op_works.Find(wk => wk.WorkerType == WORKER_TYPE.COCOON && !wk.isAgentMedical && wk.isComplete) != null)
+      if (hv.op_works.Find(wk => wk.WorkerType == WORKER_TYPE.HOSPITAL && !wk.isAgentMedical && wk.isComplete) != null)
       {
         AddMsgWithMenuRequest(CAUISimNotify.MsgType.NOTIFY_END_COCOON, CAText.Get("TOPMENU_MSG_END_COCOON"), MENU_ID.build, ViewListBuild.LIST_MODE.hospital);
       }
@@ -1196,7 +1196,7 @@ namespace CA.UI
       {
         AddMsgWithMenuRequest(CAUISimNotify.MsgType.NOTIFY_END_DISPATCH, CAText.Get("TOPMENU_MSG_END_DISPATCH"), MENU_ID.fleet);
       }
-      if (CAPlay.user.GetActingCountComplete(hv.Id, ACT_TYPE.HUNT) > 0)
+      if (CAPlay.user.GetActingCountComplete(hv.Id, ACT_TYPE.HUNTING) > 0)
       {
         AddMsgWithMenuRequest(CAUISimNotify.MsgType.NOTIFY_END_HUNT, CAText.Get("TOPMENU_MSG_END_HUNT"), MENU_ID.fleet);
       }

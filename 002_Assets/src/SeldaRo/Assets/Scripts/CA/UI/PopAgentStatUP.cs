@@ -53,13 +53,13 @@ namespace CA.UI
         PopAgentStatUPLine line = _lines[i];
         if(line == null) return;
 
-        ACTOR_STAT aStat = ACTOR_STAT.STAT_STRENGTH;
+        ACTOR_STAT aStat = ACTOR_STAT.DPS;
         switch(i)
          {
-          case 0: aStat = ACTOR_STAT.STAT_STRENGTH; break;
-          case 1: aStat = ACTOR_STAT.STAT_AGI; break;
-          case 2: aStat = ACTOR_STAT.STAT_INTEL; break;
-          case 3: aStat = ACTOR_STAT.STAT_LIFE; break;
+          case 0: aStat = ACTOR_STAT.DPS; break;
+          case 1: aStat = ACTOR_STAT.DEF; break;
+          case 2: aStat = ACTOR_STAT.HP; break;
+          case 3: aStat = ACTOR_STAT.TECH; break;
          }
 
         line.Refresh(agent, aStat);
@@ -82,7 +82,7 @@ namespace CA.UI
 
                  Refresh();
 
-                 JObject recO = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(PACKET_CODE.AGENT_ADD_STAT));
+                 JObject recO = GJSConvert.FirstObjectInTree(wrlt.result, GString.EnumToString(PACKET_CODE.AGENT_STAT_UPGRADE));
                  if(recO != null)
                   {
                    long   l_Id_agent   = GJSConvert.ToInt64(recO, "AgentId");
@@ -190,10 +190,10 @@ namespace CA.UI
 
       switch(acts)
       {
-        case ACTOR_STAT.STAT_STRENGTH : lb_value.SetText(ag.GetBaseStatAt(0)); break;
-        case ACTOR_STAT.STAT_AGI      : lb_value.SetText(ag.GetBaseStatAt(1)); break;
-        case ACTOR_STAT.STAT_INTEL    : lb_value.SetText(ag.GetBaseStatAt(2)); break;
-        case ACTOR_STAT.STAT_LIFE     : lb_value.SetText(ag.GetBaseStatAt(3)); break;
+        case ACTOR_STAT.DPS : lb_value.SetText(ag.GetBaseStatAt(0)); break;
+        case ACTOR_STAT.DEF      : lb_value.SetText(ag.GetBaseStatAt(1)); break;
+        case ACTOR_STAT.HP    : lb_value.SetText(ag.GetBaseStatAt(2)); break;
+        case ACTOR_STAT.TECH     : lb_value.SetText(ag.GetBaseStatAt(3)); break;
       }
 
       CAUO_Agent.AddStatRequire require = ag.GetStatUpRequire(acts);

@@ -108,7 +108,7 @@ namespace CA.PvpBout
 				CAText.Get("MSG_COMFIRM_BOUT_SHOP_EXCHANGE", s_item_name),
 				34
 			);
-			fac.AddIconsServerRequire(line.data.Require);
+			fac.AddIconsServerRequire(line.data.Require, false);
 
 			PopBasic pop = fac.EndWithConfirm();
 			eventManager.AddEventListener(pop, EVENT_DISPOSE, OnDisposeTarget);

@@ -82,7 +82,7 @@ namespace CA.UI.World
             list_view_rank.ClearLines(eventManager);
 
             int contribution_sum = 0;
-            JArray arr_json = GJSConvert.FirstArrayInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.result));
+            JArray arr_json = GJSConvert.FirstArrayInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.RAID_RANGKING_FULL));
             if (arr_json != null)
             {
                 RaidRankLine line;
@@ -91,7 +91,7 @@ namespace CA.UI.World
                 {
                     var v_json = arr_json[i];
 
-                    int contribution = GJSConvert.To<int>(v_json, "Score", 32);
+                    int contribution = GJSConvert.To<int>(v_json, "Score", ' ');
                     JToken user_json = GJSConvert.GetObject(v_json, "User");
 
                     int rate = (int)(((double)contribution / raid.Contribution) * 100);

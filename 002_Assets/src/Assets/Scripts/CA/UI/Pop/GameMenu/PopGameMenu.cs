@@ -91,7 +91,7 @@ namespace CA.UI.GameMenu
 				else
 				{
 					bool flag = false;
-					JToken jToken = GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.CGM2CL_RES_PLAY_STATISTICS));
+					JToken jToken = GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.EVENT_CODE_USED));
 					if (jToken != null)
 					{
 						flag = GJSConvert.ToBoolean(jToken, false);

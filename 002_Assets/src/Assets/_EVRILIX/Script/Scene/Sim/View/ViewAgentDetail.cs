@@ -602,14 +602,14 @@ namespace CA.UI
 			if (is_off)
 			{
 				// on
-				motion.SetMotionScales(0.5625f, 0, null);
-				motion.SetMotionXY(0, 0, 0, null);
+				motion.SetMotionScales(0.5625f, 0);
+				motion.SetMotionXY(0, 0, 0);
 			}
 			else if (_grp_chr != null)
 			{
 				// off
-				motion.SetMotionScales(_grp_chr.Scale, 0, null);
-				motion.SetMotionXY((512 - _grp_chr.FaceX) * _grp_chr.Scale, (_grp_chr.FaceY - 512) * _grp_chr.Scale + 140, 0, null);
+				motion.SetMotionScales(_grp_chr.Scale, 0);
+				motion.SetMotionXY((512 - _grp_chr.FaceX) * _grp_chr.Scale, (_grp_chr.FaceY - 512) * _grp_chr.Scale + 140, 0);
 			}
 
 			GUnity.SetActive(go_ui, !is_off);
@@ -790,7 +790,7 @@ namespace CA.UI
 				if (wrlt.CheckError())
 					return;
 				List<AgentItemUseEffect> arr_effect = new List<AgentItemUseEffect>();
-				JToken jt_effect = GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.HAVENAGENT_ITEM_USE_RESULT_EFFECT));
+				JToken jt_effect = GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.ITEM_USE_EFFECT));
 				if (jt_effect != null)
 					arr_effect.Add(new AgentItemUseEffect(jt_effect));
 				JArray jarr_effect_more = GJSConvert.FirstArrayInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.HAVENAGENT_ITEM_USE_RESULT_ARR_EFFECT));
@@ -815,7 +815,7 @@ namespace CA.UI
 				default:
 					CAToast.New(CAText.Get("MSG_ITEM_USE_TO_AGENT", s_agent_name, s_item_name), 240);
 					break;
-				case CONSTANT.USE_EFFECT.AgentExp:
+				case CONSTANT.USE_EFFECT.AGENT_EXP:
 					{
 						foreach (AgentItemUseEffectLine line in effect.lines)
 						{
@@ -980,7 +980,7 @@ namespace CA.UI
 				PopTextInput pop_input = PopTextInput.New();
 				int next_key = (new System.Random()).Next(1000, 9999);
 				string s_rand_delete_code = next_key.ToString ();
-				pop_input.SetTexts(null, CAText.Get("CONFIRM_AGENT_GRADUATE_UNIQUE", s_rand_delete_code));
+				pop_input.SetTexts(null, CAText.Get("CONFIRM_AGENT_GRADUATE_UNIQUE", s_rand_delete_code), string.Empty);
 				pop_input.SetButtonTexts(CAText.Get("TEXT_CONFIRM"), CAText.Get("TEXT_CANCEL"));
 				if (pop_input.item_slot != null)
 				{
@@ -1232,13 +1232,13 @@ namespace CA.UI
 				if (wrlt.CheckError())
 					return;
 
-				int i_cost = GJSConvert.To<int>(GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.HAVENAGENT_INJURY_GETPRICE)));
+				int i_cost = GJSConvert.To<int>(GJSConvert.FirstTokenInTree(wrlt.result, GString.EnumToString(CONSTANT.PACKET_CODE.AGENT_INJURY_REPAIR_NYANG)));
 
 				CAHaven hv = CAPlay.GetHaven(agent.Id_Haven);
 				if (hv == null)
 					return ;
 				if (hv.Nyang < i_cost)
-					PopSinglePrice.NewForNyang(CAText.Get("TITLE_INJURY_REMOVE"), CAText.Get("MSG_CANNOT_INJURY_REMOVE", CAG.GetInjuryText(inj), i_cost), i_cost);
+					PopSinglePrice.NewForNyang(CAText.Get("TITLE_INJURY_REMOVE"), CAText.Get("MSG_CANNOT_INJURY_REMOVE", CAG.GetInjuryText(inj), i_cost), i_cost, true);
 				else
 				{
 					PopBasic pop_basic = PopSinglePrice.NewForNyang(CAText.Get("TITLE_INJURY_REMOVE"), CAText.Get("MSG_CONFIRM_INJURY_REMOVE", CAG.GetInjuryText(inj), i_cost), i_cost, false);

@@ -43,8 +43,8 @@ namespace CA.UI
         public MODE         mode = MODE.LIST_ONLY;
         public VIEW_MODE    view_mode = VIEW_MODE.LINE;
         //---------------------------------
-        ATTACK_RANGE            _type_pos = ATTACK_RANGE.NONE;
-        ATTACK_TYPE             _type_atk = ATTACK_TYPE.NONE;
+        ATTACK_RANGE            _type_pos = ATTACK_RANGE.E0_NONE;
+        ATTACK_TYPE             _type_atk = ATTACK_TYPE.E0_NONE;
         CASelectboxAgentType    _type_select_atk;
         CASelectboxAgentPos     _type_select_pos;
         CASelectboxAgentSort    _type_select_sort;
@@ -224,9 +224,9 @@ namespace CA.UI
                 if(hv == null) { return; }
                 arr_ag = hv.agents.ToList();
             }
-            if (_type_pos != ATTACK_RANGE.NONE)
+            if (_type_pos != ATTACK_RANGE.E0_NONE)
                 arr_ag.RemoveAll(delegate (CAUO_Agent ag) { return ag.config.Range != _type_pos; });
-            if (_type_atk != ATTACK_TYPE.NONE)
+            if (_type_atk != ATTACK_TYPE.E0_NONE)
                 arr_ag.RemoveAll(delegate (CAUO_Agent ag) { return ag.AttackType != _type_atk; });
 
             if (mode == MODE.SHIP_SELECT)

@@ -91,7 +91,7 @@ namespace CA.UI
                 return;
             if (wrlt.CheckError())
                 return;
-            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.RAIDS_START_SYNC.EnumToString());
+            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.FRIEND_RAID_FULL.EnumToString());
             if(packets != null)
             {
                 for(int i=0, j=packets.Count; i<j; i++)
@@ -193,7 +193,7 @@ namespace CA.UI
                 return;
             if (wrlt.CheckError())
                 return;
-            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.FRIEND_INVITED_START_SYNC.EnumToString());
+            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.FRIEND_INVITED_FULL.EnumToString());
             if (packets != null)
             {
                 for (int i = 0, j = packets.Count; i < j; i++)
@@ -265,7 +265,7 @@ namespace CA.UI
                 return;
             if (wrlt.CheckError())
                 return;
-            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.FRIEND_INVITE_START_SYNC.EnumToString());
+            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.FRIEND_INVITE_FULL.EnumToString());
             if (packets != null)
             {
                 for (int i = 0, j = packets.Count; i < j; i++)
@@ -337,7 +337,7 @@ namespace CA.UI
                 return;
             if (wrlt.CheckError())
                 return;
-            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.FRIEND_SEARCH_RESULT.EnumToString());
+            JArray packets = wrlt.result.FirstArrayInTree(CONSTANT.PACKET_CODE.FRIEND_SEARCH_FULL.EnumToString());
             if (packets != null)
             {
                 for (int i = 0, j = packets.Count; i < j; i++)

@@ -278,8 +278,8 @@ namespace CA.UI.World
 				return;
 			}
 			
-			tx_icon_war_general.SetActive(log.PvpType == CONSTANT.PVP_TYPE.PVP_WAR_REGION);
-			tx_icon_war_pillage.SetActive(log.PvpType == CONSTANT.PVP_TYPE.PVP_PILLAGE);
+			tx_icon_war_general.SetActive(log.PvpType == CONSTANT.PVP_TYPE.BATTLE);
+			tx_icon_war_pillage.SetActive(log.PvpType == CONSTANT.PVP_TYPE.COMBAT);
 			
 
 			if (string.IsNullOrEmpty(log.HavenEnemy.UserAgentTid))
@@ -356,7 +356,7 @@ namespace CA.UI.World
 			CAPopFactory factory = new CAPopFactory(CAText.Get("TITLE_WAR_LOG_DAMAGE"), " ");
 			factory.AddIconsAttach(log.Reward);			 			
 			Action actionNo = null;
-			factory.EndWithAlert(actionNo);			
+			factory.EndWithAlert();			
 
 			dispatchEvent(EVENT_SELECTED);
 		}

@@ -225,7 +225,7 @@ namespace CA.UI{
             if (agents.Count > 0) {
                 ViewShipDetailAgentSlot slot = agents[CAPlay.random.Next(agents.Count)];
                 RemoveDialog();
-                _dialog = CATextDialog.NewDialog(slot.transform, slot.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.VIEW_HURT : CA.Texts.CAD_DialogAgent.TYPE.VIEW, slot.agent, offset_x: 0, offset_y: 30, width: 180);
+                _dialog = CATextDialog.NewDialog(slot.transform, slot.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.VIEW_HURT : CA.Texts.CAD_DialogAgent.TYPE.VIEW, slot.agent, offsetX: 0, offsetY: 30, frameView: 180);
             }
         }
 
@@ -626,7 +626,7 @@ namespace CA.UI{
                 GNGUI.BringForward(view);
 
                 view.SetDefaultSelectId(l_Id_Agent);
-                view.SetList(Id_Haven);
+                view.SetList(Id_Haven, CaGameLib.CONSTANT.ATTACK_RANGE.E0_NONE, CaGameLib.CONSTANT.ATTACK_TYPE.E0_NONE);
 
                 eventManager.AddEventListener( view, "OnAgentSelect", OnSelectorAgentSelect);
                 eventManager.AddEventListener( view, "OnAgentCommand", OnSelectorAgentCommand);
@@ -653,7 +653,7 @@ namespace CA.UI{
                             ViewShipDetailAgentSlot s = _list_chr_slot.Find( (t) => { return t.agent != null && t.agent.Id == l_id_agent; });
                             if (s != null) {
                                 RemoveDialog();
-                                _dialog = CATextDialog.NewDialog(s.transform, s.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.VIEW_HURT : CA.Texts.CAD_DialogAgent.TYPE.VIEW, s.agent, offset_x: 0, offset_y: 30, width: 180);
+                                _dialog = CATextDialog.NewDialog(s.transform, s.agent.isInjuryFatal ? CA.Texts.CAD_DialogAgent.TYPE.VIEW_HURT : CA.Texts.CAD_DialogAgent.TYPE.VIEW, s.agent, offsetX: 0, offsetY: 30, frameView: 180);
                             }
                         }
                     }
@@ -697,7 +697,7 @@ namespace CA.UI{
 
         void OnClickClose( GEvent evt = null ) {
             dispatchEvent (EVENT_CLOSE);
-            if (isSelfDispose) StartDispose ();
+            if (isSelfDispose) StartDispose (null);
         }
 
 

@@ -100,9 +100,9 @@ namespace CA.UI
 			list_dp.isViewButton = false;
 			list_dp.isSelectWithDoubleClick = false;
 			list_dp.isContextEquipDirect = true;
-			eventManager.AddEventListener(list_dp, ViewListItem.EVENT.OnSelectItem, OnSelectItem);
-			eventManager.AddEventListener(list_dp, ViewListItem.EVENT.OnSelectGladia, OnSelectItem);
-			eventManager.AddEventListener(list_dp, ViewListItem.EVENT.OnSelectCocoon, OnSelectItem);
+			eventManager.AddEventListener(list_dp, ViewListItem.EVENT_SELECT_ITEM, OnSelectItem);
+			eventManager.AddEventListener(list_dp, ViewListItem.EVENT_SELECT_GLADIA, OnSelectItem);
+			eventManager.AddEventListener(list_dp, ViewListItem.EVENT_SELECT_COCOON, OnSelectItem);
 
 			if (list_dp != null && sort_equip != null)
 			{
@@ -130,7 +130,7 @@ namespace CA.UI
 		{
 			base.Start();
 
-			CAPlay.net.Req_Haven_Info(Id_Haven, CaGameLib.CONSTANT.DB_DATA_TYPE.DPOINT).Add(_e => {
+			CAPlay.net.Req_Haven_Info(Id_Haven, CaGameLib.CONSTANT.DB_DATA_TYPE.HOL_ITEM).Add(_e => {
 				Refresh(_mode);
 				OnChangeHavenInfo();
 				OnItemChangeList();
@@ -344,7 +344,7 @@ namespace CA.UI
 			if(i_total_cnt>1)
 			{
 				// 폐기할 양 확인
-				var pop = PopCountSelect.New(CAText.Get("TITLE_THROW_COCOON_COUNT_SELECT"));
+				var pop = PopCountSelect.New(CAText.Get("TITLE_THROW_COCOON_COUNT_SELECT"), string.Empty);
 				pop.SetCountMax(i_total_cnt);
 				pop.SetResultAsItem(cc.Tid, 1);
 

@@ -94,7 +94,7 @@ namespace CA.UI
 			Zenbenia.Unity.GNGUI.SetText(lb_tier, gd.Tier);
 			Zenbenia.Unity.GNGUI.SetText(lb_name, gd.GetNameDisplay());
 
-			CALabel.SetScrollLabel(view_desc, CAContext.GetDescEquip(gd, true));
+			CALabel.SetScrollLabel(view_desc, CAContext.GetDescEquip(gd, true), 20, 275);
 
 			if (_dialog != null)
 				_dialog.Dispose();
@@ -107,7 +107,7 @@ namespace CA.UI
 
 			SetGladia(null);
 
-			eventManager.AddEventListener(this.list_dp, ViewListItem.EVENT.OnClickGladia, e =>
+			eventManager.AddEventListener(this.list_dp, ViewListItem.EVENT_CLICK_GLADIA, e =>
 			{
 				var gd = e.GetValue<CAUO_Gladia>();
 				SetGladia(gd);
