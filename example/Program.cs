@@ -34,6 +34,9 @@ static class Example
             else Console.WriteLine("scene " + scene[0] + ": " + string.Join(", ", scene.Skip(1)) + " not all in the build");
         }
 
+        // The game's buttons carry NGUI's UIButton beside them, as its prefabs and scenes are made.
+        UnityHost.RegisterCompanion(types.First(x => x.Name == "GSimpleButton"), typeof(UIButton));
+
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CA_SERVER_URL")))
             Console.WriteLine("CA_SERVER_URL is not set: the game talks to its own server's address");
         UnityHost.LoadFirstScene("00_LogIn");
@@ -154,8 +157,8 @@ static class Example
         if (!clickable.TryGetValue(t, out bool yes))
         {
             yes = typeof(UIButton).IsAssignableFrom(t);
-            for (Type b = t; !yes && b != null; b = b.BaseType)
-                yes = b.GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null;
+            MethodInfo m = t.GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            yes = yes || (m != null && m.GetMethodBody()?.GetILAsByteArray().Length > 2); // not an empty OnClick
             clickable[t] = yes;
         }
         return yes;

@@ -1,7 +1,8 @@
 // Stand-in for Unity's engine API: UnityEngine.Resources, loading assets by path from the
 // Resources folder (UnityHost.ResourcesRoot, by default 002_Assets/Resources).
 // - PATH.prefab is a placeholder: a text file naming the component type(s) of the prefab's root,
-//   one a line (full or simple type name). Load builds the GameObject (a template outside the
+//   one a line (full or simple type name); a line "child/path: Type, Type" makes a child at that
+//   path (named objects the game finds by name) with those components. Load builds the GameObject (a template outside the
 //   scene; Instantiate gives live copies). Every serialized field (public or [SerializeField]) of
 //   the game's components that holds a Component or GameObject and is empty gets a blank child
 //   named after the field, carrying that type, as the prefab would have wired it (down to a depth
@@ -163,15 +164,32 @@ namespace UnityEngine
             GameObject root = new GameObject(Path.GetFileName(path), false);
             foreach (string line in File.ReadAllLines(file))
             {
-                string typeName = line.Trim();
-                if (typeName.Length == 0) continue;
-                Type t = FindType(typeName);
-                if (t == null || !typeof(Component).IsAssignableFrom(t))
+                // "Type" puts a component on the root; "child/path: Type, Type" on a child made at that path.
+                GameObject go = root;
+                string typeNames = line.Trim();
+                int colon = typeNames.IndexOf(':');
+                if (colon >= 0)
                 {
-                    Debug.LogWarning("Resources.Load(\"" + path + "\"): no component type '" + typeName + "'");
-                    continue;
+                    foreach (string name in typeNames.Substring(0, colon).Trim().Split('/'))
+                    {
+                        Transform child = go.transform.Find(name);
+                        go = child != null ? child.gameObject : NewChild(go, name);
+                    }
+                    typeNames = typeNames.Substring(colon + 1);
                 }
-                root.AddComponent(t);
+                foreach (string part in typeNames.Split(','))
+                {
+                    string typeName = part.Trim();
+                    if (typeName.Length == 0) continue;
+                    Type t = FindType(typeName);
+                    if (t == null || !typeof(Component).IsAssignableFrom(t))
+                    {
+                        Debug.LogWarning("Resources.Load(\"" + path + "\"): no component type '" + typeName + "'");
+                        continue;
+                    }
+                    go.AddComponent(t);
+                    UnityHost.AddCompanions(go, t);
+                }
             }
             Wire(root, 0);
             return root;
@@ -208,6 +226,7 @@ namespace UnityEngine
             GameObject child = NewChild(owner, f.Name);
             if (ft == typeof(Transform)) return child.transform;
             Component comp = child.AddComponent(ft);
+            UnityHost.AddCompanions(child, ft);
             Wire(child, depth + 1);
             return comp;
         }

@@ -51,6 +51,24 @@ namespace UnityEngine
             _scenes[sceneName] = types.ToArray();
         }
 
+        /// <summary>How the game's prefabs and scenes are made: an object holding a component of type
+        /// <paramref name="component"/> (or derived) holds a <paramref name="companion"/> too. Applied to the
+        /// objects built from prefab placeholders and to the blank children that wire serialized fields.</summary>
+        public static void RegisterCompanion(Type component, Type companion)
+        {
+            _companions.Add(new KeyValuePair<Type, Type>(component, companion));
+        }
+
+        internal static void AddCompanions(GameObject go, Type added)
+        {
+            foreach (var rule in _companions)
+            {
+                if (rule.Key.IsAssignableFrom(added) && go.GetComponent(rule.Value) == null) go.AddComponent(rule.Value);
+            }
+        }
+
+        private static readonly List<KeyValuePair<Type, Type>> _companions = new List<KeyValuePair<Type, Type>>();
+
         /// <summary>Loads a scene at once: its root object is created and gets Awake/OnEnable.</summary>
         public static void LoadFirstScene(string sceneName)
         {
@@ -170,6 +188,7 @@ namespace UnityEngine
             _invokes.Clear();
             _pendingDestroy.Clear();
             _scenes.Clear();
+            _companions.Clear();
             _activeScene = string.Empty;
             _quitRequested = false;
             _phase = 0;

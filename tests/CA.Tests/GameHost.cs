@@ -31,6 +31,7 @@ namespace CA.Tests
             UnityHost.Reset();
             Type[] types = typeof(CaGameLib.CONSTANT).Assembly.GetTypes();
             Type T(string name) => types.First(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t));
+            UnityHost.RegisterCompanion(types.First(x => x.Name == "GSimpleButton"), typeof(UIButton));
             UnityHost.RegisterScene("00_LogIn", T("LogIn"), T("CALogo"));
             foreach (var (scene, root) in new[] { ("10_Lobby", "LobbyMain"), ("30_SimCore_", "SimMain"), ("20_ActCore_", "AC"), ("90_Clear", "SceneClear") })
             {
