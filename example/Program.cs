@@ -1,7 +1,7 @@
 // The host's part, as Unity would be: tells the Unity stand-in which root behaviour each scene
 // holds, loads 00_LogIn and runs frames. And the device: prints the screen (the active widgets'
 // texts, the paths of active buttons) and takes typed input on standard input:
-//   tap PATH          tap the object at PATH (e.g. LogIn/Panel/btnLogin)
+//   tap PATH          tap the object at PATH (e.g. LogIn/btn_login; CAPlay/PopBasic*/btn* for the newest popup's button)
 //   type PATH TEXT    enter TEXT into the input (or label) at PATH
 //   wait [N]          run N frames (60)
 //   screen            print the screen
@@ -101,7 +101,8 @@ static class Example
         return false;
     }
 
-    // The active object at a path of names from a root object.
+    // The active object at a path of names from a root object; a name ending in * stands for any
+    // name it begins (the newest such object: popups are numbered as they are made).
     static GameObject Find(string path)
     {
         string[] names = path.Split('/');
@@ -109,7 +110,7 @@ static class Example
         GameObject found = null;
         foreach (string name in names)
         {
-            found = level.FirstOrDefault(g => g != null && g.name == name && g.activeInHierarchy);
+            found = level.LastOrDefault(g => g != null && g.activeInHierarchy && (g.name == name || name.EndsWith("*") && g.name.StartsWith(name.TrimEnd('*'))));
             if (found == null) return null;
             level = Children(found).ToList();
         }

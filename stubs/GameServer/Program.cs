@@ -12,6 +12,7 @@
 //   /PATH       -> data/PATH.gz.json GZip-compressed, where that stands instead (the game's file
 //                  endpoints, such as file/template, send compressed JSON)
 //   a missing file -> HTTP 404.
+// Each request is logged on standard output: method, path, status and a short body.
 //
 // A data file that must answer by the request holds cases instead of a reply:
 //   {
@@ -112,7 +113,7 @@ static class GameServer
         }
 
         if (reply != null) status = 200;
-        Console.WriteLine(ctx.Request.Method + " /" + path + " -> " + status);
+        Console.WriteLine(ctx.Request.Method + " /" + path + " -> " + status + (body.Length > 0 && body.Length < 400 ? " " + body : ""));
         ctx.Response.StatusCode = status;
         if (reply == null) return;
         ctx.Response.ContentType = type;

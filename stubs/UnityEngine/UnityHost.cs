@@ -455,7 +455,18 @@ namespace UnityEngine
             GameObject scene = new GameObject(types[0].Name, false);
             foreach (Type t in types) scene.AddComponent(t);
             Resources.Wire(scene, 0);
-            Object.Instantiate(scene).name = types[0].Name;
+            GameObject live = Object.Instantiate(scene);
+            live.name = types[0].Name;
+            // NGUI's UI roots (UIRoot) stand in the scene as root objects of their own, beside the root
+            // behaviour's, each with the camera that draws it under it (NGUI's "UI Root" -> "Camera").
+            foreach (UIRoot ui in live.GetComponentsInChildren<UIRoot>(true))
+            {
+                ui.transform.SetParent(null, false);
+                if (ui.GetComponentInChildren<Camera>(true) != null) continue;
+                GameObject camera = new GameObject("Camera");
+                camera.AddComponent<Camera>();
+                camera.transform.SetParent(ui.transform, false);
+            }
         }
 
         // ---- coroutines ----------------------------------------------------------------

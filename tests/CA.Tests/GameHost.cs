@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,37 +12,68 @@ using Xunit;
 namespace CA.Tests
 {
     /// <summary>
-    /// The program as a user runs it: the game-server stand-in on 127.0.0.1 (a free port), the scenes
-    /// registered as example/ does, and the screen read and tapped as the example's device does.
+    /// The program as a user runs it: the game-server stand-in on 127.0.0.1 (a free port) and the
+    /// example host (a process of its own, so every run starts the game afresh), fed the typed
+    /// commands (tap PATH, type PATH TEXT, wait N) and read back through the screens it prints.
     /// </summary>
     public sealed class GameHost : IDisposable
     {
-        static Process server;
-        static string serverUrl;
+        static Server shared;
+        readonly Server own;
+        readonly string url;
 
         public static string Root { get; } = FindRoot();
 
-        public GameHost()
+        /// <summary>The run's device folder (Application.persistentDataPath: PlayerPrefs, downloads).</summary>
+        public readonly string DataPath = Directory.CreateTempSubdirectory("ca-data").FullName;
+
+        /// <summary>The requests the server has answered, one line each ("POST /user -> 200 {...}").</summary>
+        public List<string> ServerLog => (own ?? shared).Log;
+
+        /// <param name="data">Replies that differ from the shipped data: (PATH, JSON), answered by a server of this host's own.</param>
+        public GameHost(params (string path, string json)[] data) : this(null, data) { }
+
+        /// <param name="serverUrl">Another address for the game to reach (e.g. one where no server listens).</param>
+        public GameHost(string serverUrl, params (string path, string json)[] data)
         {
-            StartServer();
-            Environment.SetEnvironmentVariable("CA_SERVER_URL", serverUrl);
-            Environment.SetEnvironmentVariable("CA_DATA_PATH", Directory.CreateTempSubdirectory("ca-data").FullName);
-            UnityHost.Reset();
-            Type[] types = typeof(CaGameLib.CONSTANT).Assembly.GetTypes();
-            Type T(string name) => types.First(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t));
-            UnityHost.RegisterCompanion(types.First(x => x.Name == "GSimpleButton"), typeof(UIButton));
-            UnityHost.RegisterScene("00_LogIn", T("LogIn"), T("CALogo"));
-            foreach (var (scene, root) in new[] { ("10_Lobby", "LobbyMain"), ("30_SimCore_", "SimMain"), ("20_ActCore_", "AC"), ("90_Clear", "SceneClear") })
-            {
-                Type t = types.FirstOrDefault(x => x.Name == root && typeof(MonoBehaviour).IsAssignableFrom(x));
-                if (t != null) UnityHost.RegisterScene(scene, t);
-            }
+            if (data.Length > 0) own = new Server(data);
+            else shared ??= new Server();
+            url = serverUrl ?? (own ?? shared).Url;
         }
 
         public void Dispose()
         {
-            UnityHost.Reset();
+            own?.Stop();
         }
+
+        /// <summary>Starts the program, types the commands, and gives back each screen it printed (the first: after the start).</summary>
+        public List<string> Play(params string[] commands)
+        {
+            string dll = Path.Combine(Root, "example", "bin", Config, "net10.0", "Example.dll");
+            var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            start.Environment["CA_SERVER_URL"] = url;
+            start.Environment["CA_DATA_PATH"] = DataPath;
+            using Process game = Process.Start(start);
+            game.ErrorDataReceived += (s, e) => { };
+            game.BeginErrorReadLine();
+            foreach (string c in commands) game.StandardInput.WriteLine(c);
+            game.StandardInput.WriteLine("quit");
+            string output = game.StandardOutput.ReadToEnd();
+            Assert.True(game.WaitForExit(120000), "the program did not end");
+            return output.Split("---- screen ----\n").Skip(1).Select(x => x.Replace("----\n", "")).ToList();
+        }
+
+        /// <summary>The commands that log in from the login screen: agree to the terms, type the account, tap login.</summary>
+        public static string[] LogIn(string id = "tester@ca.example", string pw = "secret123")
+        {
+            return new[] { "tap LogIn/button_check", "type LogIn/input_ID " + id, "type LogIn/input_PASS " + pw, "tap LogIn/btn_login" };
+        }
+
+#if DEBUG
+        const string Config = "Debug";
+#else
+        const string Config = "Release";
+#endif
 
         static string FindRoot()
         {
@@ -54,91 +84,50 @@ namespace CA.Tests
             throw new DirectoryNotFoundException("CA.csproj");
         }
 
-        static void StartServer()
+        /// <summary>The game-server stand-in, run as the README says, on a free port.</summary>
+        sealed class Server
         {
-            if (server != null && !server.HasExited) return;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            string dll = Directory.GetFiles(Path.Combine(Root, "stubs", "GameServer", "bin"), "GameServer.dll", SearchOption.AllDirectories).First();
-            server = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + port) { RedirectStandardOutput = true, UseShellExecute = false });
-            server.StandardOutput.ReadLine();
-            server.OutputDataReceived += (s, e) => { };
-            server.BeginOutputReadLine();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch { } };
-            serverUrl = "http://127.0.0.1:" + port + "/";
-        }
+            readonly Process process;
+            public readonly string Url;
+            public readonly List<string> Log = new List<string>();
 
-        /// <summary>Runs frames until the condition holds (replies from the server take real time).</summary>
-        public bool RunUntil(Func<bool> condition, int maxFrames = 3000)
-        {
-            var watch = Stopwatch.StartNew();
-            return UnityHost.RunUntil(() =>
+            public Server(params (string path, string json)[] data)
             {
-                if (condition()) return true;
-                System.Threading.Thread.Sleep(watch.ElapsedMilliseconds > 20000 ? 50 : 0);
-                return watch.ElapsedMilliseconds > 30000;
-            }, maxFrames) && condition();
-        }
-
-        public void LoadLogIn()
-        {
-            UnityHost.LoadFirstScene("00_LogIn");
-        }
-
-        public bool Shows(string text) => Texts().Any(t => t.Contains(text));
-
-        /// <summary>The texts of the active labels and inputs, as the example's screen prints them.</summary>
-        public List<string> Texts()
-        {
-            var list = new List<string>();
-            foreach (GameObject go in All())
-            {
-                UIInput input = go.GetComponent<UIInput>();
-                UILabel label = go.GetComponent<UILabel>();
-                if (input != null) list.Add(input.value);
-                else if (label != null && label.enabled && !string.IsNullOrEmpty(label.text)) list.Add(label.text);
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                string home = Path.Combine(Root, "stubs", "GameServer");
+                string dll = Path.Combine(home, "bin", Config, "net10.0", "GameServer.dll");
+                var start = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + port) { RedirectStandardOutput = true, UseShellExecute = false };
+                if (data.Length > 0)
+                {
+                    string root = Directory.CreateTempSubdirectory("ca-server").FullName;
+                    foreach (string dir in new[] { "data", "cdn" })
+                    {
+                        foreach (string file in Directory.GetFiles(Path.Combine(home, dir), "*", SearchOption.AllDirectories))
+                        {
+                            string to = Path.Combine(root, Path.GetRelativePath(home, file));
+                            Directory.CreateDirectory(Path.GetDirectoryName(to));
+                            File.Copy(file, to);
+                        }
+                    }
+                    foreach (var (path, json) in data) File.WriteAllText(Path.Combine(root, "data", path + ".json"), json);
+                    start.Environment["CA_SERVER_ROOT"] = root;
+                }
+                var listening = new System.Threading.ManualResetEventSlim();
+                process = Process.Start(start);
+                process.OutputDataReceived += (s, e) => { if (e.Data == null) return; lock (Log) Log.Add(e.Data); listening.Set(); };
+                process.BeginOutputReadLine();
+                Assert.True(listening.Wait(30000), "the game server did not start");
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
+                Url = "http://127.0.0.1:" + port + "/";
             }
-            return list;
-        }
 
-        public IEnumerable<GameObject> All()
-        {
-            var stack = new Stack<GameObject>(UnityHost.RootObjects.Reverse());
-            while (stack.Count > 0)
+            public void Stop()
             {
-                GameObject go = stack.Pop();
-                if (go == null || !go.activeInHierarchy) continue;
-                yield return go;
-                for (int i = go.transform.childCount - 1; i >= 0; i--) stack.Push(go.transform.GetChild(i).gameObject);
+                try { process.Kill(); } catch (InvalidOperationException) { }
             }
-        }
-
-        /// <summary>The active object at a path of names from a root object, as the example's "tap PATH".</summary>
-        public GameObject Find(string path)
-        {
-            GameObject found = null;
-            IEnumerable<GameObject> level = UnityHost.RootObjects;
-            foreach (string name in path.Split('/'))
-            {
-                found = level.FirstOrDefault(g => g != null && g.name == name && g.activeInHierarchy);
-                if (found == null) return null;
-                level = Enumerable.Range(0, found.transform.childCount).Select(i => found.transform.GetChild(i).gameObject);
-            }
-            return found;
-        }
-
-        public void Tap(string path)
-        {
-            GameObject go = Find(path);
-            Assert.True(go != null, "no active object at " + path);
-            go.SendMessage("OnClick");
-        }
-
-        public void Type(string path, string text)
-        {
-            Find(path).GetComponent<UIInput>().value = text;
         }
     }
 }
