@@ -1,6 +1,7 @@
 // Stand-in for NGUI's EventDelegate (NGUI/Scripts/Internal/EventDelegate.cs):
 // a callback remembered with its target and method name, executed by NGUI's event lists
-// (UIButton.onClick, UITweener.onFinished).
+// (UIButton.onClick, UITweener.onFinished). As NGUI serializes it, a delegate on a behaviour is its target
+// and method name (a copy made by Instantiate calls the copy's method); a raw delegate is not serialized.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,8 +10,8 @@ public class EventDelegate
 {
 	public delegate void Callback ();
 
-	MonoBehaviour mTarget;
-	string mMethodName;
+	[SerializeField] MonoBehaviour mTarget;
+	[SerializeField] string mMethodName;
 	Callback mCachedCallback;
 	bool mRawDelegate = false;
 
@@ -21,7 +22,15 @@ public class EventDelegate
 
 	public string methodName { get { return mMethodName; } }
 
+	public EventDelegate () { }
+
 	public EventDelegate (Callback call) { Set(call); }
+
+	public EventDelegate (MonoBehaviour target, string methodName)
+	{
+		mTarget = target;
+		mMethodName = methodName;
+	}
 
 	void Set (Callback call)
 	{
@@ -45,6 +54,12 @@ public class EventDelegate
 	/// <summary>Run the callback. A delegate whose target behaviour was destroyed does nothing.</summary>
 	public bool Execute ()
 	{
+		if (mCachedCallback == null && mTarget != null && !string.IsNullOrEmpty(mMethodName))
+		{
+			// As NGUI's Cache(): the target's parameterless method of that name.
+			System.Reflection.MethodInfo m = mTarget.GetType().GetMethod(mMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
+			if (m != null) mCachedCallback = (Callback)System.Delegate.CreateDelegate(typeof(Callback), mTarget, m);
+		}
 		if (mCachedCallback == null) return false;
 		if (!mRawDelegate && mTarget == null) return false;
 		mCachedCallback();

@@ -1,8 +1,9 @@
 // Stand-in for Unity's engine API: the copy Object.Instantiate makes. A GameObject is copied with
 // its children and components; each component gets the values of its serialized fields
 // (public or [SerializeField], of a type Unity serializes); references to objects inside the copied
-// hierarchy point at their copies, others stay as they are. Collections are new lists/arrays; other
-// values are shared (shallow copy).
+// hierarchy point at their copies, others stay as they are. Collections are new lists/arrays; values
+// of [Serializable] classes are copied field by field, as Unity serializes them inline; other values
+// are shared (shallow copy).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,6 +141,12 @@ namespace UnityEngine
                 IList list = (IList)Activator.CreateInstance(type);
                 foreach (object item in (IList)value) list.Add(CopyValue(item, map));
                 return list;
+            }
+            if (type.IsClass && type != typeof(string) && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Declared, null, Type.EmptyTypes, null) != null)
+            {
+                object copy = Activator.CreateInstance(type, true);
+                foreach (FieldInfo f in CopiedFields(type)) f.SetValue(copy, CopyValue(f.GetValue(value), map));
+                return copy;
             }
             return value;
         }

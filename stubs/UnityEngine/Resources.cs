@@ -7,7 +7,18 @@
 //   the game's components that holds a Component or GameObject and is empty gets a blank child
 //   named after the field, carrying that type, as the prefab would have wired it (down to a depth
 //   of 3); empty serialized strings, arrays and lists become "" / empty, as Unity's serialization
-//   leaves them.
+//   leaves them. A child the placeholder names after a field is the one that field holds; the empty
+//   elements of a serialized array of Components or GameObjects get blank children too ("field[i]").
+//   Such a named child is wired in turn; it is how a field of an abstract type gets its concrete one
+//   (e.g. "go_pages[0]: PopHavenInfoPage_1").
+//   A line "child/path.field = VALUE" gives a serialized field of a component on that object (path
+//   empty: the root) what the prefab holds there: a prefab of this folder for a GameObject or Component
+//   field (e.g. "mng_env.PauseUIPrf = Prefab/PauseUI"), or, for an event list such as NGUI's
+//   UIButton.onClick, "Type.Method": the method of the nearest such component at or above the object,
+//   else anywhere under the root (e.g. "btn_ok.onClick = CsPauseUI.Click_Continue"); ".name = NAME"
+//   names the object.
+// - A scene's objects (UnityHost loads scenes) are read the same way from SCENE.unity, a placeholder
+//   in the folder Scenes beside this one, if there is one.
 // - PATH.txt / .json / .bytes / .xml load as TextAsset.
 // - Art (Texture, Texture2D, Sprite, AudioClip, Material) asked for by type is a blank placeholder.
 // - Anything else missing: null, as in Unity.
@@ -162,11 +173,30 @@ namespace UnityEngine
             string file = FindFile(path, ".prefab");
             if (file == null) return null;
             GameObject root = new GameObject(Path.GetFileName(path), false);
-            foreach (string line in File.ReadAllLines(file))
+            Build(root, File.ReadAllLines(file), path);
+            return root;
+        }
+
+        /// <summary>The scene's objects from its placeholder (Scenes/SCENE.unity beside this folder), else only wired.</summary>
+        internal static void BuildScene(GameObject root, string sceneName)
+        {
+            string file = UnityHost.ResourcesRoot == null ? null : Path.Combine(UnityHost.ResourcesRoot, "..", "Scenes", sceneName + ".unity");
+            Build(root, file != null && File.Exists(file) ? File.ReadAllLines(file) : new string[0], sceneName);
+        }
+
+        private static void Build(GameObject root, string[] lines, string path)
+        {
+            List<string> assignments = new List<string>();
+            foreach (string line in lines)
             {
                 // "Type" puts a component on the root; "child/path: Type, Type" on a child made at that path.
                 GameObject go = root;
                 string typeNames = line.Trim();
+                if (typeNames.Contains("="))
+                {
+                    assignments.Add(typeNames);
+                    continue;
+                }
                 int colon = typeNames.IndexOf(':');
                 if (colon >= 0)
                 {
@@ -192,7 +222,63 @@ namespace UnityEngine
                 }
             }
             Wire(root, 0);
-            return root;
+            foreach (string line in assignments) Assign(root, line, path);
+        }
+
+        /// <summary>"child/path.field = VALUE": what the prefab holds in that serialized field (see the top).</summary>
+        private static void Assign(GameObject root, string line, string path)
+        {
+            int eq = line.IndexOf('=');
+            string target = line.Substring(0, eq).Trim();
+            string value = line.Substring(eq + 1).Trim();
+            int dot = target.LastIndexOf('.');
+            string objectPath = dot < 0 ? string.Empty : target.Substring(0, dot);
+            string fieldName = target.Substring(dot + 1);
+            Transform t = objectPath.Length == 0 ? root.transform : root.transform.Find(objectPath);
+            if ((object)t == null)
+            {
+                Debug.LogWarning("Resources.Load(\"" + path + "\"): no object '" + objectPath + "'");
+                return;
+            }
+            if (fieldName == "name")
+            {
+                t.gameObject.name = value;
+                return;
+            }
+            foreach (Component c in t.gameObject._components)
+            {
+                FieldInfo f = null;
+                for (Type ct = c.GetType(); f == null && ct != null && !Cloner.IsEngineBase(ct); ct = ct.BaseType) f = ct.GetField(fieldName, Declared);
+                if (f == null) continue;
+                Type ft = f.FieldType;
+                Type element = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : ft;
+                ConstructorInfo call = element.GetConstructor(new[] { typeof(MonoBehaviour), typeof(string) });
+                object v;
+                if (call != null)
+                {
+                    // An event entry: the method of the nearest component of that type at or above the object.
+                    int d = value.LastIndexOf('.');
+                    Type owner = FindType(value.Substring(0, d));
+                    Component on = null;
+                    for (Transform up = t; (object)up != null && (object)on == null; up = up._parent) on = owner == null ? null : up.gameObject.GetComponent(owner);
+                    if ((object)on == null && owner != null) on = Array.Find(root.GetComponentsInChildren<Component>(true), x => owner.IsInstanceOfType(x));
+                    if ((object)on == null)
+                    {
+                        Debug.LogWarning("Resources.Load(\"" + path + "\"): no " + value.Substring(0, d) + " for '" + objectPath + "'");
+                        return;
+                    }
+                    v = call.Invoke(new object[] { on, value.Substring(d + 1) });
+                }
+                else
+                {
+                    // A prefab of this folder, as the prefab or scene references the asset.
+                    v = Load(value, ft == typeof(GameObject) ? typeof(GameObject) : ft);
+                }
+                if (element != ft) ((IList)(f.GetValue(c) ?? Activator.CreateInstance(ft))).Add(v);
+                else f.SetValue(c, v);
+                return;
+            }
+            Debug.LogWarning("Resources.Load(\"" + path + "\"): no field '" + fieldName + "' at '" + objectPath + "'");
         }
 
         /// <summary>Gives the empty serialized fields of the object's components what a prefab would hold.</summary>
@@ -206,7 +292,10 @@ namespace UnityEngine
                     if (t.Assembly == typeof(Object).Assembly) continue;
                     foreach (FieldInfo f in t.GetFields(Declared))
                     {
-                        if (!Cloner.IsSerializedField(f) || f.GetValue(c) != null) continue;
+                        if (!Cloner.IsSerializedField(f)) continue;
+                        object current = f.GetValue(c);
+                        if (current is Array && !f.IsDefined(typeof(HideInInspector), true)) WireElements(go, f.Name, (Array)current, depth);
+                        if (current != null) continue;
                         object value = BlankValue(go, f, depth);
                         if (value != null) f.SetValue(c, value);
                     }
@@ -221,11 +310,36 @@ namespace UnityEngine
             if (ft.IsArray && ft.GetArrayRank() == 1) return Array.CreateInstance(ft.GetElementType(), 0);
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
             if (depth >= MaxWiringDepth) return null;
-            if (ft == typeof(GameObject)) return NewChild(owner, f.Name);
-            if (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract) return null;
-            GameObject child = NewChild(owner, f.Name);
+            return BlankObject(owner, f.Name, ft, depth);
+        }
+
+        /// <summary>The empty elements of a serialized array of Components or GameObjects get blank children "name[i]".</summary>
+        private static void WireElements(GameObject owner, string name, Array array, int depth)
+        {
+            Type et = array.GetType().GetElementType();
+            if (depth >= MaxWiringDepth || !(et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et))) return;
+            for (int i = 0; i < array.Length; i++)
+            {
+                if (array.GetValue(i) == null) array.SetValue(BlankObject(owner, name + "[" + i + "]", et, depth), i);
+            }
+        }
+
+        /// <summary>The child of that name (the placeholder's, or a new blank one) with a component of that type.</summary>
+        private static object BlankObject(GameObject owner, string name, Type ft, int depth)
+        {
+            if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) return null;
+            Transform named = owner.transform.Find(name);
+            if (ft.IsAbstract && ((object)named == null || (object)named.GetComponent(ft) == null)) return null;
+            GameObject child = (object)named != null ? named.gameObject : NewChild(owner, name);
+            if (ft == typeof(GameObject)) return child;
             if (ft == typeof(Transform)) return child.transform;
-            Component comp = child.AddComponent(ft);
+            Component comp = child.GetComponent(ft);
+            if ((object)comp != null)
+            {
+                Wire(child, depth + 1);
+                return comp;
+            }
+            comp = child.AddComponent(ft);
             UnityHost.AddCompanions(child, ft);
             Wire(child, depth + 1);
             return comp;

@@ -451,12 +451,13 @@ namespace UnityEngine
             }
             _pendingDestroy.RemoveAll(o => o._destroyed);
             _activeScene = sceneName;
-            // The scene as its file holds it: the root behaviour with its serialized fields wired, then brought in.
+            // The scene as its file holds it: the root behaviour with its serialized fields wired (and the objects of the
+            // scene's placeholder, Scenes/SCENE.unity, if there is one: see Resources), then brought in.
             GameObject scene = new GameObject(types[0].Name, false);
             foreach (Type t in types) scene.AddComponent(t);
-            Resources.Wire(scene, 0);
+            Resources.BuildScene(scene, sceneName);
             GameObject live = Object.Instantiate(scene);
-            live.name = types[0].Name;
+            live.name = scene.name;
             // NGUI's UI roots (UIRoot) stand in the scene as root objects of their own, beside the root
             // behaviour's, each with the camera that draws it under it (NGUI's "UI Root" -> "Camera").
             foreach (UIRoot ui in live.GetComponentsInChildren<UIRoot>(true))

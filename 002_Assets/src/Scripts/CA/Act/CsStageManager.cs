@@ -156,6 +156,7 @@ namespace CA.Act
 			AC.frameStageCount = 0;
 			AC.IsCleaningStage = false;
 			is_direct_chr_move = false;
+			ACStatus.SetOutOfGameProcess(false);
 
 			dispatchEvent(EVENT_STAGE_CHANGE);
 			dispatchEvent(EVENT_CAMERA_PLAYER_VIEW);

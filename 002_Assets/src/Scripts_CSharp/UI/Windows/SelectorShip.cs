@@ -592,7 +592,7 @@ namespace CA.UI {
 			int i_count_agent_in_ship=0;
 			FatigueRestoreSphere=0;
 			for(int i=0;i<4;i++) {
-				CAUO_Agent oag=CAPlay.GetAgent(_agent_ids_in_ship[i],Id_Haven);
+				CAUO_Agent oag=(i<_agent_ids_in_ship.Length)? CAPlay.GetAgent(_agent_ids_in_ship[i],Id_Haven): null;
 				// 疲労度
 				if(oag!=null) {
 					i_count_agent_in_ship++;

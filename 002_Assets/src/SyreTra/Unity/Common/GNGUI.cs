@@ -14,6 +14,7 @@ namespace Zenbenia.Unity
         /// <summary> ラベルの文字 (数字などは文字列にする) </summary>
         public static void SetText(this UILabel lb, object v)
         {
+            if (lb == null) return;
             lb.text = Convert.ToString(v);
         }
 

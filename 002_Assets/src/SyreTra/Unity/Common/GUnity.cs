@@ -124,12 +124,12 @@ namespace Zenbenia.Unity
 
         public static void SetActive(this GameObject go, bool b)
         {
-            go.SetActive(b);
+            if (go != null) go.SetActive(b);
         }
 
         public static void SetActive(this Component c, bool b)
         {
-            c.gameObject.SetActive(b);
+            if (c != null) c.gameObject.SetActive(b);
         }
 
         public static bool GetActive(this GameObject go)
@@ -144,22 +144,22 @@ namespace Zenbenia.Unity
 
         public static void ActiveOn(this GameObject go)
         {
-            go.SetActive(true);
+            if (go != null) go.SetActive(true);
         }
 
         public static void ActiveOn(this Component c)
         {
-            c.gameObject.SetActive(true);
+            if (c != null) c.gameObject.SetActive(true);
         }
 
         public static void ActiveOff(this GameObject go)
         {
-            go.SetActive(false);
+            if (go != null) go.SetActive(false);
         }
 
         public static void ActiveOff(this Component c)
         {
-            c.gameObject.SetActive(false);
+            if (c != null) c.gameObject.SetActive(false);
         }
 
         public static void DestroyGameObject(this GameObject go)

@@ -51,9 +51,11 @@ public static class CAPlay {
 
         __net = __go_root.AddComponent<CANet>();
         __snd = __go_root.AddComponent<GSoundManager>();
+        __snd.defaultPath = CAPath.data_path; // 소리 파일은 CDN 에서 받아둔 곳에서 읽는다.
         __fms = __go_root.AddComponent<GGoogleFireBase>();
         __rsc = __go_root.AddComponent<CAResourceManager>();
         __go_root.AddComponent<CAPlayBackButton>();
+        __go_root.AddComponent<Camera>(); // UI 카메라 (팝업, 컨텍스트의 위치 변환)
     }
 
     private static CANet __net;
