@@ -1,7 +1,8 @@
 // The host's part, as Unity would be: tells the Unity stand-in which root behaviour each scene
 // holds, loads 00_LogIn and runs frames. And the device: prints the screen (the active widgets'
 // texts, the paths of active buttons) and takes typed input on standard input:
-//   tap PATH          tap the object at PATH (e.g. LogIn/btn_login; CAPlay/PopBasic*/btn* for the newest popup's button)
+//   tap PATH          tap the object at PATH (e.g. LogIn/btn_login; CAPlay/PopBasic*/btn* for the newest popup's button;
+//                     an object that is no button, e.g. a cell of the haven's field, is touched where it stands)
 //   type PATH TEXT    enter TEXT into the input (or label) at PATH
 //   wait [N]          run N frames (60)
 //   screen            print the screen
@@ -53,7 +54,8 @@ static class Example
                 case "tap":
                     GameObject go = w.Length > 1 ? Find(w[1]) : null;
                     if (go == null) { Console.WriteLine("no active object at " + (w.Length > 1 ? w[1] : "(no path)")); continue; }
-                    go.SendMessage("OnClick");
+                    if (IsButton(go)) go.SendMessage("OnClick");
+                    else Touch(go);
                     break;
                 case "type":
                     if (!Enter(w.Length > 1 ? Find(w[1]) : null, w.Length > 2 ? w[2] : "")) { Console.WriteLine("no input at " + (w.Length > 1 ? w[1] : "(no path)")); continue; }
@@ -74,8 +76,8 @@ static class Example
         }
     }
 
-    // Runs frames until nothing is pending: the screen has stayed the same for 30 frames and a
-    // fifth of a second (replies from the server take real time), at most 600 frames.
+    // Runs frames until nothing is pending: no request waits for its answer and the screen has
+    // stayed the same for 30 frames and a fifth of a second, at most 600 frames.
     static void Settle()
     {
         string last = null;
@@ -86,7 +88,7 @@ static class Example
             string now = Screen();
             if (now != last) { last = now; same = 0; since.Restart(); }
             else same++;
-            if (same < 30 || since.ElapsedMilliseconds < 200) { System.Threading.Thread.Sleep(1); return false; }
+            if (same < 30 || since.ElapsedMilliseconds < 200 || UnityHost.PendingRequests > 0) { System.Threading.Thread.Sleep(1); return false; }
             return true;
         }, 600);
     }
@@ -115,6 +117,13 @@ static class Example
             level = Children(found).ToList();
         }
         return found;
+    }
+
+    // Not a button: the finger touches the screen where the object is, as its root's camera shows it.
+    static void Touch(GameObject go)
+    {
+        Camera camera = go.transform.root.GetComponentInChildren<Camera>(true);
+        if (camera != null) UnityHost.Touch(camera.WorldToScreenPoint(go.transform.position));
     }
 
     static IEnumerable<GameObject> Children(GameObject go)

@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine API: Input, Touch, TouchPhase, KeyCode, IMECompositionMode.
-// There is no touch screen, mouse or keyboard here (the host taps by SendMessage): no touches,
-// no buttons or keys held.
+// There is no touch screen, mouse or keyboard here: the host taps buttons by SendMessage, and
+// touches the screen at a point with UnityHost.Touch (one finger: Began on the next frame, Ended
+// on the one after; the mouse follows the touch, as Unity's simulateMouseWithTouches does). No keys.
 using System;
 
 namespace UnityEngine
@@ -41,20 +42,22 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static int touchCount { get { return 0; } }
+        public static int touchCount { get { return UnityHost.TouchPhaseNow().HasValue ? 1 : 0; } }
 
         public static Touch GetTouch(int index)
         {
-            throw new ArgumentException("Index out of bounds.");
+            TouchPhase? phase = UnityHost.TouchPhaseNow();
+            if (index != 0 || !phase.HasValue) throw new ArgumentException("Index out of bounds.");
+            return new Touch { position = UnityHost.TouchPosition, phase = phase.Value };
         }
 
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static Vector3 mousePosition { get { return UnityHost.TouchPosition; } }
 
-        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButton(int button) { return button == 0 && UnityHost.TouchPhaseNow() == TouchPhase.Began; }
 
-        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && UnityHost.TouchPhaseNow() == TouchPhase.Began; }
 
-        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && UnityHost.TouchPhaseNow() == TouchPhase.Ended; }
 
         public static bool GetKeyDown(KeyCode key) { return false; }
 

@@ -10,7 +10,8 @@
 //   leaves them. A child the placeholder names after a field is the one that field holds; the empty
 //   elements of a serialized array of Components or GameObjects get blank children too ("field[i]").
 //   Such a named child is wired in turn; it is how a field of an abstract type gets its concrete one
-//   (e.g. "go_pages[0]: PopHavenInfoPage_1").
+//   (e.g. "go_pages[0]: PopHavenInfoPage_1"). A field of a [Serializable] class of the game's gets an
+//   instance, as Unity's serialization gives it, whose fields are wired under a child named after it.
 //   A line "child/path.field = VALUE" gives a serialized field of a component on that object (path
 //   empty: the root) what the prefab holds there: a prefab of this folder for a GameObject or Component
 //   field (e.g. "mng_env.PauseUIPrf = Prefab/PauseUI"), or, for an event list such as NGUI's
@@ -310,7 +311,31 @@ namespace UnityEngine
             if (ft.IsArray && ft.GetArrayRank() == 1) return Array.CreateInstance(ft.GetElementType(), 0);
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
             if (depth >= MaxWiringDepth) return null;
+            if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !(ft.Namespace ?? "").StartsWith("System") && !typeof(Object).IsAssignableFrom(ft)
+                && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Declared, null, Type.EmptyTypes, null) != null)
+            {
+                return BlankInline(owner, f.Name, ft, depth);
+            }
             return BlankObject(owner, f.Name, ft, depth);
+        }
+
+        /// <summary>A field of a [Serializable] class, which Unity never leaves empty: an instance whose own empty fields
+        /// are wired as a component's are, their children under a child named after the field ("field/sub").</summary>
+        private static object BlankInline(GameObject owner, string name, Type ft, int depth)
+        {
+            object value = Activator.CreateInstance(ft, true);
+            Transform named = owner.transform.Find(name);
+            GameObject holder = (object)named != null ? named.gameObject : NewChild(owner, name);
+            for (Type t = ft; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Declared))
+                {
+                    if (!Cloner.IsSerializedField(f) || f.GetValue(value) != null) continue;
+                    object v = BlankValue(holder, f, depth + 1);
+                    if (v != null) f.SetValue(value, v);
+                }
+            }
+            return value;
         }
 
         /// <summary>The empty elements of a serialized array of Components or GameObjects get blank children "name[i]".</summary>
@@ -331,7 +356,11 @@ namespace UnityEngine
             Transform named = owner.transform.Find(name);
             if (ft.IsAbstract && ((object)named == null || (object)named.GetComponent(ft) == null)) return null;
             GameObject child = (object)named != null ? named.gameObject : NewChild(owner, name);
-            if (ft == typeof(GameObject)) return child;
+            if (ft == typeof(GameObject))
+            {
+                if ((object)named != null) Wire(child, depth + 1);
+                return child;
+            }
             if (ft == typeof(Transform)) return child.transform;
             Component comp = child.GetComponent(ft);
             if ((object)comp != null)

@@ -129,7 +129,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Steps frames until the condition holds (checked before each frame) or maxFrames have run.
-        /// While WWW requests are in flight each frame also waits about a millisecond of real time.
+        /// While WWW requests are in flight each frame also takes its time in real time (1/60 s), as on a
+        /// device, so the game's own time-outs count as they would there.
         /// </summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames)
         {
@@ -137,7 +138,7 @@ namespace UnityEngine
             {
                 if (condition()) return true;
                 if (frame >= maxFrames) return false;
-                if (Volatile.Read(ref _pendingRequests) > 0) Thread.Sleep(1);
+                if (Volatile.Read(ref _pendingRequests) > 0) Thread.Sleep(16);
                 Step();
             }
         }
@@ -193,9 +194,30 @@ namespace UnityEngine
             _quitRequested = false;
             _phase = 0;
             Time.ResetClock();
+            _touchFrame = -10;
             Resources.ClearCache();
             PlayerPrefs.Unload();
         }
+
+        /// <summary>A finger touches the screen at a point (pixels, origin bottom left) and lifts: Input reports
+        /// the touch as Began on the next frame and Ended on the one after.</summary>
+        public static void Touch(Vector2 screenPosition)
+        {
+            _touchPosition = screenPosition;
+            _touchFrame = Time.frameCount + 1;
+        }
+
+        internal static Vector2 TouchPosition { get { return _touchPosition; } }
+
+        internal static TouchPhase? TouchPhaseNow()
+        {
+            if (Time.frameCount == _touchFrame) return TouchPhase.Began;
+            if (Time.frameCount == _touchFrame + 1) return TouchPhase.Ended;
+            return null;
+        }
+
+        private static Vector2 _touchPosition;
+        private static int _touchFrame = -10;
 
         /// <summary>True once the game called Application.Quit().</summary>
         public static bool QuitRequested { get { return _quitRequested; } }
@@ -203,6 +225,9 @@ namespace UnityEngine
         // ---- engine side ---------------------------------------------------------------
 
         internal static void RequestQuit() { _quitRequested = true; }
+
+        /// <summary>WWW requests in flight (the host waits for their answers).</summary>
+        public static int PendingRequests { get { return Volatile.Read(ref _pendingRequests); } }
 
         internal static void RequestStarted() { Interlocked.Increment(ref _pendingRequests); }
 

@@ -57,6 +57,29 @@ namespace CA.Tests
         }
 
         [Fact]
+        public void MotionFromXmlDataMovesAndScalesOverItsFrames()
+        {
+            UnityHost.Reset();
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<gmotion_set frame='20' isDispose='1'><gmotion type='y' last='-40' easing='0' index='0' count='10'/>"
+                + "<gmotion type='scale' last='2' easing='0' index='10' count='10'/><gmotion type='' last='9'/></gmotion_set>");
+            GMotionDataSet data = GMotionDataSet.New(xml.DocumentElement);
+            Assert.Equal(20, data.frame);
+            Assert.True(data.isDispose);
+            Assert.False(data.isLoop);
+            Assert.Equal(3, data.lines.Length);
+            var go = new GameObject("dancer");
+            GMotionDataSet.CreateMotionFromData(go, data);
+            UnityHost.Run(10);
+            Assert.Equal(-40f, go.transform.localPosition.y, 3);
+            Assert.Equal(1f, go.transform.localScale.x, 3);
+            UnityHost.Run(13);
+            Assert.Equal(2f, go.transform.localScale.y, 3);
+            Assert.Null(go.GetComponent<GMotion>());
+            UnityHost.Reset();
+        }
+
+        [Fact]
         public void StatFormulasFollowOperatorOrderAndParentheses()
         {
             var values = new ACCalculator.CalcTarget();

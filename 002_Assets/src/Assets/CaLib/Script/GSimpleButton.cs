@@ -154,6 +154,7 @@ namespace Zenbenia.Unity
 
         private void OnButtonClickVirtual()
         {
+            UnityEngine.Debug.Log("DBG click " + name + " " + GetInstanceID());
             OnButtonClick();
         }
 

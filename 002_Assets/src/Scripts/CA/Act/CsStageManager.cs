@@ -164,7 +164,7 @@ namespace CA.Act
 		}
 
 		/// <summary>
-		/// 처음 나가는 아군(state 0)을 스테이지 시작점 위에서 떨어뜨린다.
+		/// 처음 나가는 아군(state 0)을 스테이지 시작점에 세운다 (아군의 낙하는 UI_CharacterDrop 의 연출로만 끝난다).
 		/// </summary>
 		private void SetPlayersOnStart()
 		{
@@ -177,8 +177,7 @@ namespace CA.Act
 					continue;
 				}
 				cs.SetPlayer(AC.stageStartPoint + DIRECT_MOVE_ARRIVE_OFFSET - i_order * 80, AC.GetRandomY());
-				cs.air = 600f;
-				cs.SetAction(ACTION.DROP1, 0);
+				cs.SetAction(ACTION.IDLE, 0);
 				i_order++;
 			}
 		}
@@ -361,9 +360,15 @@ namespace CA.Act
 		private void UpdateQuestClear()
 		{
 			_frame_after_clear++;
-			if (_frame_after_clear >= FRAME_CLEAR_EXIT)
+			if (_frame_after_clear == FRAME_CLEAR_EXIT)
 			{
-				Exit();
+				if (ACSetting.isPVP)
+				{
+					Exit();
+					return;
+				}
+				// 결과 보고 : 응답의 ACT_PLAY_RESULT 는 로비가 보상으로 보인다.
+				CAPlay.net.Req_Act_Play(ACSetting.actId, ACSetting.actTid, true, AC.frameTotalCount / 60).Add((CAWebResult wrlt) => Exit());
 			}
 		}
 

@@ -635,7 +635,7 @@ namespace CA.UI {
 				CAOP_Work o_work=ship.upgrading;
 				isViewCommandButton=false;
 				isSelected=false;
-				GNGUI.SetText(lb_name_acting,CAText.Get("NAME_SHIP_UPGRADING",new string[]{CACFG.GetName(o_work.TargetTid)}));
+				GNGUI.SetText(lb_name_acting,CAText.Get("NAME_SHIP_UPGRADING",CACFG.GetName(o_work.TargetTid)));
 			} else if(ship.isActing) {
 				// 行動中
 				CAOP_Acting o_acting=ship.acting;
@@ -644,10 +644,10 @@ namespace CA.UI {
 				string s_nm_act="";
 				switch(o_acting.ActType) {
 				case CaGameLib.CONSTANT.ACT_TYPE.HUNTING:
-					s_nm_act=CAText.Get("NAME_ACTING_HUNT",new string[]{CACFG.GetName(o_acting.ActTid)});
+					s_nm_act=CAText.Get("NAME_ACTING_HUNT",CACFG.GetName(o_acting.ActTid));
 					break;
 				case CaGameLib.CONSTANT.ACT_TYPE.DISPATCH:
-					s_nm_act=CAText.Get("NAME_ACTING_DISPATCH",new string[]{CACFG.GetName(o_acting.ActTid)});
+					s_nm_act=CAText.Get("NAME_ACTING_DISPATCH",CACFG.GetName(o_acting.ActTid));
 					break;
 				default:
 					s_nm_act=CACFG.GetName(o_acting.ActTid);

@@ -305,6 +305,7 @@ namespace Zenbenia.Unity
 
         public static void SetXY(this Component c, float x, float y)
         {
+            if (c == null) return;
             Transform t = c.transform;
             t.localPosition = new Vector3(x, y, t.localPosition.z);
         }
@@ -399,7 +400,7 @@ namespace Zenbenia.Unity
         /// <summary> 縦横同じ拡大率 </summary>
         public static void SetScales(this Component c, float s)
         {
-            SetScale(c.transform, s, s);
+            if (c != null) SetScale(c.transform, s, s);
         }
 
         /// <summary> Z 軸の回転 (度) </summary>

@@ -395,7 +395,7 @@ public class PopEquipUpgrade : GMonoBehaviour
 				if (uo != null && uo is CAUO_Item_Equip)
 				{
 					// 結果成果表示する
-					PopEquipUpgradeResult.New(eq_new, (CAUO_Item_Equip)uo);
+					PopEquipUpgradeResult.New((CAUO_Item_Equip)uo, eq_new);
 				}
 			}
 		}

@@ -57,6 +57,7 @@ public class CANet : GMonoBehaviour
         ACT_DATA_FILE,
         ACT_DATA_FILES,
         ACT_INVASION_START,
+        QUEST_CLEAR,
 
         // 요원
         AGENT_STAT_UPGRADE,
@@ -406,7 +407,7 @@ public class CANet : GMonoBehaviour
         JObject jo = NewClientReq();
         for (int i = 0; i + 1 < key_values.Length; i += 2)
         {
-            jo.Add((string)key_values[i], key_values[i + 1] == null ? JValue.CreateNull() : JToken.FromObject(key_values[i + 1]));
+            jo[(string)key_values[i]] = key_values[i + 1] == null ? JValue.CreateNull() : JToken.FromObject(key_values[i + 1]);
         }
         return jo;
     }
@@ -531,6 +532,12 @@ public class CANet : GMonoBehaviour
     public List<CAWebResultCallBack> Req_Act_DataFiles(long l_Id_Haven, string s_files)
     {
         return Request("act/data_files", NewReq("havenId", l_Id_Haven, "files", s_files), REQ.ACT_DATA_FILES, false);
+    }
+
+    /// <summary> 액트 결과 보고. 응답의 ACT_PLAY_RESULT 는 로비에서 보상으로 보인다 </summary>
+    public List<CAWebResultCallBack> Req_Act_Play(long l_Id_Act, string s_tid_act, bool bClear, int i_play_sec)
+    {
+        return Request("act/play", NewReq("actId", l_Id_Act, "tid", s_tid_act, "isClear", bClear, "playSec", i_play_sec), REQ.QUEST_CLEAR);
     }
 
     public List<CAWebResultCallBack> Req_Act_Invasion_Start(long l_Id_Invasion, List<long> arr_Id_Agent)

@@ -307,11 +307,10 @@ namespace CA.UI.Shop
 		{
 			if (failureReason != PurchaseFailureReason.UserCancelled)
 			{
-				PopBasic.Alert(string.Empty, CAText.Get("IAP_FAILED", new object[]
-				{
+				PopBasic.Alert(string.Empty, CAText.Get("IAP_FAILED",
 					product.definition.storeSpecificId,
 					failureReason
-				}), null, null);
+				), null, null);
 			}
 		}
 

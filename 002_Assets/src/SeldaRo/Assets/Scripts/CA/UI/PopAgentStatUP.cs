@@ -114,8 +114,6 @@ namespace CA.UI
          }
         );
 
-      GUnity.SetActive(go_stat_org, false);
-
       for(int i = 0; i < MAX_AGENT_BASE_STAT; ++i)
        {
         GameObject obj = GameObject.Instantiate(go_stat_org) as GameObject;
@@ -130,6 +128,8 @@ namespace CA.UI
 
         eventManager.AddEventListener(line, EVENT_CLICK, OnClickLine);
        }
+
+      GUnity.SetActive(go_stat_org, false);
      }
 
     #endregion
