@@ -104,19 +104,22 @@ static class Example
     }
 
     // The active object at a path of names from a root object; a name ending in * stands for any
-    // name it begins (the newest such object: popups are numbered as they are made).
+    // name it begins (the newest such object that holds the rest of the path: popups are numbered as they are made).
     static GameObject Find(string path)
     {
-        string[] names = path.Split('/');
-        List<GameObject> level = UnityHost.RootObjects.ToList();
-        GameObject found = null;
-        foreach (string name in names)
+        return Find(UnityHost.RootObjects.ToList(), path.Split('/'), 0);
+    }
+
+    static GameObject Find(List<GameObject> level, string[] names, int at)
+    {
+        string name = names[at];
+        foreach (GameObject g in Enumerable.Reverse(level))
         {
-            found = level.LastOrDefault(g => g != null && g.activeInHierarchy && (g.name == name || name.EndsWith("*") && g.name.StartsWith(name.TrimEnd('*'))));
-            if (found == null) return null;
-            level = Children(found).ToList();
+            if (g == null || !g.activeInHierarchy || !(g.name == name || name.EndsWith("*") && g.name.StartsWith(name.TrimEnd('*')))) continue;
+            GameObject found = at == names.Length - 1 ? g : Find(Children(g).ToList(), names, at + 1);
+            if (found != null) return found;
         }
-        return found;
+        return null;
     }
 
     // Not a button: the finger touches the screen where the object is, as its root's camera shows it.

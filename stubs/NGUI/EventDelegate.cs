@@ -56,8 +56,10 @@ public class EventDelegate
 	{
 		if (mCachedCallback == null && mTarget != null && !string.IsNullOrEmpty(mMethodName))
 		{
-			// As NGUI's Cache(): the target's parameterless method of that name.
-			System.Reflection.MethodInfo m = mTarget.GetType().GetMethod(mMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
+			// As NGUI's Cache(): the target's parameterless method of that name, looked up through the base types.
+			System.Reflection.MethodInfo m = null;
+			for (System.Type t = mTarget.GetType(); m == null && t != null; t = t.BaseType)
+				m = t.GetMethod(mMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
 			if (m != null) mCachedCallback = (Callback)System.Delegate.CreateDelegate(typeof(Callback), mTarget, m);
 		}
 		if (mCachedCallback == null) return false;

@@ -7,8 +7,8 @@
 //   the game's components that holds a Component or GameObject and is empty gets a blank child
 //   named after the field, carrying that type, as the prefab would have wired it (down to a depth
 //   of 3); empty serialized strings, arrays and lists become "" / empty, as Unity's serialization
-//   leaves them. A child the placeholder names after a field is the one that field holds; the empty
-//   elements of a serialized array of Components or GameObjects get blank children too ("field[i]").
+//   leaves them. An object the placeholder names after a field (a child, or deeper: "panel/field")
+//   is the one that field holds; the empty elements of a serialized array of Components or GameObjects get blank children too ("field[i]").
 //   Such a named child is wired in turn; it is how a field of an abstract type gets its concrete one
 //   (e.g. "go_pages[0]: PopHavenInfoPage_1"). A field of a [Serializable] class of the game's gets an
 //   instance, as Unity's serialization gives it, whose fields are wired under a child named after it.
@@ -185,8 +185,13 @@ namespace UnityEngine
             Build(root, file != null && File.Exists(file) ? File.ReadAllLines(file) : new string[0], sceneName);
         }
 
+        /// <summary>The objects the placeholder being built names (a field's object may stand deeper, e.g. "panel/btn").</summary>
+        private static List<GameObject> _placed = new List<GameObject>();
+
         private static void Build(GameObject root, string[] lines, string path)
         {
+            List<GameObject> outer = _placed;
+            _placed = new List<GameObject>();
             List<string> assignments = new List<string>();
             foreach (string line in lines)
             {
@@ -206,6 +211,7 @@ namespace UnityEngine
                         Transform child = go.transform.Find(name);
                         go = child != null ? child.gameObject : NewChild(go, name);
                     }
+                    _placed.Add(go);
                     typeNames = typeNames.Substring(colon + 1);
                 }
                 foreach (string part in typeNames.Split(','))
@@ -223,6 +229,7 @@ namespace UnityEngine
                 }
             }
             Wire(root, 0);
+            _placed = outer;
             foreach (string line in assignments) Assign(root, line, path);
         }
 
@@ -354,6 +361,7 @@ namespace UnityEngine
         {
             if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) return null;
             Transform named = owner.transform.Find(name);
+            if ((object)named == null) named = _placed.Find(p => p.name == name && Under(p.transform, owner.transform))?.transform;
             if (ft.IsAbstract && ((object)named == null || (object)named.GetComponent(ft) == null)) return null;
             GameObject child = (object)named != null ? named.gameObject : NewChild(owner, name);
             if (ft == typeof(GameObject))
@@ -372,6 +380,12 @@ namespace UnityEngine
             UnityHost.AddCompanions(child, ft);
             Wire(child, depth + 1);
             return comp;
+        }
+
+        private static bool Under(Transform t, Transform ancestor)
+        {
+            for (; (object)t != null; t = t._parent) if ((object)t == ancestor) return true;
+            return false;
         }
 
         private static GameObject NewChild(GameObject parent, string name)

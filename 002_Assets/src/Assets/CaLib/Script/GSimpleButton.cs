@@ -154,7 +154,6 @@ namespace Zenbenia.Unity
 
         private void OnButtonClickVirtual()
         {
-            UnityEngine.Debug.Log("DBG click " + name + " " + GetInstanceID());
             OnButtonClick();
         }
 

@@ -359,7 +359,7 @@ namespace CA.UI
                 return;
             if(line.data.Id == CAPlay.user.Id)
             {
-                CAToast.New("FRIEND_CANNOT_INVITE_SELF");
+                CAToast.New(CAText.Get("FRIEND_CANNOT_INVITE_SELF"));
                 return;
             }
             PopBasic pop = PopBasic.Confirm(null, CAText.Get("CONFIRM_FRIEND_INVITE", line.data.Name));

@@ -70,9 +70,7 @@ namespace CA.UI.Shop {
                 });
             }
 
-            UnityEngine.Debug.Log("DBG setcontents " + name + " " + btn_buy.GetInstanceID());
             eventManager.AddEventListener(btn_buy, EVENT_CLICK, (Zenbenia.Unity.GEvent ev) => {
-                UnityEngine.Debug.Log("DBG line btn " + name);
                 dispatchEvent(EVENT_CLICK);
             });
         }
