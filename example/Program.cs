@@ -54,8 +54,8 @@ static class Example
                 case "tap":
                     GameObject go = w.Length > 1 ? Find(w[1]) : null;
                     if (go == null) { Console.WriteLine("no active object at " + (w.Length > 1 ? w[1] : "(no path)")); continue; }
-                    if (IsButton(go)) go.SendMessage("OnClick");
-                    else Touch(go);
+                    go.SendMessage("OnClick");
+                    if (!IsButton(go)) Touch(go);
                     break;
                 case "type":
                     if (!Enter(w.Length > 1 ? Find(w[1]) : null, w.Length > 2 ? w[2] : "")) { Console.WriteLine("no input at " + (w.Length > 1 ? w[1] : "(no path)")); continue; }

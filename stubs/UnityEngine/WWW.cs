@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine API: UnityEngine.WWW (and WWWForm). A real HTTP request made with
 // HttpClient on a background task (GET, or POST when there is post data or a form); file:// URLs
-// are read from disk. isDone turns true when it has finished; error is null on success and a
+// are read from disk. isDone turns true when it has finished, not before the frame after the one it
+// was made in (as in Unity, whose requests answer on the main loop); error is null on success and a
 // message on failure or a non-2xx status. A coroutine can yield it to wait for it.
 using System;
 using System.Collections.Generic;
@@ -19,6 +20,7 @@ namespace UnityEngine
         private readonly string _url;
         private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
         private volatile bool _isDone;
+        private readonly int _frameMade = Time.frameCount;
         private byte[] _bytes = new byte[0];
         private string _error;
         private Texture2D _texture;
@@ -45,13 +47,13 @@ namespace UnityEngine
 
         public string url { get { return _url; } }
 
-        public bool isDone { get { return _isDone; } }
+        public bool isDone { get { return _isDone && Time.frameCount > _frameMade; } }
 
-        public override bool keepWaiting { get { return !_isDone; } }
+        public override bool keepWaiting { get { return !isDone; } }
 
-        public string error { get { return _isDone ? _error : null; } }
+        public string error { get { return isDone ? _error : null; } }
 
-        public byte[] bytes { get { return _isDone ? _bytes : new byte[0]; } }
+        public byte[] bytes { get { return isDone ? _bytes : new byte[0]; } }
 
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
@@ -60,7 +62,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!_isDone) return null;
+                if (!isDone) return null;
                 if (_texture == null)
                 {
                     _texture = new Texture2D(8, 8);

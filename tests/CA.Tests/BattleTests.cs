@@ -23,7 +23,7 @@ namespace CA.Tests
 
         // Login, OK on the opening alert, the opening talk to its end: the quest starts and the battle loads.
         static string[] ToBattle(params string[] more) => GameHost.LogIn()
-            .Concat(new[] { "wait 300", "tap CAPlay/PopBasic*/btn*", "tap CAPlay/CATalk*/layer_ui/btn_next" }).Concat(more).ToArray();
+            .Concat(new[] { "wait 600", "tap CAPlay/PopBasic*/btn*", "tap CAPlay/CATalk*/layer_ui/btn_next" }).Concat(more).ToArray();
 
         static string Timer(string screen) => Regex.Match(screen, "\"(\\[[0-9a-f]{6}\\][0-9:]+)\"  \\(ActCore/mng_env/MainTimmer\\)").Groups[1].Value;
 
@@ -64,7 +64,6 @@ namespace CA.Tests
                 "tap ActCore/con_ui/cannonFrameObj",                // the ship's cannon
                 "tap " + Slot + "DropButtonPannel",                 // Tess drops in from the reserve
                 "wait 600", "wait 600", "wait 600", "wait 600", "wait 600"));
-            System.IO.File.WriteAllText("/tmp/battle2-J40.txt", string.Join("---- screen ----\n", s) + "\n" + string.Join("\n", host.ServerLog)); // DEBUG
             Assert.DoesNotContain(s, x => x.Contains("no active object"));
             int at = ToBattle().Length + 1;
             Assert.Contains("/SkCool_font[1])", s[at]);

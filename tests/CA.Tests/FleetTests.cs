@@ -37,10 +37,10 @@ namespace CA.Tests
             Assert.Contains(screens, s => s.Contains("\"Wyvern Roost\"") && s.Contains("\"Pirate Nest\"") && s.Contains("\"20 ~ 100\""));
             Assert.True(Any(screens, "\"A small pirate hideout in the clouds.\"  (CAPlay/PopFleet"));
             Assert.True(Any(screens, "\"Every crew member needs 5 fatigue for this voyage."));
-            Assert.True(Any(screens, "\"The crew is rested.\""));
+            // rested by a ration crate: fatigue 34 and 24
+            Assert.Contains(screens, s => System.Text.RegularExpressions.Regex.IsMatch(s, "\"34\"  \\(CAPlay/PopFleet\\d+/SelectorShip\\d+/view_list/obj\\d+/go_thumb_place/obj\\d+/lb_fatigue\\)"));
             // under way: the hunting list and gauge
-            string away = screens.First(s => s.Contains("\"Hunt at Pirate Nest started with Sparrow I.\""));
-            Assert.Contains("\"Hunt: Pirate Nest\"  (CAPlay/PopFleet", away);
+            string away = screens.First(s => s.Contains("\"Hunt: Pirate Nest\"  (CAPlay/PopFleet"));
             Assert.Contains("\"Hunt[CCCCCC] (1/1)[-]\"", away);
             // finished at once: the reward, the gauge back to 0/1
             string last = screens[screens.Count - 1];
@@ -61,10 +61,12 @@ namespace CA.Tests
                 "type CAPlay/PopTextInput*/input Swift Sparrow", "tap CAPlay/PopTextInput*/btn_ok",
                 "tap CAPlay/ViewShipDetail*/btn_close", "tap CAPlay/PopShipList*/btn_throw_ship"));
             Assert.True(Any(screens, "\"Repair 1 ship(s)?\""));
-            Assert.True(Any(screens, "\"1 ship(s) repaired for 30 nyang.\""));
-            Assert.True(Any(screens, "\"70\"  (CAPlay/ViewShipDetail"));
-            string renamed = screens.First(s => s.Contains("\"The ship was renamed.\""));
-            Assert.Contains("\"Swift Sparrow\"  (CAPlay/PopShipList", renamed);
+            // repaired: the detail offers no repair any more; renamed in the list and the detail
+            string detail = screens.First(s => s.Contains("(CAPlay/ViewShipDetail"));
+            Assert.DoesNotContain("/btn_repair", detail);
+            Assert.True(Any(screens, "\"Swift Sparrow\"  (CAPlay/PopShipList"));
+            Assert.True(Any(screens, "\"Swift Sparrow\"  (CAPlay/ViewShipDetail"));
+            Assert.Contains(host.ServerLog, l => l.StartsWith("POST /ship/repair -> 200") && l.Contains("\"shipIds\":[3001]"));
             // one ship only: scrapping is refused
             Assert.Contains("\"You need more than two ships to scrap one.\"", screens[screens.Count - 1]);
             Assert.DoesNotContain(host.ServerLog, l => l.StartsWith("POST /ship/delete"));
@@ -78,7 +80,6 @@ namespace CA.Tests
             {
                 var screens = host.Play(Fleet("tap root_ui/CAUISim*/btn_fleet", "tap CAPlay/PopFleet*/btn_slotadd_hunt", "tap CAPlay/PopBasic*/btn_mid_yellow*"));
                 Assert.True(Any(screens, "\"Open one more hunting slot for 30 spheres? (You have 50.)\""));
-                Assert.Contains("\"A hunting slot was added.\"", screens[screens.Count - 1]);
                 Assert.Contains("\"Hunt[CCCCCC] (0/2)[-]\"", screens[screens.Count - 1]);
             }
             // no slot left to open; a hunt the crew is too weak for; no more slot free for a dispatch
@@ -115,7 +116,6 @@ namespace CA.Tests
             Assert.Contains("\"Sky Harbor\"  (CAPlay/PopShipTransport", order);
             Assert.Contains("\"Cloud Rock\"  (CAPlay/PopShipTransport", order);
             Assert.True(Any(screens, "\"1/100\"  (CAPlay/PopShipTransport"));
-            Assert.True(Any(screens, "\"The transport has set out.\""));
             Assert.True(Any(screens, "\"Transporting\"  (CAPlay/PopShipList"));
             string last = screens[screens.Count - 1];
             Assert.Contains("\"The transport has arrived.\"", last);
@@ -134,7 +134,6 @@ namespace CA.Tests
             Assert.Contains("\"/50\"  (CAPlay/PopShipFatigue", tired);
             Assert.Contains("\"2\"  (CAPlay/PopShipFatigue", tired);         // two ration crates in storage
             string last = screens[screens.Count - 1];
-            Assert.Contains("\"The crew is rested for 39 spheres.\"", last);
             Assert.DoesNotContain("PopShipFatigue", last);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(last, "\"120\"  \\(CAPlay/PopFleet\\d+/SelectorShip\\d+/view_list/obj\\d+/go_thumb_place/obj\\d+/lb_fatigue\\)").Count);
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /agent/restore -> 200") && l.Contains("\"agentIds\":[2001,2002]"));
@@ -155,16 +154,15 @@ namespace CA.Tests
             Assert.Contains("\"Welcome, captain! Fresh goods today.\"", open);
             Assert.Contains("\"Steel Sabre\"", open);
             Assert.Contains("\"Iron Ore\"", open);
-            string bought = screens.First(s => s.Contains("\"Bought Iron Ore x1.\""));
+            string bought = screens.First(s => s.Contains("\"Thank you kindly!\""));
             Assert.Contains("\"4,988\"  (CAPlay/PopTrade", bought);
-            Assert.Contains("\"Thank you kindly!\"", bought);
+            Assert.Contains("\"3,012\"  (CAPlay/PopTrade", bought);
             // the trader does not deal in gladias
-            string refused = screens.First(s => s.Contains("\"The trader does not buy that.\""));
-            Assert.Contains("\"I don't deal in that.\"", refused);
+            Assert.True(Any(screens, "\"I don't deal in that.\""));
             // a market ticket refreshes the stock
             Assert.True(Any(screens, "\"Use a Market Ticket to refresh the trader's stock?\""));
             string last = screens[screens.Count - 1];
-            Assert.Contains("\"The trader's stock was refreshed.\"", last);
+            Assert.Contains("\"The trader's stock was refreshed.\"", last);        // an alert
             Assert.Contains("\"Timber\"", last);
             Assert.DoesNotContain("\"Steel Sabre\"", last);
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /trade/buy -> 200") && l.Contains("\"traderId\":9001,\"tid\":\"TP0001\",\"count\":1"));

@@ -63,6 +63,59 @@ namespace CA.Tests
             return output.Split("---- screen ----\n").Skip(1).Select(x => x.Replace("----\n", "")).ToList();
         }
 
+        /// <summary>Starts the program for commands typed one at a time (when a command depends on what the last screen shows).</summary>
+        public Session Launch() => new Session(this);
+
+        /// <summary>The program running: Do types a command and gives back the screen printed after it.</summary>
+        public sealed class Session : IDisposable
+        {
+            readonly Process game;
+            readonly System.Collections.Concurrent.BlockingCollection<string> screens = new System.Collections.Concurrent.BlockingCollection<string>();
+
+            /// <summary>The screen printed after the start.</summary>
+            public readonly string First;
+
+            internal Session(GameHost host)
+            {
+                string dll = Path.Combine(Root, "example", "bin", Config, "net10.0", "Example.dll");
+                var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+                start.Environment["CA_SERVER_URL"] = host.url;
+                start.Environment["CA_DATA_PATH"] = host.DataPath;
+                game = Process.Start(start);
+                game.ErrorDataReceived += (s, e) => { };
+                game.BeginErrorReadLine();
+                var screen = new System.Text.StringBuilder();
+                game.OutputDataReceived += (s, e) =>
+                {
+                    if (e.Data == null) { screens.CompleteAdding(); return; }
+                    if (e.Data == "---- screen ----") screen.Clear();
+                    else if (e.Data == "----") screens.Add(screen.ToString());
+                    else screen.Append(e.Data).Append('\n');
+                };
+                game.BeginOutputReadLine();
+                First = Next();
+            }
+
+            string Next()
+            {
+                Assert.True(screens.TryTake(out string screen, 120000), "no screen came");
+                return screen;
+            }
+
+            public string Do(string command)
+            {
+                game.StandardInput.WriteLine(command);
+                return Next();
+            }
+
+            public void Dispose()
+            {
+                try { game.StandardInput.WriteLine("quit"); game.WaitForExit(10000); } catch (IOException) { }
+                try { game.Kill(); } catch (InvalidOperationException) { }
+                game.Dispose();
+            }
+        }
+
         /// <summary>The commands that log in from the login screen: agree to the terms, type the account, tap login.</summary>
         public static string[] LogIn(string id = "tester@ca.example", string pw = "secret123")
         {

@@ -11,12 +11,11 @@ namespace CA.Tests
     {
         const string Create = "CAPlay/PopCreate*/SelectorCreate*/";
 
-        /// <summary>Logs in, waits for the haven, then the commands; checks every command was done (one screen each).</summary>
+        /// <summary>Logs in, waits for the haven (the loading screen pauses), then the commands; checks every command was done (one screen each).</summary>
         static string[] PlayInHaven(GameHost host, params string[] commands)
         {
-            string[] all = GameHost.LogIn().Concat(new[] { "wait 300" }).Concat(commands).ToArray();
+            string[] all = GameHost.LogIn().Concat(new[] { "wait 300", "wait 300" }).Concat(commands).ToArray();
             var screens = host.Play(all);
-            File.WriteAllText("/tmp/build/test-" + commands.Length + ".txt", string.Join("=====\n", screens));
             Assert.Equal(all.Length + 1, screens.Count);
             return screens.Skip(all.Length - commands.Length + 1).ToArray();
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -150,50 +148,13 @@ namespace CA.Tests
         // Types back the confirmation code the last screen shows.
         static Func<string, string> Code() => screen => "type CAPlay/PopTextInput*/input " + Regex.Matches(screen, @"Type (\d{4}) to confirm").Last().Groups[1].Value;
 
-        /// <summary>As GameHost.Play, one command at a time, so that a command may be made from the screen before it
-        /// (a string, or a function of the last screen); gives back each screen printed.</summary>
+        /// <summary>As GameHost.Play, one command at a time: a command is a string or a function of the last screen.</summary>
         static List<string> PlayLive(GameHost host, object[] commands)
         {
-            string url = (string)typeof(GameHost).GetField("url", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host);
-            string dll = Path.Combine(GameHost.Root, "example", "bin", Config, "net10.0", "Example.dll");
-            var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            start.Environment["CA_SERVER_URL"] = url;
-            start.Environment["CA_DATA_PATH"] = host.DataPath;
-            using Process game = Process.Start(start);
-            var err = new System.Text.StringBuilder(); game.ErrorDataReceived += (o, e) => { lock (err) err.Append(e.Data + "\n"); };
-            game.BeginErrorReadLine();
-            var screens = new List<string>();
-            string Reply()
-            {
-                var text = new System.Text.StringBuilder();
-                for (string line; (line = game.StandardOutput.ReadLine()) != null;)
-                {
-                    if (line.StartsWith("no ")) return null;
-                    if (line == "---- screen ----") continue;
-                    if (line == "----") return text.ToString();
-                    text.Append(line + "\n");
-                }
-                return null;
-            }
-            screens.Add(Reply());
-            foreach (object c in commands)
-            {
-                string command = c as string ?? ((Func<string, string>)c)(screens[screens.Count - 1]);
-                game.StandardInput.WriteLine(command);
-                string screen = Reply();
-                if (screen == null) File.WriteAllText("/tmp/hi-fail-" + DateTime.Now.Ticks + ".txt", string.Join("\n=====\n", screens) + "\nERR:\n" + err);
-                Assert.True(screen != null, "no screen after: " + command);
-                screens.Add(screen);
-            }
-            game.StandardInput.WriteLine("quit");
-            Assert.True(game.WaitForExit(120000), "the program did not end");
+            using var game = host.Launch();
+            var screens = new List<string> { game.First };
+            foreach (object c in commands) screens.Add(game.Do(c as string ?? ((Func<string, string>)c)(screens[screens.Count - 1])));
             return screens;
         }
-
-#if DEBUG
-        const string Config = "Debug";
-#else
-        const string Config = "Release";
-#endif
     }
 }

@@ -124,19 +124,21 @@ namespace CA.Tests
         public void J25_ResearchTreeAndStart()
         {
             using var host = new GameHost();
-            var screens = PlayLive(host, "tap root_ui/CAUISim*/btn_tech", TapOn("Field Medicine"), "tap CAPlay/ViewTechDetail*/btn_command");
-            string tree = screens[screens.Count - 3];
+            var screens = PlayLive(host, "tap root_ui/CAUISim*/btn_tech", TapOn("Field Medicine"), "tap CAPlay/ViewTechDetail*/btn_command",
+                "tap CAPlay/PopTech*/btn_close");
+            string tree = screens[screens.Count - 4];
             Assert.Contains("\"Basic Logistics\"", tree);
             Assert.Contains("\"Haven Expansion\"", tree);
             Assert.Contains("\"33.33%\"", tree);
-            string detail = screens[screens.Count - 2];
+            string detail = screens[screens.Count - 3];
             Assert.Contains("\"Start research\"", detail);
             Assert.Contains("Better care for the wounded.", detail);
             Assert.Matches("\"300\"  \\(CAPlay/ViewTechDetail\\d+/list_view_use/obj\\d+/lb_count\\)", detail);
-            string started = screens.Last();
+            string started = screens[screens.Count - 2];
             Assert.Contains("\"Research started: Field Medicine\"", started);
             Assert.Contains("(" + PathOf(tree, "Field Medicine") + "/lb_remain_time)", started);
-            Assert.Contains("\"4,700\"  (root_ui/CAUISim", started);
+            // the haven paid for it
+            Assert.Contains("\"4,700\"  (root_ui/CAUISim", screens.Last());
         }
 
         [Fact]

@@ -85,9 +85,11 @@ namespace CA.Tests
         public void J04_PlatformSignInIsRefusedAndLoginStaysUsable()
         {
             using var host = new GameHost();
-            var screens = host.Play("tap LogIn/button_check", "tap LogIn/btn_login_platform");
-            Assert.Contains("Sign-in failed.", screens[2]);
-            Assert.Contains("[button] LogIn/btn_login\n", screens[2]);
+            using var game = host.Launch();
+            game.Do("tap LogIn/button_check");
+            string screen = game.Do("tap LogIn/btn_login_platform");
+            Assert.Contains("Sign-in failed.", screen);
+            Assert.Contains("[button] LogIn/btn_login\n", screen);
             Assert.DoesNotContain(host.ServerLog, l => l.StartsWith("POST /auth/login/2"));
         }
 
