@@ -18,7 +18,7 @@
 //   UIButton.onClick, "Type.Method": the method of the nearest such component at or above the object,
 //   else anywhere under the root (e.g. "btn_ok.onClick = CsPauseUI.Click_Continue"); ".name = NAME"
 //   names the object.
-// - A scene's objects (UnityHost loads scenes) are read the same way from SCENE.unity, a placeholder
+// - A scene's objects (UnityHost loads scenes) are read the same way from SCENE.scene, a placeholder
 //   in the folder Scenes beside this one, if there is one.
 // - PATH.txt / .json / .bytes / .xml load as TextAsset.
 // - Art (Texture, Texture2D, Sprite, AudioClip, Material) asked for by type is a blank placeholder.
@@ -178,10 +178,10 @@ namespace UnityEngine
             return root;
         }
 
-        /// <summary>The scene's objects from its placeholder (Scenes/SCENE.unity beside this folder), else only wired.</summary>
+        /// <summary>The scene's objects from its placeholder (Scenes/SCENE.scene beside this folder), else only wired.</summary>
         internal static void BuildScene(GameObject root, string sceneName)
         {
-            string file = UnityHost.ResourcesRoot == null ? null : Path.Combine(UnityHost.ResourcesRoot, "..", "Scenes", sceneName + ".unity");
+            string file = UnityHost.ResourcesRoot == null ? null : Path.Combine(UnityHost.ResourcesRoot, "..", "Scenes", sceneName + ".scene");
             Build(root, file != null && File.Exists(file) ? File.ReadAllLines(file) : new string[0], sceneName);
         }
 

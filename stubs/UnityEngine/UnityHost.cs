@@ -477,7 +477,7 @@ namespace UnityEngine
             _pendingDestroy.RemoveAll(o => o._destroyed);
             _activeScene = sceneName;
             // The scene as its file holds it: the root behaviour with its serialized fields wired (and the objects of the
-            // scene's placeholder, Scenes/SCENE.unity, if there is one: see Resources), then brought in.
+            // scene's placeholder, Scenes/SCENE.scene, if there is one: see Resources), then brought in.
             GameObject scene = new GameObject(types[0].Name, false);
             foreach (Type t in types) scene.AddComponent(t);
             Resources.BuildScene(scene, sceneName);

@@ -110,9 +110,9 @@ namespace CA.Tests
             {
                 var agents = data["Result"]["Sv_G_getHavenAll"]["1001"]["AGENT_FULL"].AsArray();
                 var finn = agents[2].DeepClone();
-                finn["Id"] = 2004; finn["Tid"] = "AG0005"; finn["Name"] = "Finn"; finn["Injury"] = "0 0 0 0";
+                finn["Id"] = 2004; finn["Tid"] = "AG0005"; finn["Tier"] = 2; finn["Name"] = "Finn"; finn["Injury"] = "0 0 0 0";
                 var mara = agents[2].DeepClone();
-                mara["Id"] = 2005; mara["Tid"] = "AG0006"; mara["Name"] = "Mara"; mara["Injury"] = "0 0 0 0";
+                mara["Id"] = 2005; mara["Tid"] = "AG0006"; mara["Tier"] = 2; mara["Name"] = "Mara"; mara["Injury"] = "0 0 0 0";
                 agents.Add(finn);
                 agents.Add(mara);
             }

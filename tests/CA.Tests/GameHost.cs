@@ -34,10 +34,15 @@ namespace CA.Tests
         public GameHost(params (string path, string json)[] data) : this(null, data) { }
 
         /// <param name="serverUrl">Another address for the game to reach (e.g. one where no server listens).</param>
-        public GameHost(string serverUrl, params (string path, string json)[] data)
+        public GameHost(string serverUrl, params (string path, string json)[] data) : this(serverUrl, null, data) { }
+
+        /// <param name="prepare">Changes the copy of the server stand-in's folder (data/, cdn/) that a server of this host's own answers from.</param>
+        public GameHost(Action<string> prepare) : this(null, prepare) { }
+
+        GameHost(string serverUrl, Action<string> prepare, params (string path, string json)[] data)
         {
-            if (data.Length > 0) own = new Server(data);
-            else shared ??= new Server();
+            if (data.Length > 0 || prepare != null) own = new Server(prepare, data);
+            else shared ??= new Server(null);
             url = serverUrl ?? (own ?? shared).Url;
         }
 
@@ -144,7 +149,7 @@ namespace CA.Tests
             public readonly string Url;
             public readonly List<string> Log = new List<string>();
 
-            public Server(params (string path, string json)[] data)
+            public Server(Action<string> prepare, params (string path, string json)[] data)
             {
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
@@ -153,7 +158,7 @@ namespace CA.Tests
                 string home = Path.Combine(Root, "stubs", "GameServer");
                 string dll = Path.Combine(home, "bin", Config, "net10.0", "GameServer.dll");
                 var start = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + port) { RedirectStandardOutput = true, UseShellExecute = false };
-                if (data.Length > 0)
+                if (data.Length > 0 || prepare != null)
                 {
                     string root = Directory.CreateTempSubdirectory("ca-server").FullName;
                     foreach (string dir in new[] { "data", "cdn" })
@@ -166,6 +171,7 @@ namespace CA.Tests
                         }
                     }
                     foreach (var (path, json) in data) File.WriteAllText(Path.Combine(root, "data", path + ".json"), json);
+                    prepare?.Invoke(root);
                     start.Environment["CA_SERVER_ROOT"] = root;
                 }
                 var listening = new System.Threading.ManualResetEventSlim();

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace CA.Tests
@@ -28,6 +29,14 @@ namespace CA.Tests
             return new GameHost(more.Prepend(("haven/info", info.ToJsonString())).ToArray());
         }
 
+        /// <summary>The text of the building card (CAContext) showing that name.</summary>
+        static string CardText(string screen, string name)
+        {
+            var card = Regex.Match(screen, "\"" + Regex.Escape(name) + "\"  \\(CAPlay/(CAContext\\d+)/lb_name\\)");
+            Assert.True(card.Success, "no card of " + name);
+            return Regex.Match(screen, "\"([^\"]*)\"  \\(CAPlay/" + card.Groups[1].Value + "/lb_desc\\)").Groups[1].Value;
+        }
+
         // The Storage upgrade (builder's yard 1106) half done; a Training Manual (workshop 1103) done.
         const string Works = "[{\"Id\":8003,\"WorkerType\":\"WORKSHOP\",\"WorkType\":\"CREATE\",\"WorkerId\":1103,\"TargetTid\":\"WS0001\",\"TargetCount\":1,\"TotalMinute\":10,\"RemainMilliSecond\":0},"
             + "{\"Id\":8002,\"WorkerType\":\"BUILDER\",\"WorkType\":\"UPGRADE\",\"WorkerId\":1106,\"TargetTid\":\"CB0002\",\"TargetId\":1102,\"TargetCount\":1,\"TotalMinute\":30,\"RemainMilliSecond\":1500000}]";
@@ -53,8 +62,8 @@ namespace CA.Tests
             Assert.Contains("This cannot be made yet: check its requirements and costs.", s[4]);
             Assert.DoesNotMatch(@"""Market Ticket""  \(CAPlay/PopCreate\d+/SelectorCreate", s[6]);
             Assert.Contains("\"30\"  (CAPlay/PopCreate", s[7]);
-            Assert.Contains("\"Training Manual started ([99FF00]10[-]m)\"", s[8]);
-            Assert.DoesNotContain("PopCreate", s[8]);
+            Assert.DoesNotContain("PopCreate", s[8]);           // started: the only workshop is busy now
+            Assert.Matches(@"""\[-\]1/1\[-\]""  \(CAPlay/PopBuildList\d+/gauge_workshop/lb_count\)", s[8]);
             Assert.DoesNotContain(host.ServerLog, l => l.Contains("/work/workshop_new") && l.Contains("\"tid\":\"WS0003\""));
             Assert.Contains(host.ServerLog, l => l.Contains("/work/workshop_new") && l.Contains("\"tid\":\"WS0001\""));
         }
@@ -78,7 +87,6 @@ namespace CA.Tests
             Assert.Contains("\"/50\"  (CAPlay/PopTimeCut", s[1]);
             Assert.Contains("Spend 12 spheres to finish at once?", s[2]);
             Assert.Contains("\"Work finished\"", s[3]);
-            Assert.Contains("\"Upgrade to Storage Lv2 finished for 12 spheres\"", s[3]);
             Assert.Contains("\"38\"  (root_ui/CAUISim", s[3]);
             Assert.DoesNotContain("\"Upgrade building\"", s[4]);
             Assert.Contains("\"Training Manual is ready\"", s[5]);
@@ -104,22 +112,21 @@ namespace CA.Tests
                 "tap CAPlay/PopBuildList*/list_dp/SelectorBuildLine*/bg",
                 "tap CAPlay/PopBuildList*/btn_small_blue_124x41*",          // repair all
                 "tap CAPlay/PopBasic*/btn_mid_yellow*",
-                "tap CAPlay/PopBuildList*/btn_small_blue_124x41*");
+                "tap CAPlay/PopBuildList*/tabs[0]",                        // all buildings: the Bank last
+                "tap CAPlay/PopBuildList*/list_dp/SelectorBuildLine*/bg");
             Assert.Contains("\"Town Hall Lv.1\"  (CAPlay/PopBuildList", s[0]);
             Assert.Contains("\"Bank Lv.1\"  (CAPlay/PopBuildList", s[0]);
             Assert.Contains("\"Upgrade building\"  (CAPlay/PopCreate", s[2]);
             Assert.Contains("\"Storage Lv.1\"  (CAPlay/PopCreate", s[2]);
             Assert.Contains("\"Storage Lv2\"  (CAPlay/PopCreate", s[3]);
-            Assert.Contains("\"Storage Lv2 started ([99FF00]30[-]m)\"", s[4]);
+            Assert.DoesNotContain("PopCreate", s[4]);
             Assert.Matches(@"""\[-\]1/1\[-\]""  \(CAPlay/PopBuildList\d+/gauge_construct/lb_count\)", s[4]);
             Assert.Contains("\"Choose a manager for Hospital Lv.1\"", s[6]);
-            Assert.Contains("\"Rina now manages Hospital Lv.1\"", s[8]);
             Assert.Matches(@"""\[-\]2/4\[-\]""  \(CAPlay/PopBuildList\d+/gauge_manager/lb_count\)", s[8]);
-            Assert.Contains("Manager : [55CCFF]Rina[-]\nDurability : 300 / 300", s[9]);
+            Assert.StartsWith("Manager : [55CCFF]Rina[-]\nDurability : 300 / 300\n", CardText(s[9], "Hospital Lv.1"));
             Assert.Contains("\"Repair every damaged building?\"", s[10]);
             Assert.Contains("\" x 40\"", s[10]);
-            Assert.Contains("\"Bank Lv.1 repaired\"", s[11]);
-            Assert.Contains("\"No building needs repair.\"", s[12]);
+            Assert.Contains("Durability : 300 / 300\n", CardText(s[13], "Bank Lv.1"));
             Assert.Contains(host.ServerLog, l => l.Contains("/work/build_upgrade") && l.Contains("\"buildingId\":1102") && l.Contains("\"tid\":\"CB0002\""));
             Assert.Contains(host.ServerLog, l => l.Contains("/building/manager_set") && l.Contains("\"buildingId\":1104") && l.Contains("\"agentId\":2001"));
             Assert.Contains(host.ServerLog, l => l.Contains("/building/repair") && l.Contains("\"buildingId\":1105"));

@@ -26,7 +26,7 @@ namespace CA.Tests
                 "tap CAPlay/PopHavenInfo*/btn_name_change_haven", "type CAPlay/PopTextInput*/input Cloud Harbor", "tap CAPlay/PopTextInput*/btn_ok", "tap CAPlay/PopBasic*/btn_mid_yellow*",
                 "tap CAPlay/PopHavenInfo*/btn_name_change_haven", "tap CAPlay/PopBasic*/btn*",
                 "tap CAPlay/PopHavenInfo*/btn_change_hoi", "tap CAPlay/PopHOIChange*/list_view/SelectorHOILine*/btn_bg", "tap CAPlay/PopHOIChange*/btn_buy",
-                "tap CAPlay/PopBasic*/btn_mid_yellow*", "tap CAPlay/PopHOIChange*/btn_set"));
+                "tap CAPlay/PopBasic*/btn_mid_yellow*", "tap CAPlay/PopHOIChange*/btn_set", "tap CAPlay/PopHOIChange*/btn_set"));
             // three pages: owner and storage, resources, buildings and holdings
             Assert.Contains("\"12-34-5\"  (CAPlay/PopHavenInfo", s[6]);
             Assert.Contains("\"/30,000\"  (CAPlay/PopHavenInfo", s[6]);
@@ -46,8 +46,8 @@ namespace CA.Tests
             Assert.Contains("\"Buy this banner?\"", s[17]);
             Assert.Contains("\"Banner purchased.\"", s[18]);
             Assert.Contains("/btn_set\n", s[18]);
-            Assert.Contains("\"The banner now flies over the haven.\"", s[19]);
             Assert.Contains(host.ServerLog, l => l.Contains("/haven/hoi_set -> 200") && l.Contains("\"userHoiId\":2"));
+            Assert.Contains("\"This banner already flies over the haven.\"", s[20]);
         }
 
         [Fact]

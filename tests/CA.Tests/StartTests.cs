@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -113,6 +114,29 @@ namespace CA.Tests
                 || System.IO.Directory.GetFiles(host.DataPath, "AG0001.json", System.IO.SearchOption.AllDirectories).Length > 0);
             // J37: the push token goes to the server with the user data
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /user -> 200") && l.Contains("stub-fcm-token"));
+        }
+
+        [Fact]
+        public void J05_ZippedFilesAreDownloadedAndUnpacked()
+        {
+            using var host = new GameHost(root =>
+            {
+                string zip = Path.Combine(root, "cdn", "ca", "Pack", "talks.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                using (var pack = new Ionic.Zip.ZipFile())
+                {
+                    pack.AddEntry("Talk/a.xml", "<talk>one</talk>");
+                    pack.AddEntry("Talk/b.xml", "<talk>two</talk>");
+                    pack.Save(zip);
+                }
+                // a group: the zip, then the files it holds; fetched while one of them is missing
+                File.AppendAllText(Path.Combine(root, "cdn", "files.txt"),
+                    "<Pack/talks.zip*" + new FileInfo(zip).Length + "\nPack/Talk/a.xml*16\nPack/Talk/b.xml*16\n>\n");
+            });
+            host.Play(With(GameHost.LogIn(), new[] { "wait 600" }));
+            Assert.Equal("<talk>two</talk>", File.ReadAllText(Path.Combine(host.DataPath, "Pack", "Talk", "b.xml")));
+            Assert.Single(host.ServerLog, l => l.StartsWith("GET /cdn/ca/Pack/talks.zip -> 200"));
+            Assert.Contains(host.ServerLog, l => l.StartsWith("POST /haven/info"));
         }
 
         [Fact]
