@@ -147,7 +147,7 @@ namespace CA.Tests
             Assert.Contains("\"Finn, Deckhand\"  (CAPlay/PopAgentNew", s[Step + 3]);
             Assert.Contains("\"Finn, deckhand. Put me to work!\"", s[Step + 3]);
             Assert.DoesNotContain("-10%", s[Step + 3]);
-            Assert.Contains("\"Fair winds, Tester.\"", s[Step + 4]);
+            Assert.Contains("\"Deckhand\"  (CAPlay/ViewAgentDetail", s[Step + 4]);
         }
 
         [Fact]

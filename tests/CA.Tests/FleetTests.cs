@@ -1,6 +1,5 @@
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace CA.Tests
@@ -9,42 +8,39 @@ namespace CA.Tests
     // havens, crew fatigue restore, trading post; run as a user runs them, from the haven screen.
     public class FleetTests
     {
-        /// <summary>Logs in, waits for the haven, then the given commands.</summary>
-        static string[] Fleet(params string[] commands) => GameHost.LogIn().Concat(new[] { "wait 300" }).Concat(commands).ToArray();
-
-        static bool Any(List<string> screens, string text) => screens.Any(s => s.Contains(text));
-
-        // Fleet -> hunt board -> Pirate Nest -> prepare -> the ship -> start: the crew is too tired.
-        static readonly string[] ToTiredCrew =
+        // Fleet -> hunt board -> Pirate Nest -> prepare -> the ship -> start: the crew is too tired. Gives back the board, the hunt's detail and the fatigue popup.
+        static string[] ToTiredCrew(GameHost.Session game)
         {
-            "tap root_ui/CAUISim*/btn_fleet", "tap CAPlay/PopFleet*/btn_hunt",
-            "tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*", "tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*/commandButton",
-            "tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*", "tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*/btn_command_with_fatigue",
-        };
-
-        static string ShippedData(string path) => File.ReadAllText(Path.Combine(GameHost.Root, "stubs", "GameServer", "data", path + ".json"));
+            game.Do("tap root_ui/CAUISim*/btn_fleet", "(CAPlay/PopFleet");
+            string board = game.Do("tap CAPlay/PopFleet*/btn_hunt", "\"Pirate Nest\"");
+            string detail = game.Do("tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*");
+            game.Do("tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*/commandButton", "\"Select ship\"");
+            game.Do("tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*");
+            return new[] { board, detail, game.Do("tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*/btn_command_with_fatigue", "(CAPlay/PopShipFatigue") };
+        }
 
         [Fact]
         public void J20_HuntBoardSendsShipAndTimeCutBringsReward()
         {
             using var host = new GameHost();
-            var screens = host.Play(Fleet(ToTiredCrew.Concat(new[] {
-                "tap CAPlay/PopShipFatigue*/list_items/obj*/btn", "tap CAPlay/PopShipFatigue*/list_items/obj*/btn",   // a ration crate
-                "tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*/btn_command_with_fatigue",
-                "tap CAPlay/PopBasic*/btn_mid_yellow*",                                                             // no ship stays: go anyway
-                "tap CAPlay/PopFleet*/list_dp_hunt/obj*", "tap CAPlay/PopTimeCut*/btn_use_sphere", "tap CAPlay/PopBasic*/btn_mid_yellow*" }).ToArray()));
+            using var game = host.InHaven();
+            string[] s = ToTiredCrew(game);
             // the board and the detail of the chosen hunt
-            Assert.Contains(screens, s => s.Contains("\"Wyvern Roost\"") && s.Contains("\"Pirate Nest\"") && s.Contains("\"20 ~ 100\""));
-            Assert.True(Any(screens, "\"A small pirate hideout in the clouds.\"  (CAPlay/PopFleet"));
-            Assert.True(Any(screens, "\"Every crew member needs 5 fatigue for this voyage."));
+            Assert.Contains("\"Wyvern Roost\"", s[0]);
+            Assert.Contains("\"20 ~ 100\"", s[0]);
+            Assert.Contains("\"A small pirate hideout in the clouds.\"  (CAPlay/PopFleet", s[1]);
+            Assert.Contains("\"Every crew member needs 5 fatigue for this voyage.", s[2]);
             // rested by a ration crate: fatigue 34 and 24
-            Assert.Contains(screens, s => System.Text.RegularExpressions.Regex.IsMatch(s, "\"34\"  \\(CAPlay/PopFleet\\d+/SelectorShip\\d+/view_list/obj\\d+/go_thumb_place/obj\\d+/lb_fatigue\\)"));
-            // under way: the hunting list and gauge
-            string away = screens.First(s => s.Contains("\"Hunt: Pirate Nest\"  (CAPlay/PopFleet"));
-            Assert.Contains("\"Hunt[CCCCCC] (1/1)[-]\"", away);
+            game.Do("tap CAPlay/PopShipFatigue*/list_items/obj*/btn");
+            Assert.Matches("\"34\"  \\(CAPlay/PopFleet\\d+/SelectorShip\\d+/view_list/obj\\d+/go_thumb_place/obj\\d+/lb_fatigue\\)",
+                game.Do("tap CAPlay/PopShipFatigue*/list_items/obj*/btn", "\"34\"  (CAPlay/PopFleet"));
+            game.Do("tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*/btn_command_with_fatigue", "CAPlay/PopBasic");
+            // under way (no ship stays: go anyway): the hunting list and gauge
+            Assert.Contains("\"Hunt[CCCCCC] (1/1)[-]\"", game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "\"Hunt: Pirate Nest\"  (CAPlay/PopFleet"));
             // finished at once: the reward, the gauge back to 0/1
-            string last = screens[screens.Count - 1];
-            Assert.Contains("(CAPlay/PopReward", last);
+            game.Do("tap CAPlay/PopFleet*/list_dp_hunt/obj*", "(CAPlay/PopTimeCut");
+            game.Do("tap CAPlay/PopTimeCut*/btn_use_sphere", "CAPlay/PopBasic");
+            string last = game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "(CAPlay/PopReward");
             Assert.Contains("\"60 [999999]/ 100\"", last);
             Assert.Contains("\"Hunt[CCCCCC] (0/1)[-]\"", last);
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /hunting/start -> 200") && l.Contains("\"tid\":\"HA0001\",\"shipId\":3001"));
@@ -55,20 +51,19 @@ namespace CA.Tests
         public void J20_ShipListRepairsRenamesAndKeepsTheLastShips()
         {
             using var host = new GameHost();
-            var screens = host.Play(Fleet("tap root_ui/CAUISim*/btn_ship",
-                "tap CAPlay/PopShipList*/btn_small_blue_124x41*", "tap CAPlay/PopBasic*/btn_mid_yellow*",            // repair all
-                "tap CAPlay/PopShipList*/list_dp_ship/obj*", "tap CAPlay/ViewShipDetail*/btn_name_change",
-                "type CAPlay/PopTextInput*/input Swift Sparrow", "tap CAPlay/PopTextInput*/btn_ok",
-                "tap CAPlay/ViewShipDetail*/btn_close", "tap CAPlay/PopShipList*/btn_throw_ship"));
-            Assert.True(Any(screens, "\"Repair 1 ship(s)?\""));
-            // repaired: the detail offers no repair any more; renamed in the list and the detail
-            string detail = screens.First(s => s.Contains("(CAPlay/ViewShipDetail"));
-            Assert.DoesNotContain("/btn_repair", detail);
-            Assert.True(Any(screens, "\"Swift Sparrow\"  (CAPlay/PopShipList"));
-            Assert.True(Any(screens, "\"Swift Sparrow\"  (CAPlay/ViewShipDetail"));
+            using var game = host.InHaven();
+            game.Do("tap root_ui/CAUISim*/btn_ship", "(CAPlay/PopShipList");
+            game.Do("tap CAPlay/PopShipList*/btn_small_blue_124x41*", "\"Repair 1 ship(s)?\"");
+            game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*");
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /ship/repair -> 200") && l.Contains("\"shipIds\":[3001]"));
+            // repaired: the detail offers no repair any more; renamed in the list and the detail
+            Assert.DoesNotContain("/btn_repair", game.Do("tap CAPlay/PopShipList*/list_dp_ship/obj*", "(CAPlay/ViewShipDetail"));
+            game.Do("tap CAPlay/ViewShipDetail*/btn_name_change");
+            game.Do("type CAPlay/PopTextInput*/input Swift Sparrow");
+            Assert.Contains("\"Swift Sparrow\"  (CAPlay/PopShipList", game.Do("tap CAPlay/PopTextInput*/btn_ok", "\"Swift Sparrow\"  (CAPlay/ViewShipDetail"));
+            game.Do("tap CAPlay/ViewShipDetail*/btn_close");
             // one ship only: scrapping is refused
-            Assert.Contains("\"You need more than two ships to scrap one.\"", screens[screens.Count - 1]);
+            game.Do("tap CAPlay/PopShipList*/btn_throw_ship", "\"You need more than two ships to scrap one.\"");
             Assert.DoesNotContain(host.ServerLog, l => l.StartsWith("POST /ship/delete"));
         }
 
@@ -78,24 +73,28 @@ namespace CA.Tests
             // a hunting slot bought with spheres
             using (var host = new GameHost())
             {
-                var screens = host.Play(Fleet("tap root_ui/CAUISim*/btn_fleet", "tap CAPlay/PopFleet*/btn_slotadd_hunt", "tap CAPlay/PopBasic*/btn_mid_yellow*"));
-                Assert.True(Any(screens, "\"Open one more hunting slot for 30 spheres? (You have 50.)\""));
-                Assert.Contains("\"Hunt[CCCCCC] (0/2)[-]\"", screens[screens.Count - 1]);
+                using var game = host.InHaven();
+                game.Do("tap root_ui/CAUISim*/btn_fleet", "(CAPlay/PopFleet");
+                game.Do("tap CAPlay/PopFleet*/btn_slotadd_hunt", "\"Open one more hunting slot for 30 spheres? (You have 50.)\"");
+                game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "\"Hunt[CCCCCC] (0/2)[-]\"");
             }
             // no slot left to open; a hunt the crew is too weak for; no more slot free for a dispatch
-            string user = ShippedData("user").Replace("\"SlotOpenable\":{\"2\":true,\"3\":true}", "\"SlotOpenable\":{\"2\":true,\"3\":false}")
+            string user = GameHost.Data("user").Replace("\"SlotOpenable\":{\"2\":true,\"3\":true}", "\"SlotOpenable\":{\"2\":true,\"3\":false}")
                 .Replace("\"SlotCount\":{\"2\":1,\"3\":1}", "\"SlotCount\":{\"2\":0,\"3\":1}");
-            string hunts = ShippedData("hunting/list").Replace("\"UseFatigue\":5,\"TimeMinute\":30,\"MinAgentsScore\":300", "\"UseFatigue\":0,\"TimeMinute\":30,\"MinAgentsScore\":400");
+            string hunts = GameHost.Data("hunting/list").Replace("\"UseFatigue\":5,\"TimeMinute\":30,\"MinAgentsScore\":300", "\"UseFatigue\":0,\"TimeMinute\":30,\"MinAgentsScore\":400");
             using (var host = new GameHost(("user", user), ("hunting/list", hunts)))
             {
-                var screens = host.Play(Fleet("tap root_ui/CAUISim*/btn_fleet", "tap CAPlay/PopFleet*/btn_slotadd_hunt", "tap CAPlay/PopBasic*/btn*",
-                    "tap CAPlay/PopFleet*/btn_dispatch", "tap CAPlay/PopBasic*/btn*",
-                    "tap CAPlay/PopFleet*/btn_hunt", "tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*",
-                    "tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*/commandButton", "tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*",
-                    "tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*/btn_command_normal"));
-                Assert.True(Any(screens, "\"No more hunting slots can be opened.\""));
-                Assert.True(Any(screens, "\"All dispatch slots are in use.\""));
-                Assert.Contains("\"This ship's crew is not strong enough: power 400 is needed.\"", screens[screens.Count - 1]);
+                using var game = host.InHaven();
+                game.Do("tap root_ui/CAUISim*/btn_fleet", "(CAPlay/PopFleet");
+                game.Do("tap CAPlay/PopFleet*/btn_slotadd_hunt", "\"No more hunting slots can be opened.\"");
+                game.Do("tap CAPlay/PopBasic*/btn*");
+                game.Do("tap CAPlay/PopFleet*/btn_dispatch", "\"All dispatch slots are in use.\"");
+                game.Do("tap CAPlay/PopBasic*/btn*");
+                game.Do("tap CAPlay/PopFleet*/btn_hunt", "\"Pirate Nest\"");
+                game.Do("tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*");
+                game.Do("tap CAPlay/PopFleet*/SelectorShipAct*/list_view/obj*/commandButton", "\"Select ship\"");
+                game.Do("tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*");
+                game.Do("tap CAPlay/PopFleet*/SelectorShip*/view_list/obj*/btn_command_normal", "\"This ship's crew is not strong enough: power 400 is needed.\"");
                 Assert.DoesNotContain(host.ServerLog, l => l.Contains("/slot_add") || l.Contains("/dispatch/list") || l.Contains("/hunting/start"));
             }
         }
@@ -104,38 +103,40 @@ namespace CA.Tests
         public void J21_ShipTransportToAnotherHavenArrives()
         {
             using var host = new GameHost();
-            var screens = host.Play(Fleet("tap root_ui/CAUISim*/btn_orbit", "tap CAPlay/PopBasic*/btn*", "tap CAPlay/CAOrbit*/btn_my_havens",
-                "tap CAPlay/PopSelectorHaven*/list_view/SelectorHavenLine*/btn_transport",                           // to Cloud Rock
-                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal",
-                "tap CAPlay/PopShipTransport*/btn_food", "tap CAPlay/PopCountSelect*/btn_yes",
-                "tap CAPlay/PopShipTransport*/btn_start", "tap CAPlay/PopBasic*/btn_mid_yellow*",
-                "tap CAPlay/CAOrbit*/btn_close", "tap root_ui/CAUISim*/btn_ship",
-                "tap CAPlay/PopShipList*/list_dp_ship/obj*", "tap CAPlay/PopTimeCut*/btn_use_sphere", "tap CAPlay/PopBasic*/btn_mid_yellow*"));
-            string order = screens.First(s => s.Contains("(CAPlay/PopShipTransport"));
+            using var game = host.InHaven();
+            game.Do("tap root_ui/CAUISim*/btn_orbit", "(CAPlay/CAOrbit");
+            game.Do("tap CAPlay/CAOrbit*/btn_my_havens", "/btn_transport");
+            game.Do("tap CAPlay/PopSelectorHaven*/list_view/SelectorHavenLine*/btn_transport", "\"Select ship\"");     // to Cloud Rock
+            game.Do("tap CAPlay/SelectorShip*/view_list/obj*");
+            string order = game.Do("tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal", "(CAPlay/PopShipTransport");
             Assert.Contains("\"120\"  (CAPlay/PopShipTransport", order);
             Assert.Contains("\"Sky Harbor\"  (CAPlay/PopShipTransport", order);
             Assert.Contains("\"Cloud Rock\"  (CAPlay/PopShipTransport", order);
-            Assert.True(Any(screens, "\"1/100\"  (CAPlay/PopShipTransport"));
-            Assert.True(Any(screens, "\"Transporting\"  (CAPlay/PopShipList"));
-            string last = screens[screens.Count - 1];
-            Assert.Contains("\"The transport has arrived.\"", last);
-            Assert.DoesNotContain("Sparrow I", last);
+            game.Do("tap CAPlay/PopShipTransport*/btn_food", "(CAPlay/PopCountSelect");
+            game.Do("tap CAPlay/PopCountSelect*/btn_yes", "\"1/100\"  (CAPlay/PopShipTransport");
+            game.Do("tap CAPlay/PopShipTransport*/btn_start", "CAPlay/PopBasic");
+            game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*");
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /transport/start -> 200") && l.Contains("\"toHavenId\":1002,\"shipId\":3001,\"nyang\":0,\"food\":1"));
+            game.Do("tap CAPlay/CAOrbit*/btn_close");
+            game.Do("tap root_ui/CAUISim*/btn_ship", "\"Transporting\"  (CAPlay/PopShipList");
+            game.Do("tap CAPlay/PopShipList*/list_dp_ship/obj*", "(CAPlay/PopTimeCut");
+            game.Do("tap CAPlay/PopTimeCut*/btn_use_sphere", "CAPlay/PopBasic");
+            Assert.DoesNotContain("Sparrow I", game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "\"The transport has arrived.\""));
         }
 
         [Fact]
         public void J22_CrewFatigueRestoredWithSpheres()
         {
             using var host = new GameHost();
-            var screens = host.Play(Fleet(ToTiredCrew.Concat(new[] { "tap CAPlay/PopShipFatigue*/btn_use_sphere" }).ToArray()));
-            string tired = screens.First(s => s.Contains("(CAPlay/PopShipFatigue"));
+            using var game = host.InHaven();
+            string tired = ToTiredCrew(game)[2];
             Assert.Contains("\"Crew too tired\"", tired);
             Assert.Contains("\"39\"  (CAPlay/PopShipFatigue", tired);       // ceil(110/6) + ceil(120/6)
             Assert.Contains("\"/50\"  (CAPlay/PopShipFatigue", tired);
             Assert.Contains("\"2\"  (CAPlay/PopShipFatigue", tired);         // two ration crates in storage
-            string last = screens[screens.Count - 1];
+            string last = game.Do("tap CAPlay/PopShipFatigue*/btn_use_sphere");
             Assert.DoesNotContain("PopShipFatigue", last);
-            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(last, "\"120\"  \\(CAPlay/PopFleet\\d+/SelectorShip\\d+/view_list/obj\\d+/go_thumb_place/obj\\d+/lb_fatigue\\)").Count);
+            Assert.Equal(2, Regex.Matches(last, "\"120\"  \\(CAPlay/PopFleet\\d+/SelectorShip\\d+/view_list/obj\\d+/go_thumb_place/obj\\d+/lb_fatigue\\)").Count);
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /agent/restore -> 200") && l.Contains("\"agentIds\":[2001,2002]"));
         }
 
@@ -143,26 +144,23 @@ namespace CA.Tests
         public void J23_TradingPostBuysRefusesAndRefreshes()
         {
             using var host = new GameHost();
-            var screens = host.Play(Fleet("tap root_ui/CAUISim*/btn_trade",
-                "tap CAPlay/PopTrade*/list_view_buy/SelectorTradeLineBuy*/btn_bg", "tap CAPlay/PopTrade*/list_view_buy/SelectorTradeLineBuy*/btn_bg",
-                "tap CAPlay/PopCountSelect*/btn_yes",                                                                // one iron ore
-                "tap CAPlay/PopTrade*/tabs[1]",
-                "tap CAPlay/PopTrade*/list_view_sell/SelectorTradeLineSell*/btn_bg", "tap CAPlay/PopTrade*/list_view_sell/SelectorTradeLineSell*/btn_bg",
-                "tap CAPlay/PopTrade*/btn_refresh", "tap CAPlay/PopBasic*/btn_mid_yellow*"));
-            string open = screens.First(s => s.Contains("(CAPlay/PopTrade"));
-            Assert.Contains("\"Mio's Caravan\"", open);
+            using var game = host.InHaven();
+            string open = game.Do("tap root_ui/CAUISim*/btn_trade", "\"Mio's Caravan\"");
             Assert.Contains("\"Welcome, captain! Fresh goods today.\"", open);
             Assert.Contains("\"Steel Sabre\"", open);
             Assert.Contains("\"Iron Ore\"", open);
-            string bought = screens.First(s => s.Contains("\"Thank you kindly!\""));
+            game.Do("tap CAPlay/PopTrade*/list_view_buy/SelectorTradeLineBuy*/btn_bg");
+            game.Do("tap CAPlay/PopTrade*/list_view_buy/SelectorTradeLineBuy*/btn_bg", "(CAPlay/PopCountSelect");
+            string bought = game.Do("tap CAPlay/PopCountSelect*/btn_yes", "\"Thank you kindly!\"");                         // one iron ore
             Assert.Contains("\"4,988\"  (CAPlay/PopTrade", bought);
             Assert.Contains("\"3,012\"  (CAPlay/PopTrade", bought);
             // the trader does not deal in gladias
-            Assert.True(Any(screens, "\"I don't deal in that.\""));
+            game.Do("tap CAPlay/PopTrade*/tabs[1]");
+            game.Do("tap CAPlay/PopTrade*/list_view_sell/SelectorTradeLineSell*/btn_bg");
+            game.Do("tap CAPlay/PopTrade*/list_view_sell/SelectorTradeLineSell*/btn_bg", "\"I don't deal in that.\"");
             // a market ticket refreshes the stock
-            Assert.True(Any(screens, "\"Use a Market Ticket to refresh the trader's stock?\""));
-            string last = screens[screens.Count - 1];
-            Assert.Contains("\"The trader's stock was refreshed.\"", last);        // an alert
+            game.Do("tap CAPlay/PopTrade*/btn_refresh", "\"Use a Market Ticket to refresh the trader's stock?\"");
+            string last = game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "\"The trader's stock was refreshed.\"");   // an alert
             Assert.Contains("\"Timber\"", last);
             Assert.DoesNotContain("\"Steel Sabre\"", last);
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /trade/buy -> 200") && l.Contains("\"traderId\":9001,\"tid\":\"TP0001\",\"count\":1"));

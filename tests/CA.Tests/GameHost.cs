@@ -24,6 +24,9 @@ namespace CA.Tests
 
         public static string Root { get; } = FindRoot();
 
+        /// <summary>The shipped reply of a path (stubs/GameServer/data/PATH.json), for a test to change and hand to a host of its own.</summary>
+        public static string Data(string path) => File.ReadAllText(Path.Combine(Root, "stubs", "GameServer", "data", path + ".json"));
+
         /// <summary>The run's device folder (Application.persistentDataPath: PlayerPrefs, downloads).</summary>
         public readonly string DataPath = Directory.CreateTempSubdirectory("ca-data").FullName;
 
@@ -71,6 +74,15 @@ namespace CA.Tests
         /// <summary>Starts the program for commands typed one at a time (when a command depends on what the last screen shows).</summary>
         public Session Launch() => new Session(this);
 
+        /// <summary>Starts the program, logs in and waits until the haven's screen is up (the session's Last).</summary>
+        public Session InHaven()
+        {
+            var game = Launch();
+            foreach (string c in LogIn().Append("wait 300")) game.Do(c);
+            game.Until("/lb_haven_name)");
+            return game;
+        }
+
         /// <summary>The program running: Do types a command and gives back the screen printed after it.</summary>
         public sealed class Session : IDisposable
         {
@@ -79,6 +91,9 @@ namespace CA.Tests
 
             /// <summary>The screen printed after the start.</summary>
             public readonly string First;
+
+            /// <summary>The screen printed last.</summary>
+            public string Last { get; private set; }
 
             internal Session(GameHost host)
             {
@@ -90,15 +105,17 @@ namespace CA.Tests
                 game.ErrorDataReceived += (s, e) => { };
                 game.BeginErrorReadLine();
                 var screen = new System.Text.StringBuilder();
+                bool inScreen = false;
                 game.OutputDataReceived += (s, e) =>
                 {
                     if (e.Data == null) { screens.CompleteAdding(); return; }
-                    if (e.Data == "---- screen ----") screen.Clear();
-                    else if (e.Data == "----") screens.Add(screen.ToString());
-                    else screen.Append(e.Data).Append('\n');
+                    if (e.Data == "---- screen ----") { screen.Clear(); inScreen = true; }
+                    else if (e.Data == "----") { screens.Add(screen.ToString()); inScreen = false; }
+                    else if (inScreen) screen.Append(e.Data).Append('\n');
+                    else if (e.Data.StartsWith("no ")) screens.Add(e.Data);     // "no active object at PATH": the answer instead of a screen
                 };
                 game.BeginOutputReadLine();
-                First = Next();
+                Last = First = Next();
             }
 
             string Next()
@@ -107,10 +124,24 @@ namespace CA.Tests
                 return screen;
             }
 
-            public string Do(string command)
+            /// <summary>Types the command; with shows, runs frames until the screen shows that text (see Until).</summary>
+            public string Do(string command, string shows = null)
             {
                 game.StandardInput.WriteLine(command);
-                return Next();
+                Last = Next();
+                Assert.False(Last.StartsWith("no "), command + ": " + Last);
+                return shows == null ? Last : Until(shows);
+            }
+
+            /// <summary>Runs frames (wait 60, at most that many times) until the screen shows the text; gives back that screen.</summary>
+            public string Until(string text, int waits = 20)
+            {
+                for (int i = 0; !Last.Contains(text); i++)
+                {
+                    Assert.True(i < waits, "\"" + text + "\" is not on the screen:\n" + Last);
+                    Do("wait 60");
+                }
+                return Last;
             }
 
             public void Dispose()

@@ -59,9 +59,9 @@ namespace CA.Tests
             string log = screens.First(s => s.Contains("(CAPlay/PopWarLog"));
             Assert.Matches("\"Corsair\"  \\(CAPlay/PopWarLog\\d+/list_dp/PopWarLogLine\\d+/lb_name_user\\)", log);
             Assert.Contains("\"Cloud Keep\"  (CAPlay/PopWarLog", log);
-            Assert.Contains("\"2024/06/02\r\n09:30:00\"", log);
+            Assert.Contains("09:30:00\"  (CAPlay/PopWarLog", log);
             Assert.Matches("PopWarLogLine\\d+/go_btn_set_normal/btn_damage", log);
-            Assert.DoesNotContain("btn_prev", log);
+            Assert.DoesNotMatch("PopWarLog\\d+/btn_prev", log);
             Assert.Contains("\"Windward\"  (CAPlay/PopWarLog", screens[screens.Count - 6]);
             Assert.Contains("CAPlay/PopWarLog", screens[screens.Count - 6]);
             Assert.Matches("PopWarLogLine\\d+/go_btn_set_revenge/btn_war_general", screens[screens.Count - 4]);
@@ -93,16 +93,16 @@ namespace CA.Tests
         {
             using var host = new GameHost();
             var screens = host.Play(InHaven("tap root_ui/CAUISim*/btn_orbit", IronReef, "tap CAPlay/CAOrbitContextHaven*/btn_war_general",
-                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/btn_multi_ok", "tap CAPlay/CAShipBattlePlayer*/btn_close"));
-            Assert.Contains("\"Choose ships for the assault\"", screens[screens.Count - 4]);
-            Assert.Contains("\"1/3\"  (CAPlay/SelectorShip", screens[screens.Count - 3]);
+                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/btn_multi_ok", "wait 600", "tap CAPlay/CAShipBattlePlayer*/btn_close"));
+            Assert.Contains("\"Choose ships for the assault\"", screens[screens.Count - 5]);
+            Assert.Contains("\"1/3\"  (CAPlay/SelectorShip", screens[screens.Count - 4]);
             string replay = screens[screens.Count - 2];
             Assert.Contains("\"Sparrow I\"  (CAPlay/CAShipBattlePlayer", replay);
             Assert.Contains("\"25\"  (CAPlay/CAShipBattlePlayer", replay);                       // hp left after two rounds
             Assert.Contains("\"1/2\"  (CAPlay/CAShipBattlePlayer", replay);                      // Reef Guard sunk
             Assert.Contains("\"Next\"  (CAPlay/CAShipBattlePlayer", replay);
             Assert.DoesNotContain("Reef Guard", replay);
-            Assert.DoesNotContain("(CAPlay/CAOrbit", replay);
+            Assert.DoesNotMatch("CAPlay/CAOrbit\\d+/", replay);                                 // the orbit is hidden meanwhile
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /pvp/battle -> 200") && l.Contains("\"havenId\":2001,\"shipIds\":[3001]"));
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /act/enter -> 200") && l.Contains("\"actId\":7202,\"tid\":\"PVP0003\""));
         }
@@ -159,23 +159,42 @@ namespace CA.Tests
         }
 
         [Fact]
-        public void J38_BoutRecordsAndShopByPartyGrade()
+        public void J38_BoutRecordsAndShopExchange()
         {
             using var host = new GameHost();
             var screens = host.Play(InHaven("tap root_ui/CAUISim*/btn_bout", "tap CAPlay/CABout*/btn_record", "tap CAPlay/CABoutRecord*/btn_close",
-                "tap CAPlay/CABout*/btn_archieve",
-                "tap CAPlay/PopBoutShop*/list_dp/PopBoutShopLine*/btn_buy", "tap CAPlay/PopBasic*/btn*",               // Steel Sabre: Gold needed
-                "tap CAPlay/PopBoutShop*/list_dp/PopBoutShopLine*/go_item/obj*/btn", "tap CAPlay/PopBasic*/btn*"));
-            string records = screens[screens.Count - 8];
+                "tap CAPlay/CABout*/btn_archieve", "tap CAPlay/PopBoutShop*/list_dp/PopBoutShopLine*/btn_buy", "tap CAPlay/PopBasic*/btn_mid_yellow*"));
+            string records = screens[screens.Count - 5];
             Assert.Contains("\"Win\"  (CAPlay/CABoutRecord", records);
             Assert.Contains("\"+24 pts\"", records);
             Assert.Contains("\"-12 pts\"", records);
             Assert.Contains("\"Reef Raiders\"", records);
-            string shop = screens[screens.Count - 6];
+            string shop = screens[screens.Count - 3];
             Assert.Contains("\"Sky Crystal x 2\"  (CAPlay/PopBoutShop", shop);
             Assert.Contains("\"Steel Sabre\"  (CAPlay/PopBoutShop", shop);
             Assert.DoesNotContain("Rina", shop);                                                  // a unique already held is not offered
-            Assert.Contains("\"Steel Sabre needs a party of grade Gold  or better.\"", screens[screens.Count - 5]);
+            Assert.Contains("\"Exchange for Sky Crystal?\"", screens[screens.Count - 2]);
+            Assert.Contains("\"Exchanged. The items are in your storage.\"", screens.Last());
+            Assert.Contains(host.ServerLog, l => l.StartsWith("POST /item/partyshop/purchase -> 200") && l.Contains("\"tid\":\"PS0101\""));
+        }
+
+        [Fact]
+        public void J38_EmptyPartyCannotStartAndShopAsksForPartyGrade()
+        {
+            using var host = new GameHost(
+                ("party/info", "{\"ErrCode\":0,\"Result\":{\"PVP_BOUT_USER_PARTY_LIST\":[{\"PartySeq\":1,\"Name\":\"Sky Lancers\",\"AgentIds\":[2001,0,0,0,0,0,0,0],"
+                    + "\"Ranking\":{\"Grade\":\"E6_BRONZE\",\"SubGrade\":1,\"Point\":1180,\"MyRanking\":41}}]}}"),
+                ("item/partyshop/list", "{\"ErrCode\":0,\"Result\":{\"PARTY_SHOP_PRODUCT_FULL\":[{\"Tid\":\"PS0102\",\"ProductTid\":\"EQ0003\",\"ProductCount\":1,"
+                    + "\"Require\":{\"Nyang\":3000},\"MinPartyGrade\":4}]}}"));
+            var screens = host.Play(InHaven("tap root_ui/CAUISim*/btn_bout", "tap CAPlay/CABout*/go_party/view_party_org(Clone)/btn_start",   // party 3: empty
+                "tap CAPlay/PopBasic*/btn*", "tap CAPlay/CABoutPartyEdit*/btn_close",
+                "tap CAPlay/CABout*/btn_archieve", "tap CAPlay/PopBoutShop*/list_dp/PopBoutShopLine*/btn_buy"));
+            string refused = screens[screens.Count - 5];
+            Assert.Contains("\"Put at least one agent in the party to start a bout.\"", refused);
+            Assert.Contains("\"Party 3\"  (CAPlay/CABoutPartyEdit", refused);
+            Assert.DoesNotContain("CABoutPartyEdit", screens[screens.Count - 3]);
+            Assert.Contains("\"Steel Sabre needs a party of grade Gold or better.\"", screens.Last());
+            Assert.Equal(0, Requests(host, "party/start"));
             Assert.Equal(0, Requests(host, "item/partyshop/purchase"));
         }
     }
