@@ -76,8 +76,9 @@ static class Example
         }
     }
 
-    // Runs frames until nothing is pending: no request waits for its answer and the screen has
-    // stayed the same for 30 frames and a fifth of a second, at most 600 frames.
+    // Runs frames until nothing is pending: no request waits for its answer, the screen has stayed
+    // the same for 30 frames, and a third of a second has passed (work the game does on threads
+    // of its own, such as unzipping, takes real time), at most 600 frames.
     static void Settle()
     {
         string last = null;
@@ -86,9 +87,9 @@ static class Example
         UnityHost.RunUntil(() =>
         {
             string now = Screen();
-            if (now != last) { last = now; same = 0; since.Restart(); }
+            if (now != last) { last = now; same = 0; }
             else same++;
-            if (same < 30 || since.ElapsedMilliseconds < 200 || UnityHost.PendingRequests > 0) { System.Threading.Thread.Sleep(1); return false; }
+            if (same < 30 || since.ElapsedMilliseconds < 300 || UnityHost.PendingRequests > 0) { System.Threading.Thread.Sleep(1); return false; }
             return true;
         }, 600);
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -98,6 +99,82 @@ namespace CA.Tests
             Assert.DoesNotContain(s, x => x.Contains("PopReward"));
             Assert.DoesNotContain(host.ServerLog, l => l.Contains("/act/play"));
             Assert.Equal(2, host.ServerLog.Count(l => l.StartsWith("POST /haven/info")));
+        }
+
+        // The act requests in the order asked (each path once).
+        static string[] ActPaths(IEnumerable<string> log) => log.Select(l => l.Split(' ')[1]).Where(p => p.StartsWith("/act/")).Distinct().ToArray();
+
+        // J38 to J39-J41 and J07: a bout started in the bout lobby loads both parties (no manual control), fights by
+        // itself to its end with no act report, and as the last act was a bout the lobby reopens the bout lobby;
+        // closing it goes on to the haven.
+        [Fact]
+        public void J39_BoutFightsToItsEndAndTheLobbyReopensTheBoutLobby()
+        {
+            using var host = new GameHost();
+            int before = host.ServerLog.Count;   // the shared server's log holds earlier runs too
+            string[] start = GameHost.LogIn().Concat(new[] { "wait 300", "tap root_ui/CAUISim*/btn_bout",
+                "tap CAPlay/CABout*/go_party/view_party_org(Clone)/btn_start" }).ToArray();
+            var s = host.Play(start.Concat(new[] { "tap ActCore/mng_env/btn_pause", "tap " + Pause + "btn_continue",
+                "wait 600", "tap CAPlay/CABout*/btn_close", "wait 300" }).ToArray());
+            var log = host.ServerLog.Skip(before).ToList();
+            string bout = s[start.Length];
+            Assert.Contains("\"Tester [ffcc00]Storm Riders[-]\"  (ActCore/con_ui/UI_Bout/ceoLabel[0])", bout);
+            Assert.Contains("\"Nimbus [ffcc00]Cloud Guard[-]\"  (ActCore/con_ui/UI_Bout/ceoLabel[1])", bout);
+            Assert.DoesNotContain("BottomCharacterSlot", bout);
+            Assert.Contains("\"Bout\"  (" + Pause + "PauseLabel_2)", s[start.Length + 1]);
+            string lobby = s[^3];
+            Assert.Contains("\"Storm Riders\"  (CAPlay/CABout", lobby);
+            Assert.DoesNotContain("ActCore/", lobby);
+            Assert.DoesNotContain("CAUISim", lobby);
+            Assert.Contains("root_ui/CAUISim", s.Last());
+            Assert.Equal(new[] { "/act/enter", "/act/data_file", "/act/data_files", "/act/ready" }, ActPaths(log));
+            Assert.Contains(log, l => l.StartsWith("POST /act/data_file -> 200") && l.Contains("Quest/PVP0004.json"));
+            Assert.Equal(2, log.Count(l => l.StartsWith("POST /party/info")));
+            Assert.Equal(2, log.Count(l => l.StartsWith("POST /haven/info")));
+        }
+
+        // J29 to J39-J41: a revenge pillage (PVP0002) loads the ship's agents against the defenders, clears them and
+        // goes back through the lobby to the haven without an act report.
+        [Fact]
+        public void J39_PillageClearsTheDefendersAndReturnsToTheHaven()
+        {
+            using var host = new GameHost();
+            int before = host.ServerLog.Count;   // the shared server's log holds earlier runs too
+            string[] start = GameHost.LogIn().Concat(new[] { "wait 300", "tap root_ui/CAUISim*/btn_orbit", "tap CAPlay/CAOrbit*/btn_war_log",
+                "tap CAPlay/PopWarLog*/list_dp/PopWarLogLine*/go_btn_set_normal/btn_revenge",
+                "tap CAPlay/PopWarLog*/list_dp/PopWarLogLine*/go_btn_set_revenge/btn_war_pillage",
+                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal" }).ToArray();
+            var s = host.Play(start.Concat(new[] { "tap ActCore/mng_env/btn_pause", "tap " + Pause + "btn_continue", "wait 600" }).ToArray());
+            var log = host.ServerLog.Skip(before).ToList();
+            string battle = s[start.Length];
+            Assert.Contains("\"2\"  (ActCore/con_ui/itemSlot[0]/itemLabel)", battle);
+            Assert.Matches(@"BottomCharacterSlot\d+/SkillPannel\[1\]/Skill_Button\[1\]", battle);
+            Assert.DoesNotContain("UI_Bout", battle);
+            Assert.Contains("\"Pillage\"  (" + Pause + "PauseLabel_2)", s[start.Length + 1]);
+            Assert.Contains("root_ui/CAUISim", s.Last());
+            Assert.Equal(new[] { "/act/enter", "/act/data_file", "/act/data_files", "/act/ready" }, ActPaths(log));
+            Assert.Contains(log, l => l.StartsWith("POST /act/data_file -> 200") && l.Contains("Quest/PVP0002.json"));
+            Assert.Equal(2, log.Count(l => l.StartsWith("POST /haven/info")));
+        }
+
+        // J30 to J39-J41: a raid (RD0002) is fought as a quest of its own file; the boss falls, the clear is reported
+        // and the lobby shows the raid's reward.
+        [Fact]
+        public void J39_RaidBossFallsAndTheLobbyShowsTheRaidReward()
+        {
+            using var host = new GameHost();
+            int before = host.ServerLog.Count;
+            var s = host.Play(GameHost.LogIn().Concat(new[] { "wait 300", "tap root_ui/CAUISim*/btn_orbit", "tap CAPlay/CAOrbit*/go_planet/CAOrbitRaid*/btn",
+                "tap CAPlay/CAOrbit*/ViewRaidDetail*/btn_start",
+                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal", "wait 600", "wait 600" }).ToArray());
+            var log = host.ServerLog.Skip(before).ToList();
+            Assert.Contains("[button] ActCore/con_ui/cannonFrameObj\n", s[^3]);
+            Assert.Contains(log, l => l.StartsWith("POST /act/data_file -> 200") && l.Contains("Quest/RD0002.json"));
+            Assert.Contains(log, l => l.StartsWith("POST /act/play -> 200") && l.Contains("\"tid\":\"RD0002\",\"isClear\":true"));
+            string reward = s.First(x => x.Contains("CAPlay/PopReward"));
+            Assert.Contains("\"+80\"", reward);
+            Assert.Contains("\"500\"", reward);
+            Assert.DoesNotContain("ActCore/", reward);
         }
     }
 }

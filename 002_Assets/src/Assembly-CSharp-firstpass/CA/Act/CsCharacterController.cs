@@ -264,7 +264,6 @@ namespace CA.Act
 				return;
 			}
 			_count_update_by_ac++;
-			if (System.Environment.GetEnvironmentVariable("PVP_DEBUG") != null && _count_update_by_ac % 60 == 0) Debug.Log("DBGC " + name + " pause" + ACStatus.nowPause + " bo" + ACStatus.nowBlackOut + " st" + _cs.state + " loaded" + isLoadCompleted + " cnt" + _count_frame_action_run); //PVPDBG
 			if (ACStatus.nowPause)
 			{
 				if (_cs.state == 2 || _cs.state == 1)

@@ -583,7 +583,6 @@ namespace CA.Act
 
             UpdateCount++;
             fps_num++;
-            if (System.Environment.GetEnvironmentVariable("PVP_DEBUG") != null && UpdateCount % 60 == 0) { string dbg = "DBG f" + frameTotalCount + " pause=" + ACStatus.nowPause + " oog=" + ACStatus.nowOutOfGameProcess + " ctof=" + ACStatus.clearTimeOverFailed; Util_RunChrsAll((ChrState c) => { dbg += " | " + c.tid + (c.isPlayer ? "P" : "E") + " st" + c.state + " x" + (int)c.x + " hp" + c.hpNow + " a" + c.nowAction + " fr" + (c.chaCon != null ? c.chaCon.frame : -1) + " cool" + c.coolTimeAI + " pat" + c.nowPattern + " stop" + c.cc_1_stop + " alive" + c.isAlive + " ptf" + c.pauseTimeFrame; }); Debug.Log(dbg + " hap" + hitAllPause + " hapb" + (hitAllPauseBut != null) + " bo" + ACStatus.nowBlackOut); } //PVPDBG
 
             for (int i = _list_chrs_summonning.Count - 1; i >= 0; i--)
             {
