@@ -76,20 +76,21 @@ static class Example
         }
     }
 
-    // Runs frames until nothing is pending: no request waits for its answer, the screen has stayed
-    // the same for 30 frames, and a third of a second has passed (work the game does on threads
-    // of its own, such as unzipping, takes real time), at most 600 frames.
+    // Runs frames until nothing is pending: no request waits for its answer and the screen has
+    // stayed the same for 30 frames, at most 600 frames. These frames take their time in real time
+    // (1/60 s), as on a device: work the game does on threads of its own, such as unzipping, and
+    // the server's answers keep pace with the game's time.
     static void Settle()
     {
         string last = null;
         int same = 0;
-        var since = System.Diagnostics.Stopwatch.StartNew();
         UnityHost.RunUntil(() =>
         {
             string now = Screen();
             if (now != last) { last = now; same = 0; }
             else same++;
-            if (same < 30 || since.ElapsedMilliseconds < 300 || UnityHost.PendingRequests > 0) { System.Threading.Thread.Sleep(1); return false; }
+            if (UnityHost.PendingRequests > 0) return false;  // RunUntil waits a frame's time itself then
+            if (same < 30) { System.Threading.Thread.Sleep(16); return false; }
             return true;
         }, 600);
     }

@@ -115,7 +115,7 @@ namespace CA.Tests
             string[] start = GameHost.LogIn().Concat(new[] { "wait 300", "tap root_ui/CAUISim*/btn_bout",
                 "tap CAPlay/CABout*/go_party/view_party_org(Clone)/btn_start" }).ToArray();
             var s = host.Play(start.Concat(new[] { "tap ActCore/mng_env/btn_pause", "tap " + Pause + "btn_continue",
-                "wait 600", "tap CAPlay/CABout*/btn_close", "wait 300" }).ToArray());
+                "wait 600", "wait 600", "tap CAPlay/CABout*/btn_close", "wait 300" }).ToArray());
             var log = host.ServerLog.Skip(before).ToList();
             string bout = s[start.Length];
             Assert.Contains("\"Tester [ffcc00]Storm Riders[-]\"  (ActCore/con_ui/UI_Bout/ceoLabel[0])", bout);
@@ -144,7 +144,7 @@ namespace CA.Tests
                 "tap CAPlay/PopWarLog*/list_dp/PopWarLogLine*/go_btn_set_normal/btn_revenge",
                 "tap CAPlay/PopWarLog*/list_dp/PopWarLogLine*/go_btn_set_revenge/btn_war_pillage",
                 "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal" }).ToArray();
-            var s = host.Play(start.Concat(new[] { "tap ActCore/mng_env/btn_pause", "tap " + Pause + "btn_continue", "wait 600" }).ToArray());
+            var s = host.Play(start.Concat(new[] { "tap ActCore/mng_env/btn_pause", "tap " + Pause + "btn_continue", "wait 600", "wait 600" }).ToArray());
             var log = host.ServerLog.Skip(before).ToList();
             string battle = s[start.Length];
             Assert.Contains("\"2\"  (ActCore/con_ui/itemSlot[0]/itemLabel)", battle);
@@ -166,9 +166,9 @@ namespace CA.Tests
             int before = host.ServerLog.Count;
             var s = host.Play(GameHost.LogIn().Concat(new[] { "wait 300", "tap root_ui/CAUISim*/btn_orbit", "tap CAPlay/CAOrbit*/go_planet/CAOrbitRaid*/btn",
                 "tap CAPlay/CAOrbit*/ViewRaidDetail*/btn_start",
-                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal", "wait 600", "wait 600" }).ToArray());
+                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal", "wait 600", "wait 600", "wait 600" }).ToArray());
             var log = host.ServerLog.Skip(before).ToList();
-            Assert.Contains("[button] ActCore/con_ui/cannonFrameObj\n", s[^3]);
+            Assert.Contains("[button] ActCore/con_ui/cannonFrameObj\n", s[^4]);
             Assert.Contains(log, l => l.StartsWith("POST /act/data_file -> 200") && l.Contains("Quest/RD0002.json"));
             Assert.Contains(log, l => l.StartsWith("POST /act/play -> 200") && l.Contains("\"tid\":\"RD0002\",\"isClear\":true"));
             string reward = s.First(x => x.Contains("CAPlay/PopReward"));

@@ -78,9 +78,13 @@ namespace CA.Tests
         public Session InHaven()
         {
             var game = Launch();
-            foreach (string c in LogIn().Append("wait 300")) game.Do(c);
-            game.Until("/lb_haven_name)");
-            return game;
+            try
+            {
+                foreach (string c in LogIn().Append("wait 300")) game.Do(c);
+                game.Until("/lb_haven_name)");
+                return game;
+            }
+            catch { game.Dispose(); throw; }
         }
 
         /// <summary>The program running: Do types a command and gives back the screen printed after it.</summary>

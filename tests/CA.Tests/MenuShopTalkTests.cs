@@ -102,6 +102,7 @@ namespace CA.Tests
             game.Do("tap CAPlay/PopGameShop*/list_view_kit/go_line_org_kit*/btn_buy", "This product can be bought again from 2040/01/0");
             game.Do("tap CAPlay/PopBasic*/btn*");
             Assert.Matches(@"""50""  \(root_ui/CAUISim\d+/ui_points/lb_sphere\)", game.Do("tap CAPlay/PopGameShop*/btn_close"));
+            // the store was asked about the spheres only, and granted nothing
             var log = host.ServerLog.Skip(logStart).ToList();
             Assert.Contains(log, l => l.StartsWith("POST /billing/check_product -> 200") && l.Contains("ca_inapp_google_sphere500"));
             Assert.DoesNotContain(log, l => l.Contains("/billing/reward"));
@@ -116,21 +117,22 @@ namespace CA.Tests
                 "{\"Tid\":\"SC0009\",\"FileName\":\"Script/sc_missing.xml\",\"ClientValue\":\"gamemenu\"}," +
                 "{\"Tid\":\"SC0001\",\"FileName\":\"Script/sc_gamemenu.xml\",\"ClientValue\":\"gamemenu\"}")));
             using var game = host.InHaven();
+            // a line takes taps once it is fully shown (the help frame's commands hold the talk 60 frames, taps then are lost)
             const string next = "tap CAPlay/CATalk*/layer_ui/btn_next";
             game.Do("tap root_ui/CAUISim*/btn_menu", "The talk could not be downloaded. Skip it?");
             string line = game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "\"Captain, this is the game menu.\"");
             Assert.Matches(@"""Captain, this is the game menu\.""  \(CAPlay/CATalk\d+/layer_ui/lb_text\)", line);
             Assert.Contains("\"Rina\"", line);
-            game.Do(next, "\"Settings, coupons, the sphere log and the daily gift are all in this menu.\"  (CAPlay/CATalk");
-            // the help frame fades out over 60 frames once the next line turns it off
-            game.Do(next, "Anything you want to ask?");
-            Assert.DoesNotContain("CAHelpFocus", game.Do("wait 60"));
+            line = game.Do(next, "\"Everything that is not about the haven itself is kept here.\"");
+            Assert.Contains("\"Settings, coupons, the sphere log and the daily gift are all in this menu.\"  (CAPlay/CATalk", line);
+            // the help frame is gone (faded out) by the time the next line shows
+            Assert.DoesNotContain("CAHelpFocus", game.Do(next, "\"Anything you want to ask?\""));
             string choice = game.Do(next, "\"What are spheres?\"");
             Assert.Contains("\"No, thank you.\"", choice);
-            string answer = game.Do("tap CAPlay/CATalk*/CATalkUISelection*/CATalkSelectionButton*", "Spheres are the sky's own coin.");
+            string answer = game.Do("tap CAPlay/CATalk*/CATalkUISelection*/CATalkSelectionButton*", "Spheres are the sky's own coin. The sphere log shows where each one came from.");
             Assert.DoesNotContain("CATalkUISelection", answer);
             // the answer's line jumps over the other answer's to the last line; then the talk ends
-            string last = game.Do(next, "Call me whenever you need me.");
+            string last = game.Do(next, "\"Call me whenever you need me.\"");
             Assert.DoesNotContain("Then back to work", choice + answer + last);
             string menu = game.Do(next);
             Assert.DoesNotContain("Then back to work", menu);

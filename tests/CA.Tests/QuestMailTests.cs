@@ -31,7 +31,7 @@ namespace CA.Tests
             game.Do("tap " + QuestLines + "obj*", "\"Find the merchant's parcel.\"");
             string cost = game.Do("tap " + QuestLines + "obj*/commandButton", "\"Starting costs the following. Go ahead?\"");
             Assert.Matches("\"100\"  \\(CAPlay/PopBasic\\d+/obj\\d+/lb_count\\)", cost);
-            game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "\"The merchant's parcel? It was under the crates all along.");
+            game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*", "\"The merchant's parcel? It was under the crates all along. Here, take it back to him.\"");   // fully shown: next then ends it
             string reward = game.Do("tap CAPlay/CATalk*/layer_ui/btn_next", "(CAPlay/PopReward");
             Assert.Matches("\"200\"  \\(CAPlay/PopReward\\d+/list_items/obj\\d+/lb_count\\)", reward);
             Assert.Matches("\"40\"  \\(CAPlay/PopReward\\d+/list_items/obj\\d+/lb_count\\)", reward);
