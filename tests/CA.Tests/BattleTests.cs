@@ -95,7 +95,7 @@ namespace CA.Tests
             Assert.DoesNotContain("PauseUI", s[at + 2]);
             Assert.NotEqual(Timer(s[at + 1]), Timer(s[at + 2]));           // continued: it runs again
             // given up: game over, back through the lobby to the haven's loading, no reward and no report
-            Assert.Contains("File download end and goto opening", s.Last());
+            Assert.Contains("The game files are ready. The story begins now.", s.Last());
             Assert.DoesNotContain(s, x => x.Contains("PopReward"));
             Assert.DoesNotContain(host.ServerLog, l => l.Contains("/act/play"));
             Assert.Equal(2, host.ServerLog.Count(l => l.StartsWith("POST /haven/info")));
