@@ -83,7 +83,7 @@ namespace UnityEngine
             MonoBehaviour[] scripts = _behaviours.ToArray();
             foreach (MonoBehaviour mb in scripts)
             {
-                if (Runnable(mb) && !mb._started)
+                if (Runnable(mb) && !mb._started && !DestroyPending(mb))
                 {
                     mb._started = true;
                     ScriptMethods.CallStart(mb);
@@ -236,6 +236,17 @@ namespace UnityEngine
         private static bool Runnable(MonoBehaviour mb)
         {
             return !mb._destroyed && mb._awoken && mb.enabled && mb._gameObject._liveActive;
+        }
+
+        /// <summary>Destroy()ed and waiting for the frame's end, with its object or one above it: Unity never
+        /// starts a script destroyed before its first frame.</summary>
+        private static bool DestroyPending(MonoBehaviour mb)
+        {
+            for (Transform t = mb._gameObject._transform; (object)t != null; t = t._parent)
+            {
+                if (_pendingDestroy.Exists(o => (object)o == t._gameObject)) return true;
+            }
+            return _pendingDestroy.Exists(o => (object)o == mb);
         }
 
         internal static void RegisterObject(GameObject go)

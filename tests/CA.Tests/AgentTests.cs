@@ -157,17 +157,19 @@ namespace CA.Tests
             var s = host.Play(InHaven("tap root_ui/CAUISim*/btn_agent_shop", "tap CAPlay/PopAgentShop*/btn_buy_agent_direct",
                 "tap CAPlay/PopAgentFameShop*/list_view/PopAgentFameShopLine*/btn_bg", "tap CAPlay/ViewAgentShopDetail*/go_button_place/btn_special_fx_191x79*",
                 "tap CAPlay/ViewAgentShopDetail*/go_confirm/btn_confirm_ok", "tap CAPlay/PopAgentNew*/btn_close", "tap CAPlay/PopAgentFameShop*/btn_close",
-                "tap CAPlay/PopAgentShop*/btn_buy_fame", Yes));
+                "tap CAPlay/PopAgentShop*/btn_buy_agent_direct", "tap CAPlay/PopAgentShop*/btn_buy_fame", Yes));
             // the fame shop: Mara for 8 of the 10 fame points, bought directly
             Assert.Contains("\"Mara\"  (CAPlay/PopAgentFameShop", s[Step + 1]);
             Assert.Contains("\"8\"  (CAPlay/PopAgentFameShop", s[Step + 1]);
             Assert.Contains(host.ServerLog, l => l.Contains("/product/agent_product_direct -> 200") && l.Contains("\"productId\":7101"));
             Assert.Contains("\"Mara, Sky Witch\"  (CAPlay/PopAgentNew", s[Step + 4]);
             Assert.Contains("\"2\"  (CAPlay/PopAgentFameShop", s[Step + 4]);
+            Assert.Contains("\"2\"  (CAPlay/PopAgentFameShop", s[Step + 7]);
+            Assert.DoesNotContain("\"Mara\"  (CAPlay/PopAgentFameShop", s[Step + 7]);      // reopened: Mara, bought, is no longer offered
             // a Market Ticket brings new agents and fame points
-            Assert.Contains("\"Use one Market Ticket to bring new agents to the shop? You also gain fame points.\"", s[Step + 7]);
-            Assert.Contains("\"40\"  (CAPlay/PopAgentShop", s[Step + 8]);
-            Assert.Contains("\"-20%\"", s[Step + 8]);
+            Assert.Contains("\"Use one Market Ticket to bring new agents to the shop? You also gain fame points.\"", s[Step + 8]);
+            Assert.Contains("\"40\"  (CAPlay/PopAgentShop", s[Step + 9]);
+            Assert.Contains("\"-20%\"", s[Step + 9]);
         }
 
         [Fact]

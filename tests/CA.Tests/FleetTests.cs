@@ -114,9 +114,12 @@ namespace CA.Tests
             Assert.Contains("\"Cloud Rock\"  (CAPlay/PopShipTransport", order);
             game.Do("tap CAPlay/PopShipTransport*/btn_food", "(CAPlay/PopCountSelect");
             game.Do("tap CAPlay/PopCountSelect*/btn_yes", "\"1/100\"  (CAPlay/PopShipTransport");
+            game.Do("tap CAPlay/PopShipTransport*/btn_add_item", "(CAPlay/PopSelectorItem");
+            game.Do("tap CAPlay/PopSelectorItem*/list_dp/obj*/btn");
+            game.Do("tap CAPlay/PopSelectorItem*/list_dp/obj*/btn", "\"1/5\"  (CAPlay/PopShipTransport");
             game.Do("tap CAPlay/PopShipTransport*/btn_start", "CAPlay/PopBasic");
             game.Do("tap CAPlay/PopBasic*/btn_mid_yellow*");
-            Assert.Contains(host.ServerLog, l => l.StartsWith("POST /transport/start -> 200") && l.Contains("\"toHavenId\":1002,\"shipId\":3001,\"nyang\":0,\"food\":1"));
+            Assert.Contains(host.ServerLog, l => l.StartsWith("POST /transport/start -> 200") && l.Contains("\"toHavenId\":1002,\"shipId\":3001,\"nyang\":0,\"food\":1,\"items\":\"4007,4005,5001\""));   // the cannon picked; Rina's vest and gladia go with her
             game.Do("tap CAPlay/CAOrbit*/btn_close");
             game.Do("tap root_ui/CAUISim*/btn_ship", "\"Transporting\"  (CAPlay/PopShipList");
             game.Do("tap CAPlay/PopShipList*/list_dp_ship/obj*", "(CAPlay/PopTimeCut");

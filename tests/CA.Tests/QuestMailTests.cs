@@ -71,6 +71,19 @@ namespace CA.Tests
         }
 
         [Fact]
+        public void J24_QuestWhoseCostCannotBePaidSaysWhatItCosts()
+        {
+            JsonNode quests = JsonNode.Parse(GameHost.Data("quest"));
+            quests["Result"]["QUEST_FULL"][1]["Cost"]["Nyang"] = 100000;     // Lost Parcel, with 5,000 nyang in the haven
+            using var host = new GameHost(("quest", quests.ToJsonString()));
+            using var game = host.InHaven();
+            game.Do(OpenQuests, "\"Lost Parcel\"");
+            game.Do("tap " + PathOf(game.Last, "Lost Parcel"));
+            string pop = game.Do("tap " + PathOf(game.Last, "Lost Parcel") + "/commandButton", "\"Not enough to pay the cost:\"");
+            Assert.Matches("\"100,000\"  \\(CAPlay/PopBasic\\d+/obj\\d+/lb_count\\)", pop);
+        }
+
+        [Fact]
         public void J25_ResearchTreeAndStart()
         {
             using var host = new GameHost();

@@ -28,7 +28,8 @@ namespace CA.Tests
                 "tap CAPlay/CAOrbitContextHaven*/btn_war_scout",
                 "tap CAPlay/SelectorAgent*/scroll_view/obj*/btn_bg", "tap CAPlay/SelectorAgent*/scroll_view/obj*/commandButton",  // Tess
                 "tap CAPlay/PopBasic*/btn_mid_yellow*",
-                "tap CAPlay/PopScoutResult*/go_success/btn_close", "tap CAPlay/CAOrbitContextHaven*/btn_war_scout"));
+                "tap CAPlay/PopScoutResult*/go_success/btn_close", "tap CAPlay/CAOrbitContextHaven*/btn_war_scout",
+                "tap CAPlay/PopScoutResult*/go_success/btn_view_haven"));
             string orbit = screens.First(s => s.Contains("\"Orbit 12-34\"") && s.Contains("\"Storm Leviathan\""));
             Assert.Contains("\"Sky Harbor\"", orbit);
             Assert.Contains("\"Cloud Keep\"", orbit);
@@ -36,13 +37,14 @@ namespace CA.Tests
             Assert.True(Any(screens, "\"Corsair\"  (CAPlay/CAOrbitContextHaven"));
             Assert.True(Any(screens, "\"Bronze 2\"  (CAPlay/CAOrbitContextHaven"));
             Assert.True(Any(screens, "\"Send the agent to scout this haven? Success rate: 80%\""));
-            string report = screens[screens.Count - 3];
+            string report = screens[screens.Count - 4];
             Assert.Contains("\"1,200\"  (CAPlay/PopScoutResult", report);
             Assert.Contains("\"Dockyard\"  (CAPlay/PopScoutResult", report);
             Assert.Contains("\"Agents 2 / Ships 1\"  (CAPlay/PopScoutResult", report);
             Assert.Contains("\"Lv.4\"  (CAPlay/PopScoutResult", report);
             // scouting the same haven again shows the kept report without asking the server
-            Assert.Contains("\"Agents 2 / Ships 1\"  (CAPlay/PopScoutResult", screens.Last());
+            Assert.Contains("\"Agents 2 / Ships 1\"  (CAPlay/PopScoutResult", screens[screens.Count - 2]);
+            Assert.Contains("[button] CAPlay/CAHavenView", screens.Last());      // its haven viewed from the kept report
             Assert.Equal(1, Requests(host, "pvp/scout_result"));
             Assert.Contains(host.ServerLog, l => l.StartsWith("POST /pvp/scout_result -> 200") && l.Contains("\"agentId\":2003,\"havenId\":2001"));
         }

@@ -451,7 +451,7 @@ namespace CA.UI
 		
 		public void AddDescSkill(CAUO_Agent_Skill sk_m, int iAgentLv = 0) {
 			if (sk_m == null || sk_m.sk == null) return;
-			AddDescSkill(sk_m.sk, iAgentLv, sk_m.lv);
+			AddDescSkill(sk_m.sk, sk_m.lv, iAgentLv);
 		}
 		public void AddDescSkill(CACFG_Skill sk, int iReqLv = 0, int iAgentLv = 0) {
 			if (sk == null) return;

@@ -398,6 +398,11 @@ namespace CA.UI
             if (Id_Haven_To <= 0) return;
 
             StringBuilder sb = new StringBuilder();
+            foreach (CAUO_Item item in _move_items.Concat(_move_items_eq).Concat(_move_items_gd))
+            {
+                if (sb.Length > 0) sb.Append(",");
+                sb.Append(item.Id);
+            }
 
             CAPlay.net.Req_Transport_Start(Id_Haven_To, ship.Id,
                 _move_nyang, _move_food, sb.ToString(),

@@ -719,7 +719,7 @@ public class CAHaven : CAHavenSimple {
             return false;
         if(q.require_hasNextPlayableDt && q.require_NextPlayableDt > CAPlay.server_time)
             return false;
-        return CheckRequirePriceAttach(q.Cost);
+        return true;
     }
 
     // MARK: create / research check

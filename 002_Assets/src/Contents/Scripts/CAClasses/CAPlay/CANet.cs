@@ -631,7 +631,7 @@ public class CANet : GMonoBehaviour
 
     public List<CAWebResultCallBack> Req_Agent_Shop_BuyAgentDirect(long l_Id_Product)
     {
-        return Request("product/agent_product_direct", NewReq("productId", l_Id_Product), REQ.SHOP_AGENT_BUY_AGENT_DIRECT);
+        return Request("product/agent_product_direct", NewReq("productId", l_Id_Product), REQ.SHOP_AGENT_BUY_AGENT);
     }
 
     public List<CAWebResultCallBack> Req_Agent_Shop_BuyFame(bool bCash)

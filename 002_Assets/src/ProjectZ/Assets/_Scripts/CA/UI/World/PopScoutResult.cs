@@ -109,6 +109,7 @@ namespace CA.UI.World
 
 		public void Init (CASD_WarScoutResult rlt)
 		{
+			isScoutSuccess = true;
 			SetToSuccess(rlt);
 		}
 
