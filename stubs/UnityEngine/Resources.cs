@@ -16,7 +16,8 @@
 //   empty: the root) what the prefab holds there: a prefab of this folder for a GameObject or Component
 //   field (e.g. "mng_env.PauseUIPrf = Prefab/PauseUI"), or, for an event list such as NGUI's
 //   UIButton.onClick, "Type.Method": the method of the nearest such component at or above the object,
-//   else anywhere under the root (e.g. "btn_ok.onClick = CsPauseUI.Click_Continue"); ".name = NAME"
+//   else anywhere under the root (e.g. "btn_ok.onClick = CsPauseUI.Click_Continue"), or for a string
+//   field the text itself (e.g. "tabs[0].label_text = #ITEMTYPE_SELECT_ALL"); ".name = NAME"
 //   names the object.
 // - A scene's objects (UnityHost loads scenes) are read the same way from SCENE.scene, a placeholder
 //   in the folder Scenes beside this one, if there is one.
@@ -277,6 +278,7 @@ namespace UnityEngine
                     }
                     v = call.Invoke(new object[] { on, value.Substring(d + 1) });
                 }
+                else if (ft == typeof(string)) v = value;   // a text typed in the editor
                 else
                 {
                     // A prefab of this folder, as the prefab or scene references the asset.

@@ -82,7 +82,7 @@ namespace CA.Tests
             Assert.Contains("\"Jobs\"", s[0]);
             Assert.Contains("\"Complete\"  (CAPlay/PopSelectorJob", s[0]);
             Assert.Contains("\"Upgrade building\"  (CAPlay/PopSelectorJob", s[0]);
-            Assert.Contains("\"Finish now: Upgrade to Storage Lv2\"", s[1]);
+            Assert.Contains("\"Finish now: Upgrade to Storage\"", s[1]);
             Assert.Contains("\"12\"  (CAPlay/PopTimeCut", s[1]);
             Assert.Contains("\"/50\"  (CAPlay/PopTimeCut", s[1]);
             Assert.Contains("Spend 12 spheres to finish at once?", s[2]);
@@ -118,7 +118,7 @@ namespace CA.Tests
             Assert.Contains("\"Bank Lv.1\"  (CAPlay/PopBuildList", s[0]);
             Assert.Contains("\"Upgrade building\"  (CAPlay/PopCreate", s[2]);
             Assert.Contains("\"Storage Lv.1\"  (CAPlay/PopCreate", s[2]);
-            Assert.Contains("\"Storage Lv2\"  (CAPlay/PopCreate", s[3]);
+            Assert.Contains("\"Storage\"  (CAPlay/PopCreate", s[3]);
             Assert.DoesNotContain("PopCreate", s[4]);
             Assert.Matches(@"""\[-\]1/1\[-\]""  \(CAPlay/PopBuildList\d+/gauge_construct/lb_count\)", s[4]);
             Assert.Contains("\"Choose a manager for Hospital Lv.1\"", s[6]);

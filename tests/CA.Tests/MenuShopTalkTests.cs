@@ -93,13 +93,16 @@ namespace CA.Tests
             using var game = host.InHaven();
             int logStart = host.ServerLog.Count;
             string shop = game.Do("tap root_ui/CAUISim*/btn_store", "\"Starter Kit\"");
-            Assert.Matches(@"""\$4\.99""  \(CAPlay/PopGameShop\d+/btn_sphere_buy_500/label\)", shop);
             Assert.Contains("Per day [FF5555]1[-]", shop);
+            shop = game.Do("tap CAPlay/PopGameShop*/tab_sphere");
+            Assert.Matches(@"""\$4\.99""  \(CAPlay/PopGameShop\d+/go_sphere/btn_sphere_buy_500/label\)", shop);
+            Assert.DoesNotContain("\"Starter Kit\"", shop);
             // the store stand-in is never paid: the purchase fails and nothing is granted
-            game.Do("tap CAPlay/PopGameShop*/btn_sphere_buy_500", "The purchase of ca_inapp_google_sphere500 did not go through (PaymentDeclined).");
+            game.Do("tap CAPlay/PopGameShop*/go_sphere/btn_sphere_buy_500", "The purchase of ca_inapp_google_sphere500 did not go through (PaymentDeclined).");
             game.Do("tap CAPlay/PopBasic*/btn*");
             // a kit sold out for the day says when it is on sale again, without asking the store
-            game.Do("tap CAPlay/PopGameShop*/list_view_kit/go_line_org_kit*/btn_buy", "This product can be bought again from 2040/01/0");
+            game.Do("tap CAPlay/PopGameShop*/tab_intro_kit");
+            game.Do("tap CAPlay/PopGameShop*/go_intro_kit/list_view_kit/go_line_org_kit*/btn_buy", "This product can be bought again from 2040/01/0");
             game.Do("tap CAPlay/PopBasic*/btn*");
             Assert.Matches(@"""50""  \(root_ui/CAUISim\d+/ui_points/lb_sphere\)", game.Do("tap CAPlay/PopGameShop*/btn_close"));
             // the store was asked about the spheres only, and granted nothing

@@ -391,7 +391,7 @@ public class PopEquipUpgrade : GMonoBehaviour
 				eq_new.SetFromServerJS(oup, null);
 
 				// 保有している同じ機器取得する
-				CAUO_Item	uo	= CAPlay.GetItem(eq_new.Id, 0);
+				CAUO_Item	uo	= _equip;		// 応答で保有の方は新しく登録されるので、開いた時の機器
 				if (uo != null && uo is CAUO_Item_Equip)
 				{
 					// 結果成果表示する
