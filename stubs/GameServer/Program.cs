@@ -24,7 +24,9 @@
 // none -> "default" (none given -> 404). The request's fields are those of the body, read as
 // a JSON object or as a form (a=1&b=2), plus the query string's.
 //
-// In a data file, {SERVER} stands for this server's own address (http://127.0.0.1:PORT/).
+// In a data file, {SERVER} stands for this server's own address (http://127.0.0.1:PORT/), and in a
+// case's reply the string "{=NAME}" for the value of the request's field NAME (e.g. the cell a
+// building is placed on: "TargetPositionX":"{=x}").
 //
 // The folder holding data/ and cdn/ is this project's (env CA_SERVER_ROOT to use another).
 
@@ -97,7 +99,8 @@ static class GameServer
                 {
                     JsonObject fields = Fields(body, ctx.Request.QueryString.Value);
                     JsonNode chosen = cases.FirstOrDefault(c => Matches(c["when"] as JsonObject, fields))?["reply"] ?? o["default"];
-                    text = chosen?.ToJsonString();
+                    text = chosen == null ? null : System.Text.RegularExpressions.Regex.Replace(chosen.ToJsonString(), "\"\\{=(\\w+)\\}\"",
+                        m => fields[m.Groups[1].Value]?.ToJsonString() ?? "null");
                 }
                 if (text != null) reply = System.Text.Encoding.UTF8.GetBytes(text.Replace("{SERVER}", self));
             }
