@@ -85,6 +85,7 @@ namespace UnityEngine
                 if (c is Transform || c._destroyed) continue;
                 Component n = (Component)Activator.CreateInstance(c.GetType(), true);
                 n._gameObject = go;
+                n._companion = c._companion;
                 go._components.Add(n);
                 if (c is Behaviour) ((Behaviour)n).SetEnabledQuiet(((Behaviour)c).enabled);
                 map[c] = n;

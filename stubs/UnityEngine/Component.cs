@@ -7,6 +7,7 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject _gameObject;
+        internal bool _companion;     // added by UnityHost.AddCompanions, not by the game's code
 
         public GameObject gameObject { get { return _gameObject; } }
 

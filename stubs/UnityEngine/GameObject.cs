@@ -106,6 +106,10 @@ namespace UnityEngine
                 return null;
             }
             if (componentType == typeof(Transform)) return _transform;
+            // A companion stands for the one the prefab would hold; where the code adds that type itself, the
+            // prefab held none, and the companion is the code's own (one button, not two answering a tap).
+            Component held = GetComponent(componentType);
+            if ((object)held != null && held._companion && held.GetType() == componentType) { held._companion = false; return held; }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })

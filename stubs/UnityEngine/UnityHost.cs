@@ -63,7 +63,7 @@ namespace UnityEngine
         {
             foreach (var rule in _companions)
             {
-                if (rule.Key.IsAssignableFrom(added) && go.GetComponent(rule.Value) == null) go.AddComponent(rule.Value);
+                if (rule.Key.IsAssignableFrom(added) && go.GetComponent(rule.Value) == null) go.AddComponent(rule.Value)._companion = true;
             }
         }
 
