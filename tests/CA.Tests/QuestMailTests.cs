@@ -114,7 +114,7 @@ namespace CA.Tests
             using var game = host.InHaven();
             game.Do("tap root_ui/CAUISim*/btn_item", "(CAPlay/PopItemList");
             game.Do("tap CAPlay/PopItemList*/list_dp/obj*/btn", "\"Improve quality\"  (CAPlay/CAContext");
-            string pop = game.Do("tap CAPlay/CAContext*/btn_small_blue_124x41*", "\"Raise the quality of Leather Vest?\"");
+            string pop = game.Do("tap CAPlay/CAContext*/btn_small_blue_124x41*", "\"Raise the quality of Leather Vest [737373](Crude)[-]?\"");
             Assert.Matches("\"5\"  \\(CAPlay/PopEquipUpgrade\\d+/lb_sphere_need\\)", pop);
             Assert.Contains("\"Iron Ore\"", pop);
             game.Do("tap CAPlay/PopEquipUpgrade*/btn_use_sphere", "\"Raise the quality for 5 spheres?\"");
