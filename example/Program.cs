@@ -54,7 +54,7 @@ static class Example
                 case "tap":
                     GameObject go = w.Length > 1 ? Find(w[1]) : null;
                     if (go == null) { Console.WriteLine("no active object at " + (w.Length > 1 ? w[1] : "(no path)")); continue; }
-                    go.SendMessage("OnClick");
+                    go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
                     if (!IsButton(go)) Touch(go);
                     break;
                 case "type":

@@ -27,6 +27,9 @@
 // In a data file, {SERVER} stands for this server's own address (http://127.0.0.1:PORT/), and in a
 // case's reply the string "{=NAME}" for the value of the request's field NAME (e.g. the cell a
 // building is placed on: "TargetPositionX":"{=x}").
+// {NOW} stands for the moment of the request, as the server writes a date (UTC, 2040-01-01 00:00:00),
+// and {NOW+LENGTH} for that much later, LENGTH a number and d, h, m or s: a work started for an hour
+// ends at "{NOW+1h}", so the client's timer reads 59m 59s.
 //
 // The folder holding data/ and cdn/ is this project's (env CA_SERVER_ROOT to use another).
 
@@ -102,7 +105,7 @@ static class GameServer
                     text = chosen == null ? null : System.Text.RegularExpressions.Regex.Replace(chosen.ToJsonString(), "\"\\{=(\\w+)\\}\"",
                         m => fields[m.Groups[1].Value]?.ToJsonString() ?? "null");
                 }
-                if (text != null) reply = System.Text.Encoding.UTF8.GetBytes(text.Replace("{SERVER}", self));
+                if (text != null) reply = System.Text.Encoding.UTF8.GetBytes(Dates(text.Replace("{SERVER}", self)));
             }
             string gz = Inside(Path.Combine(root, "data", path + ".gz.json"));
             if (reply == null && gz != null && File.Exists(gz))
@@ -146,6 +149,18 @@ static class GameServer
         }
         foreach (var kv in QueryHelpers.ParseQuery(query)) fields[kv.Key] = kv.Value.ToString();
         return fields;
+    }
+
+    // {NOW} and {NOW+LENGTH} (d, h, m, s) as dates from the moment of the request.
+    static string Dates(string text)
+    {
+        DateTime now = DateTime.UtcNow;
+        return System.Text.RegularExpressions.Regex.Replace(text, @"\{NOW(?:\+(\d+)([dhms]))?\}", m =>
+        {
+            int n = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 0;
+            TimeSpan length = m.Groups[2].Value switch { "d" => TimeSpan.FromDays(n), "h" => TimeSpan.FromHours(n), "m" => TimeSpan.FromMinutes(n), _ => TimeSpan.FromSeconds(n) };
+            return (now + length).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        });
     }
 
     static bool Matches(JsonObject when, JsonObject fields)

@@ -10,7 +10,7 @@ namespace CA.Tests
     public class HavenInfoTests
     {
         // The shipped reply of a path, changed: a haven whose turn is due (the client asks turn/force), or a user with research done.
-        static string TurnDue(bool disaster = false) => GameHost.Data("haven/info").Replace("\"NextTurnDt\":\"2040-01-01 00:00:00\"", "\"NextTurnDt\":\"2020-01-01 00:00:00\"")
+        static string TurnDue(bool disaster = false) => GameHost.Data("haven/info").Replace("\"NextTurnDt\":\"{NOW+1h}\"", "\"NextTurnDt\":\"2020-01-01 00:00:00\"")
             .Replace("\"DISASTER_LIST\":[]", disaster ? "\"DISASTER_LIST\":[{\"Tid\":\"DS0001\",\"Effect\":\"Eff/disaster_storm\",\"Scale\":1.0,\"Results\":[{\"X\":14,\"Y\":2}]}]" : "\"DISASTER_LIST\":[]");
 
         [Fact]

@@ -22,7 +22,7 @@ namespace CA.Tests
             Assert.Contains("\"5,000\"  (root_ui/CAUISim", haven);
             Assert.Contains("\"800\"  (root_ui/CAUISim", haven);
             Assert.Contains("\"Food use per turn: 20\"", haven);
-            Assert.Matches(@"""\d+:\d\d:\d\d""  \(root_ui/CAUISim\d+/lb_time_remain_next_turn\)", haven);
+            Assert.Matches(@"""5\d:\d\d""  \(root_ui/CAUISim\d+/lb_time_remain_next_turn\)", haven);
             // a notification, tapped, tells what can be built
             game.Do("tap root_ui/CAUISim*/go_msg_place/top_msg_0", "These buildings can be built now:");
         }
