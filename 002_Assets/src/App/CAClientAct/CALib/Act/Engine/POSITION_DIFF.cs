@@ -30,6 +30,10 @@ namespace CA.Act {
             {
                 return -1;
             }
+            if (x.localX < y.localX)
+            {
+                return 1;
+            }
             return 0;
         }
     }
