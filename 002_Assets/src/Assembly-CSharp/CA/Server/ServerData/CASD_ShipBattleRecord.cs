@@ -122,6 +122,7 @@ namespace CA.ServerData
 				history.Add( new Damage( jHistory[ i ] ) );
 
 			JArray jlast = GJSConvert.GetArray( jt, GString.EnumToString( CONSTANT.PACKET_CODE.PC_PVP_JOIN_PARTY_FIANL_SHIP_LIST) );
+			if( jlast != null )
 			for(int i = 0, c = jlast.Count; i < c; i++)
 				last.Add( new Result( jlast[ i ] ) );
 			return true;
