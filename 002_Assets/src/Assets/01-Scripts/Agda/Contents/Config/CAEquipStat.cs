@@ -194,6 +194,7 @@ namespace CA
                 it.DefAttr.SetAt(i, DefAttr.GetAt(i));
             it.CriAtk = CriAtk;
             it.CriSkill = CriSkill;
+            it.Score = Score;
 
             return it;
 		}
