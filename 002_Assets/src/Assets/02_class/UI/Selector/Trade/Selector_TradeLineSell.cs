@@ -143,8 +143,11 @@ namespace CA.UI.Trade
 
             CreateItemSlot();
 
-            isEquipSet = false;
-            isUpgrading = false;
+            if(_item == null)
+            {
+                isEquipSet = false;
+                isUpgrading = false;
+            }
 
             if(_thumb != null)
             {
