@@ -456,9 +456,9 @@ namespace Zenbenia.Unity.Sound
 
                 if (this.isMuteBGM == false)
                 {
-                    if (!_player.isPlaying)
+                    if (!_bgm.player.isPlaying)
                     {
-                        _player.Play();
+                        _bgm.player.Play();
                     }
                 }
 
