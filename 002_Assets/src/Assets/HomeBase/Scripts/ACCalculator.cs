@@ -134,7 +134,7 @@ namespace CA.Act {
                     case "Random": return new CsChrFomula(CHR_VALUE_TYPE.Random);
                 }
                 double d = 0;
-                double.TryParse(s, out d);
+                double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d);
                 return new CsChrFomula(d);
             }
             public override double GetValue(CalcTarget ct)
@@ -265,7 +265,7 @@ namespace CA.Act {
 		/// <param name="eneX">Ene x.</param>
 		/// <param name="eneWidth">Ene width.</param>
 		public static float Distance4Approach(float myX, float myWidth, float eneX, float eneWidth) {
-			if (eneX - eneWidth < myX && myX < eneX + eneWidth) {
+			if ((eneX - eneWidth < myX && myX < eneX + eneWidth) || (myX - myWidth < eneX && eneX < myX + myWidth)) {
 				return 0;
 			}
 			if (eneX - eneWidth < myX - myWidth && myX - myWidth < eneX + eneWidth) {
