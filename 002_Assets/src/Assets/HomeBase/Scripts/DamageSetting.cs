@@ -62,6 +62,7 @@ namespace CA.Act
                 add_damage_per = add_damage_per,
                 add_damage_value = add_damage_value,
                 add_pure_damage = add_pure_damage,
+                add_def = add_def,
                 add_cri_atk = add_cri_atk,
                 add_cri_sk = add_cri_sk,
                 add_cri_def_atk = add_cri_def_atk,
