@@ -129,6 +129,18 @@ namespace CA.Tests
         }
 
         [Fact]
+        public void J30_RaidStartRefusedCanBeTriedAgain()
+        {
+            using var host = new GameHost(("raid/start", "{\"ErrCode\":1,\"Message\":\"The raid is full.\",\"Result\":{}}"));
+            string[] start = { "tap CAPlay/CAOrbit*/ViewRaidDetail*/btn_start",
+                "tap CAPlay/SelectorShip*/view_list/obj*", "tap CAPlay/SelectorShip*/view_list/obj*/btn_command_normal" };
+            var screens = host.Play(InHaven(new[] { "tap root_ui/CAUISim*/btn_orbit", "tap CAPlay/CAOrbit*/go_planet/CAOrbitRaid*/btn" }
+                .Concat(start).Concat(new[] { "tap CAPlay/PopBasic*/btn*" }).Concat(start).ToArray()));
+            Assert.Contains("The raid is full.", screens[screens.Count - 5]);
+            Assert.Equal(2, Requests(host, "raid/start"));
+        }
+
+        [Fact]
         public void J38_BoutLobbyEditsAPartyAndStartsABout()
         {
             using var host = new GameHost();

@@ -200,7 +200,10 @@ namespace CA.UI.World
             CAPlay.net.Req_World_Raid_Start(l_Id_raid, arr_ids).Add(delegate (CAWebResult wrlt)
             {
                 if (wrlt.CheckError(true))
+                {
+                    _isPrepareAct = false;
                     return;
+                }
 
                 var act = CASD_ActEnter.Get(wrlt.result);
                 if (act == null)
