@@ -937,11 +937,11 @@ namespace CA.Act
 			{
 				float tPosX = (float)msl.GetPosXCreate();
 
-				_startX = leftView ? chr.x - tPosX : chr.x + tPosX;
+				_startX = chr == null ? tPosX : (leftView ? chr.x - tPosX : chr.x + tPosX);
 
 				if( msl.guideType == "FIRST_ENEMY" )
 				{
-					float tx = (int)o_ac.Util_GetXNearEnemy(_startX, _startY, !chr.enemy);
+					float tx = (int)o_ac.Util_GetXNearEnemy(_startX, _startY, !isEnemy);
 					if (tx > -999)
 					{
 						tx -= _startX;
