@@ -246,7 +246,7 @@ namespace CA.Act
                             {
                                 if (fe.damage == 0 && fe.hasDamageFormula == false)
                                 {
-                                    fe.damageFormula = string.Format("(Dps/60*{0}/{1}", max_frame, i_event_atk_cnt);
+                                    fe.damageFormula = string.Format("(Dps/60*{0}/{1})", max_frame, i_event_atk_cnt);
                                     fe.ResetDamageCalc();
                                 }
 
