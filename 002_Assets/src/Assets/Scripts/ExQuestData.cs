@@ -224,6 +224,7 @@ namespace CA.Act
 
             protected override void OnInit()
             {
+                if (spawn == null) return;
                 for(int i_spawn = 0, i_len_spawn = spawn.Length; i_spawn < i_len_spawn; i_spawn++)
                 {
                     StageSpawn ss = spawn[i_spawn];
