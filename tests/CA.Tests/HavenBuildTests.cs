@@ -133,17 +133,19 @@ namespace CA.Tests
         }
 
         [Fact]
-        public void J11_TimeCutAskedForMoreSpheresThanHeldSendsNothing()
+        public void J11_TimeCutAskedForMoreSpheresThanHeldOrUnusableTimePointsSendsNothing()
         {
             using var host = HostWithWorks(Works, ("work/timecut_price",
                 "{\"ErrCode\":0,\"Message\":\"\",\"Result\":{\"SPHERE_PRICE_LIST\":[{\"SpherePriceType\":\"BUILDING\",\"Id\":8002,\"Sphere\":80,\"TimePoint\":-1}]}}"));
             var s = PlayInHaven(host,
                 "tap root_ui/CAUISim*/btn_jobs",
                 "tap CAPlay/PopSelectorJob*/list_dp/obj*/CAWorkDisplayer*",
+                "tap CAPlay/PopTimeCut*/btn_use_timePoint",                 // a negative cost: time points cannot be used
                 "tap CAPlay/PopTimeCut*/btn_use_sphere");
             Assert.Contains("\"80\"  (CAPlay/PopTimeCut", s[1]);
-            Assert.Contains("\"Not enough spheres\"", s[2]);
-            Assert.Contains("You need 80 spheres and have 50. Buy more?", s[2]);
+            Assert.Contains("\"80\"  (CAPlay/PopTimeCut", s[2]);
+            Assert.Contains("\"Not enough spheres\"", s[3]);
+            Assert.Contains("You need 80 spheres and have 50. Buy more?", s[3]);
             Assert.DoesNotContain(host.ServerLog, l => l.Contains("/work/timecut "));
         }
     }

@@ -58,6 +58,11 @@ public class PopTimeCut : GMonoBehaviour
 
     private void OnClickUseTimePoint(GEvent evt)
     {
+        if (_need_timepoint < 0)
+        {
+            return;
+        }
+
         if (CAPlay.user.TimePoint < _need_timepoint)
         {
             PopBasic.Alert(
