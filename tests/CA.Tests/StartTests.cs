@@ -30,6 +30,16 @@ namespace CA.Tests
         }
 
         [Fact]
+        public void J01_NewerClientWhoseInstallInfoFailsAlertsAndRetries()
+        {
+            using var host = new GameHost(("app/appVersion", "{\"ErrCode\":0,\"Result\":{\"APP_VERSION\":{\"Version\":{\"Server\":\"1\",\"ClientData\":1,\"Client\":1413,\"Cdn\":\"{SERVER}cdn/\"}}}}"),
+                ("app/appInfo", "{\"ErrCode\":1,\"Message\":\"\",\"Result\":{}}"));
+            var screens = host.Play("tap CAPlay/PopBasic*/btn*");
+            Assert.Contains("Could not reach the server.", screens[0]);
+            Assert.Equal(2, host.ServerLog.Count(l => l.StartsWith("POST /app/appInfo")));
+        }
+
+        [Fact]
         public void J01_NetworkErrorAlertsAndRetries()
         {
             using var host = new GameHost("http://127.0.0.1:9/");
@@ -66,6 +76,16 @@ namespace CA.Tests
             Assert.DoesNotContain("secret123", prefs);
             // and the next start fills them in again
             Assert.Contains("[input] LogIn/input_ID = \"tester@ca.example\"", host.Play()[0]);
+        }
+
+        [Fact]
+        public void J02_NoTermsToAgreeToLetsTheLoginThrough()
+        {
+            using var host = new GameHost(("app/appVersion", GameHost.Data("app/appVersion").Replace("\"Tos\":\"{SERVER}cdn/terms.html\",", "")));
+            var screens = host.Play("type LogIn/input_ID tester@ca.example", "type LogIn/input_PASS secret123", "tap LogIn/btn_login", "wait 300");
+            Assert.DoesNotContain("[button] LogIn/button_check", screens[0]);
+            Assert.DoesNotContain("Please agree to the terms of service first.", screens[3]);
+            Assert.Contains(host.ServerLog, l => l.StartsWith("POST /auth/login/1 -> 200"));
         }
 
         [Fact]

@@ -297,7 +297,7 @@ public class LogIn : GMonoBehaviour
         CAPlay.net.Request("info", link, CANet.REQ.LOGIN_NEW_INSTALL_FILE, true, false)
             .Add((wrlt) =>
             {
-                bool _has_error = false;
+                bool _has_error = wrlt.ErrCode != 0;
                 if (wrlt.ErrCode == 0)
                 {
                     JObject jo_app_info = wrlt.result.GetObject("APP_INFO");
@@ -474,7 +474,7 @@ public class LogIn : GMonoBehaviour
 
     private bool GetTermsNotChecks()
     {
-        if (this._url_terms != null && !this.button_check.isChecked)
+        if (this.has_terms && !this.button_check.isChecked)
         {
             PopBasic.Alert(string.Empty, CAText.Get("MSG_NEWACCOUNT_CHECKBOX"));
             return true;
