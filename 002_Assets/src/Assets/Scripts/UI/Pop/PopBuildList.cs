@@ -52,6 +52,7 @@ namespace CA.UI
 				}
 				if (tabs != null) {
 					foreach (CAButton tab in tabs) {
+						if (tab == null) continue;
 						tab.isChecked = (tab_current.Equals(tab.button_id_enum));
 					}
 				}
