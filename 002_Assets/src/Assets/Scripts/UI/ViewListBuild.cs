@@ -157,8 +157,8 @@ namespace CA.UI
           if ((s1.Tgroup == BUILD_TGROUP.HOL) != (s2.Tgroup == BUILD_TGROUP.HOL))
             return s1.Tgroup == BUILD_TGROUP.HOL ? -1 : 1;
           if (s1.isWorkable != s2.isWorkable) return s1.isWorkable ? -1 : 1;
-          if (s1.isWorking && s1.work_main.isComplete) return -1;
-          if (s2.isWorking && s2.work_main.isComplete) return 1;
+          bool c1 = s1.isWorking && s1.work_main.isComplete, c2 = s2.isWorking && s2.work_main.isComplete;
+          if (c1 != c2) return c1 ? -1 : 1;
 
           if (s1.isWorking != s2.isWorking) return s1.isWorking ? 1 : -1;
           if (s1.UseManager != s2.UseManager) return s1.UseManager ? -1 : 1;
