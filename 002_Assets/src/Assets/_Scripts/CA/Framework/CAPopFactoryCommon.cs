@@ -11,7 +11,10 @@ namespace CA.UI
             _data = arr_mails;
             InitAsPopCommon(CAText.Get("TITLE_INVASION_PENALTY"), CAText.Get("INVASION_PENALTY"), 20);
             if (_data == null)
+            {
+                EndWithAlert(null);
                 return;
+            }
 
             var d = CA.ServerData.CASD_InvasionPenalty.GetTotal(arr_mails);
 
@@ -85,7 +88,7 @@ namespace CA.UI
 
             string s_title = CAText.Get("MSG_QUEST_CANNOT_START");
             _pop = PopBasic.CreatePopCommon(CAPlay.trans, s_title, null, 20);
-            if (_data != null)
+            if (_data != null && CAPlay.view_haven != null)
             {
                 CAHaven hv = CAPlay.view_haven;
                 if (hv == null)
