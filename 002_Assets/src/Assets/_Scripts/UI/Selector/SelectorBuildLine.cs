@@ -279,6 +279,8 @@ namespace CA.UI
 				if ( _thumb_agent_manager != null && _thumb_agent_manager.agent == agent )
 					return;
 				
+				if ( _thumb_agent_manager != null )
+					_thumb_agent_manager.Dispose();
 				var managerThumb = CAThumbAgent.New( base.transform );
 				managerThumb.SetScales( 0.359375f );
 				managerThumb.SetReleaseSelectedWhenClickOutside();
@@ -312,6 +314,8 @@ namespace CA.UI
 			if ( _thumb_hoi != null && _thumb_hoi.hoi.Tid == haven.HOI.Tid )
 				return;
 			
+			if ( _thumb_hoi != null )
+				_thumb_hoi.Dispose();
 			var t = CAThumbHOI.New( base.transform );
 			t.SetScales( 0.359375f );
 			t.SetHOI( haven.Id, haven.HOI );
