@@ -58,8 +58,11 @@ namespace CA.UI.World
 
 		public void OnViewArea()
 		{
-			if(_hasView)
+			if(_hasView) {
+				if(haven != null && !this.GetActive())
+					this.ActiveOn();
 				return;
+			}
 
 			_hasView = true;
 
