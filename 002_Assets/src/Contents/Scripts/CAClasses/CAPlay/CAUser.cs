@@ -500,7 +500,7 @@ public class CAUser : CAUserSimple {
             cauo_rcrs.SetFromServerJS(jo_rcrs, event_record);
         }
 
-        if(0 < len)
+        if(0 < len || 0 == research.Count)
         {
 
             if(research != null)
@@ -534,7 +534,7 @@ public class CAUser : CAUserSimple {
             {
                 CAUO_Quest_Clear ocq = quest_clear[s_tid];
                 ocq.count_clear = n_clear_count;
-                CAEvent.Add(event_record, new GEvent<CAUO_Quest_Clear>("OnUserQuestClearChangeList", ocq));
+                CAEvent.Add(event_record, new GEvent<CAUO_Quest_Clear>("OnUserQuestClearUpdate", ocq));
                 continue;
             }
 
