@@ -664,7 +664,9 @@ namespace CA.UI
 			SetName(sh.NameShip);
 			SetTier(sh.Tier);
 
-			SetConfig(sh.config);
+			_config = sh.config;
+			if (sh.config != null && !string.IsNullOrEmpty(sh.config.Desc)) AddDesc(sh.config.Desc);
+			AddDescShip(sh.config);
 		}
 		void SetItem(CAUO_Item uo, bool bWriteDesc = true) {
 			_user_object = uo;
