@@ -29,7 +29,7 @@ namespace Zenbenia.Unity.SpineUtil
 		
 		public static string[] GetFileNamesFromAtlas(string data_atlas)
 		{
-			string[] list_lines = data_atlas.Split ('\n');
+			string[] list_lines = data_atlas.Split ('\r', '\n');
 			List<string> cache = new List<string> ();
 			
 			foreach(string iLine in list_lines)
