@@ -1216,7 +1216,7 @@ namespace CA.Act
                                 {
                                     return -1;
                                 }
-                                return 0;
+                                return x.localX < y.localX ? 1 : 0;
                             });
                             target = _ilst_pos_diff_for_ai[1];
                         }
@@ -5075,7 +5075,7 @@ namespace CA.Act
 
                             if (Util_DistDiff(cs, ally) <= fe.rangeX)
                             {
-                                cs.AddPush(fe.pushX / 3.3f, !cs.leftView);
+                                ally.AddPush(fe.pushX / 3.3f, !cs.leftView);
                             }
                         }
                     }
@@ -6384,6 +6384,11 @@ namespace CA.Act
                 }
 
                 if (me.x - meRangeX < target.x - targetRangeX && target.x - targetRangeX < me.x + meRangeX)
+                {
+                    return 0f;
+                }
+
+                if (target.x - targetRangeX < me.x && me.x < target.x + targetRangeX)
                 {
                     return 0f;
                 }
