@@ -90,7 +90,7 @@ public class CAResultAgentExp : GMonoBehaviour {
 			lb_exp_get.SetText("+" + (_exp.value_display - _exp_prev));
 
 			float f = CACFG_AgentExp.GetExpRate(_exp.value_display);
-			tx_gauge.width	= System.Math.Min((int)(152 *f),100);
+			tx_gauge.width	= System.Math.Min((int)(152 *f),152);
 			tx_gauge.SetActive(f > 0);
 
 			// lv
