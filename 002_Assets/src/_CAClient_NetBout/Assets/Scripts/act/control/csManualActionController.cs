@@ -183,7 +183,9 @@ namespace CA.Act
 					if (UnityEngine.Input.GetTouch(i).phase == TouchPhase.Moved)
 					{
 						if (!ACSetting.isBout && !AC.guardOn) {
-							ac.mng_env.TouchDrag(x-pastTouch[0],y-pastTouch[1]);
+							if (i != 0) {
+								ac.mng_env.TouchDrag(x-pastTouch[0],y-pastTouch[1]);
+							}
 							
 							if (x >= 130.0f && x <= 130.0f + 90.0f && y >= 0.0f && y <= 0.0f + 70.0f) {		//공격올리기
 								SetGuardSolo(3, true);
