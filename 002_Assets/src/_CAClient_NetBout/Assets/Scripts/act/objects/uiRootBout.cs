@@ -64,7 +64,9 @@ namespace CA.Act
 				idx = _chrs_u.IndexOf(cs);
 			} else {
 				idx = _chrs_e.IndexOf(cs);
-				idx += 8;
+				if (idx >= 0) {
+					idx += 8;
+				}
 			}
 			
 			if (idx < 0) {
