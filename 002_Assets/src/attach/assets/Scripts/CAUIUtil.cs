@@ -1540,15 +1540,7 @@ namespace CA
 					if (wrlt_unset.CheckError())
 						return;
 
-					CAPlay.net.Req_Ship_CanonSet(sh.Id, cfg_it.Tid).Add(
-						delegate (CAWebResult wrlt_set)
-						{
-							if (wrlt_set.CheckError())
-								return;
-
-							SetCannonToShip( sh, cfg_it );
-						}
-					);
+					SetCannonToShip( sh, cfg_it );
 
 				}
 				);
