@@ -176,8 +176,14 @@ namespace Zenbenia.Unity.IO
 														_webclient.DownloadFileCompleted += OnWebClientDownloadFileCompleted;
 														_webclient.DownloadFileAsync(new System.Uri(this._info.url), this._info.path);
 												}
-												catch (System.Exception)
+												catch (System.Exception e)
 												{
+														Debug.Log("Error Download : " + e.ToString());
+														lock (_locker)
+														{
+																this.isNeedRetry = true;
+																_isEnd = true;
+														}
 												}
 										}
 								#endregion
@@ -227,9 +233,9 @@ namespace Zenbenia.Unity.IO
 														(sender as WebClient).Dispose();
 												}
 
-												if (e.Error != null && File.Exists(path))
+												if (e.Error != null)
 												{
-														File.Delete(path);
+														if (File.Exists(path)) File.Delete(path);
 														this.isNeedRetry = true;
 												}
 												else
