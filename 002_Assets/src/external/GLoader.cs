@@ -152,6 +152,8 @@ public bool is_loading => _is_loading;
 						{
 								if (e.Error != null)
 								{
+										this._data = null;
+										if (OnLoadEnd != null) OnLoadEnd(this);
 								}
 								else
 								{
@@ -401,15 +403,17 @@ public bool is_loading => _is_loading;
 									case MODE.DATA_RAW:
 											if (this._texture == null && _data_raw != null)
 											{
+													Texture2D tex = null;
 													try
 													{
-															Texture2D tex = new Texture2D(_dataWidth, _dataHeight, _textureFormat, false);
+															tex = new Texture2D(_dataWidth, _dataHeight, _textureFormat, false);
 															tex.LoadRawTextureData(this._data_raw);
 															tex.Apply(false, isNonReadable);
 															SetTexture(tex);
 													}
 													catch
 													{
+															if (tex != null) GameObject.DestroyImmediate(tex);
 															this._mode = MODE.DATA;
 													}
 											}
