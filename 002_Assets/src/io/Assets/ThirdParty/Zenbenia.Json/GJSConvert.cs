@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using System.Globalization;
 
 namespace  Zenbenia.Json
 {
@@ -36,7 +37,7 @@ namespace  Zenbenia.Json
 
 			obj = tx == null
 				? default(T)
-				: JsonConvert.DeserializeObject<T>(tx.ToString());
+				: JsonConvert.DeserializeObject<T>(tx.ToString(Formatting.None));
 
             return true;
 		}
@@ -641,10 +642,10 @@ namespace  Zenbenia.Json
 			float fv = 0;
             if(tx != null && tx.Type != JTokenType.Null)
             {
-                string v = tx.ToString();
+                string v = tx is JValue ? ((JValue)tx).ToString(CultureInfo.InvariantCulture) : tx.ToString();
                 if(v.Length > 0)
                 {
-                    fv = float.Parse(v);
+                    fv = float.Parse(v, CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -675,10 +676,10 @@ namespace  Zenbenia.Json
 			double fv = 0;
             if(tx != null && tx.Type != JTokenType.Null)
             {
-                string v = tx.ToString();
+                string v = tx is JValue ? ((JValue)tx).ToString(CultureInfo.InvariantCulture) : tx.ToString();
                 if(v.Length > 0)
                 {
-                    double.TryParse(v, out fv);
+                    double.TryParse(v, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fv);
                 }
 			}
 			return fv;
