@@ -62,7 +62,8 @@ namespace Zenbenia.Json
          */
 		public void ClearRows ()
 		{
-			_dic = null;
+			_dic = new Dic<TYPE_KEY, TYPE_OBJECT> ();
+			_list.Clear ();
 			_has_inited = false;
 		}
 		
