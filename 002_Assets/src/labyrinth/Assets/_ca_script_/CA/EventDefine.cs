@@ -258,7 +258,7 @@ namespace CA
         /// <summary>
         /// 선박 정보 인벤토리 추가 이벤트.
         /// </summary>
-        public const string SHIP_ADD = "OnItemAdd";
+        public const string SHIP_ADD = "OnShipAdd";
 
         /// <summary>
         /// 영입 검사 정보 삭제 및 변경 이벤트.

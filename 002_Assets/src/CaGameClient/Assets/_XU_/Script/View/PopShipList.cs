@@ -104,7 +104,7 @@ namespace CA.UI {
                 new CAWebResultCallBack(wrlt => {
                     if (list_dp_ship != null) list_dp_ship.RefreshList();
                     this.UpdateTopInfo();
-                    eventManager.AddEventListener(CAPlay.user, "OnItemAdd", OnShipAddOrRemove);
+                    eventManager.AddEventListener(CAPlay.user, "OnShipAdd", OnShipAddOrRemove);
                     eventManager.AddEventListener(CAPlay.user, "OnShipRemove", OnShipAddOrRemove);
                     eventManager.AddEventListener(CAPlay.user, "OnShipChangeList", UpdateTopInfo);
                     eventManager.AddEventListener(CAPlay.user, "OnOperateActingChangeList", UpdateTopInfo);
