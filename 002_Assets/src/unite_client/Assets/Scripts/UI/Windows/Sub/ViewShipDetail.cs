@@ -295,7 +295,7 @@ namespace CA.UI{
 
             GUnity.SetActive(pn_thumb_canon, sh.config.EnableCannon);
             if (sh.Canon == null || _thumb_canon == null || _thumb_canon.Tid != sh.Canon.Tid) {
-                if (_thumb_canon != null) _thumb_canon.Dispose();
+                if (_thumb_canon != null) { _thumb_canon.Dispose(); _thumb_canon = null; }
                 if (sh.Canon != null) {
                     CAItemSlot slot = CAItemSlot.New(pn_thumb_canon.transform);
                     slot.isEnableUI = false;
