@@ -395,7 +395,7 @@ namespace CA
 				return new CAFomulaDesc( OBJ_VALUE_TYPE.Quality );
 			default:
 				double d = 0;
-				double.TryParse( s, out d );
+				double.TryParse( s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d );
 				return new CAFomulaDesc(d);
 			}
 		}
