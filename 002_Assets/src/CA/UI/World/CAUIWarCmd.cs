@@ -273,7 +273,10 @@ namespace CA.UI.World
 			CAPlay.net.Req_World_War_GeneralRun(Id_Haven, l_ship).Add((CAWebResult wrlt)=>{
 
 				if(wrlt.CheckError(true, false))
+				{
+					_isPrepareAct = false;
 					return;
+				}
 
 				OnRecvWarEnter(wrlt.result, CASD_ActEnter.ACT_TYPE.war_general);
 			});
@@ -392,7 +395,10 @@ namespace CA.UI.World
 			CAPlay.net.Req_World_War_PillageRun(Id_Haven, l_Id_Ship).Add((CAWebResult wrlt)=>{
 
 				if(wrlt.CheckError(true, false))
+				{
+					_isPrepareAct = false;
 					return;
+				}
 
 				OnRecvWarEnter(wrlt.result, CASD_ActEnter.ACT_TYPE.war_pillage);
 			});
