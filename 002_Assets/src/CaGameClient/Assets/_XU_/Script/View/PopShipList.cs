@@ -48,7 +48,7 @@ namespace CA.UI {
                     list_dp_ship.mode = value;
                 if (tabs != null)
                     foreach (CAButton btn in tabs)
-                        btn.isChecked = this.tab_current.Equals(btn.button_id_enum);
+                        if (btn != null) btn.isChecked = this.tab_current.Equals(btn.button_id_enum);
             }
         }
 
@@ -129,7 +129,7 @@ namespace CA.UI {
 
         void ClearTopTabs() {
             foreach (CAButton item in tabs)
-                item.isChecked = false;
+                if (item != null) item.isChecked = false;
         }
 
         CAButton AddCmdButton(string prefab, string s_button_text) {
