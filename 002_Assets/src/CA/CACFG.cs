@@ -98,9 +98,9 @@ namespace CA
 			foreach( var pair in jo_list )
 			{
 				string key = pair.Key;
-				long[] is_id_arr = Zenbenia.Json.GJSConvert.ToInt64Array( pair.Value, ' ' );
-				if( is_id_arr != null )
-				foreach( long l_t in is_id_arr )
+				long[] id_arr = Zenbenia.Json.GJSConvert.ToInt64Array( pair.Value, ' ' );
+				if( id_arr != null )
+				foreach( long l_t in id_arr )
 				{
 					rlt.Add( new CATIDID( key, l_t ) );
 				}

@@ -172,13 +172,13 @@ namespace CA.Act
                     _hasEventAttackNearEnemy = true;
                 }
 
-                int i_test = fe.subType.Equals("NearEnemy") ? RANGE_MAX_NEAR_ENEMY + fe.pointX : fe.rangeX + fe.pointX;
+                int i_range = fe.subType.Equals("NearEnemy") ? RANGE_MAX_NEAR_ENEMY + fe.pointX : fe.rangeX + fe.pointX;
                 if (fe.missile != null)
                 {
                     _hasEventMissile = true;
-                    i_test = System.Math.Max(fe.missile.maxRangeAttack, i_test);
+                    i_range = System.Math.Max(fe.missile.maxRangeAttack, i_range);
                 }
-                _maxRangeAttack = System.Math.Max(_maxRangeAttack, i_test);
+                _maxRangeAttack = System.Math.Max(_maxRangeAttack, i_range);
             }
 
             public bool CheckCancel(int i_nowFrame)

@@ -243,7 +243,7 @@ namespace CA.Act
                     }
                     else continue;
 
-                    StageSpawn ss_copy = Array.Find(spawn, sp_test => sp_test.id == i_id_copy);
+                    StageSpawn ss_copy = Array.Find(spawn, sp => sp.id == i_id_copy);
                     if (ss_copy == null) continue;
 
                     ss.CopyFrom(ss_copy);

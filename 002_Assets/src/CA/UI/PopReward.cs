@@ -287,15 +287,15 @@ namespace CA.UI
                 {
                 	if( i >= 4 )							continue;
                 	
-                	CA.ServerData.CASD_ActResult.AgentResult asd = agrs[i];
+                	CA.ServerData.CASD_ActResult.AgentResult ag_result = agrs[i];
                 	
-                    CAUO_Agent cs = CAPlay.user.GetAgent(asd.Id_Agent);
+                    CAUO_Agent cs = CAPlay.user.GetAgent(ag_result.Id_Agent);
                     
                     if(cs == null)							continue;
                     
                     CAResultAgentExp cj 	= AddResultAgentExp(arr[i] , f_width);
                     
-                    cj.Init(cs, asd.Exp_prev, asd.Exp_after, System.Math.Min(agrs.Count, 4));
+                    cj.Init(cs, ag_result.Exp_prev, ag_result.Exp_after, System.Math.Min(agrs.Count, 4));
                     GNGUI.AddDepthPanel(cj, d+10);	
                 }
             }

@@ -157,16 +157,16 @@ namespace CA {
 
 
 			//DpsR
-			FuckingIdiot(ref stat_random_min.Dps, ref stat_random_max.Dps, tx, "DpsR");
+			ReadMinMax(ref stat_random_min.Dps, ref stat_random_max.Dps, tx, "DpsR");
 
 			//DefR
-			FuckingIdiot(ref stat_random_min.Def, ref stat_random_max.Def, tx, "DefR");
+			ReadMinMax(ref stat_random_min.Def, ref stat_random_max.Def, tx, "DefR");
 
 			//HpR
-			FuckingIdiot(ref stat_random_min.Hp, ref stat_random_max.Hp, tx, "HpR");
+			ReadMinMax(ref stat_random_min.Hp, ref stat_random_max.Hp, tx, "HpR");
 
 			//TechR
-			FuckingIdiot(ref stat_random_min.Tech, ref stat_random_max.Tech, tx, "TechR");
+			ReadMinMax(ref stat_random_min.Tech, ref stat_random_max.Tech, tx, "TechR");
 
 			//Tough1&2R
 			if (GJSConvert.Has(tx, "Tough1&2R")) {
@@ -181,10 +181,10 @@ namespace CA {
 			}
 
 			//MoveSpeedR
-			FuckingIdiot(ref stat_random_min.Movespeed, ref stat_random_max.Movespeed, tx, "MoveSpeedR");
+			ReadMinMax(ref stat_random_min.Movespeed, ref stat_random_max.Movespeed, tx, "MoveSpeedR");
 
 			//WeightR
-			FuckingIdiot(ref stat_random_min.Weight, ref stat_random_max.Weight, tx, "WeightR");
+			ReadMinMax(ref stat_random_min.Weight, ref stat_random_max.Weight, tx, "WeightR");
 
 			//DefType1&2&3&4&5&6&7S
 			if (GJSConvert.Has(tx, "DefType1&2&3&4&5&6&7S")) {
@@ -235,11 +235,11 @@ namespace CA {
 			return table == null ? null : table.GetRow(tID);
 		}
 
-		void FuckingIdiot(ref int min, ref int max, JToken tx, string attrib, char cDelimiter = '~') {
-			FuckingIdiot(ref min, ref max, GJSConvert.ToIntArray(tx, attrib, cDelimiter));
+		void ReadMinMax(ref int min, ref int max, JToken tx, string attrib, char cDelimiter = '~') {
+			ReadMinMax(ref min, ref max, GJSConvert.ToIntArray(tx, attrib, cDelimiter));
 		}
 
-		void FuckingIdiot(ref int min, ref int max, int[] arr) {
+		void ReadMinMax(ref int min, ref int max, int[] arr) {
 			if (arr == null) return;
 			if (arr.Length > 0) {
 				min = arr[0];

@@ -132,8 +132,8 @@ namespace CA.UI
 			btn_set.DisableButtonTween();
 			btn_buy.DisableButtonTween();
 
-			CAHaven havne = CAPlay.GetHaven(Id_Haven);
-			if (havne == null)
+			CAHaven haven = CAPlay.GetHaven(Id_Haven);
+			if (haven == null)
 				return;
 
 			CAUO_HOI hoi_by_user = CAPlay.user.GetHoi(cfg_hoi.Tid);
@@ -141,7 +141,7 @@ namespace CA.UI
 			if(cfg_hoi.isDefault)
 			{
 				isSetMode = true;
-				btn_set.alpha = havne.HOI_Tid == cfg_hoi.Tid ? 0.5f : 1f;
+				btn_set.alpha = haven.HOI_Tid == cfg_hoi.Tid ? 0.5f : 1f;
 			}
 			else if (hoi_by_user != null)
 			{

@@ -102,9 +102,9 @@ namespace CA.ServerData
 			JArray jHistory = GJSConvert.GetArray( jt, GString.EnumToString( CONSTANT.PACKET_CODE.PC_PVP_JOIN_PARTY_HISTORY_LIST) );
 			if( jHistory == null )
 				return null;
-			CASD_ShipBattleRecord sfe = new CASD_ShipBattleRecord();
-			sfe.Parse( jt );
-			return sfe;
+			CASD_ShipBattleRecord record = new CASD_ShipBattleRecord();
+			record.Parse( jt );
+			return record;
 		}
 
 		public bool Parse( JToken jt  )

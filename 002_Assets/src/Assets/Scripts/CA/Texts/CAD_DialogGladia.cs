@@ -86,7 +86,7 @@ namespace CA.Texts
             {
             }
         }
-        public string Get(TYPE t, CAUO_Gladia ag)
+        public string Get(TYPE t, CAUO_Gladia gd)
         {
             List<TextSet> cs = texts.FindAll(tt => tt.type == t);
             if(cs.Count <= 0)
@@ -95,12 +95,12 @@ namespace CA.Texts
             }
             else
             {
-                return Convert(cs[CAPlay.random.Next(cs.Count)].text, ag);
+                return Convert(cs[CAPlay.random.Next(cs.Count)].text, gd);
             }
         }
-        public static string Convert(string s, CAUO_Gladia ag)
+        public static string Convert(string s, CAUO_Gladia gd)
         {
-            return s.Replace("%USER%", CAPlay.user.Name).Replace("%NAME%", ag.Name);
+            return s.Replace("%USER%", CAPlay.user.Name).Replace("%NAME%", gd.Name);
         }
         public static TYPE GetType(string s)
         {

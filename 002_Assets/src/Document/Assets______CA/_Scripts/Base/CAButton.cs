@@ -285,10 +285,10 @@ namespace CA.UI
         private const string TEXTCOLOR_SUBTITLE = "AAAAAA";
         private const string TEXTCOLOR_LINE_TITLE = "7EF4FF";
 
-        public static ViewTextList New(CAUO_Ship ag, Transform parent)
+        public static ViewTextList New(CAUO_Ship sh, Transform parent)
         {
             var renew = GMonoBehaviour.New<ViewTextList>("Scenes/Sim/View/ViewTextList", parent, null);
-            Refresh(renew, ag);
+            Refresh(renew, sh);
             return renew;
         }
 
@@ -650,23 +650,23 @@ namespace CA.UI
         public UITexture tx_complete;
         public UITexture tx_bg;
 
-        public static CAActingDisplayer New(CAOP_Acting bd, Transform parent)
+        public static CAActingDisplayer New(CAOP_Acting act, Transform parent)
         {
-            if (bd == null)
+            if (act == null)
                 return null;
 
             var renew = GMonoBehaviour.New<CAActingDisplayer>(PREFAB, parent, null);
-            renew.Init(bd);
+            renew.Init(act);
             return renew;
         }
 
-        public static CAActingDisplayer New(CAOP_Transport bd, Transform parent)
+        public static CAActingDisplayer New(CAOP_Transport act, Transform parent)
         {
-            if (bd == null)
+            if (act == null)
                 return null;
 
             var renew = GMonoBehaviour.New<CAActingDisplayer>(PREFAB, parent, null);
-            renew.Init(bd);
+            renew.Init(act);
             return renew;
         }
 

@@ -82,10 +82,10 @@ namespace Zenbenia.Json
 				list.AddRange(ss);
 			}
 
-			string sss = DEFINE_NODE_NAME();
-			if(sss != null && list.IndexOf(sss) < 0)
+			string s_node_name = DEFINE_NODE_NAME();
+			if(s_node_name != null && list.IndexOf(s_node_name) < 0)
 			{
-				list.Add(sss);
+				list.Add(s_node_name);
 			}
 
 			int c0 = list.Count;
@@ -110,13 +110,13 @@ namespace Zenbenia.Json
 
 					if(row is IGJSTableKey<TYPE_KEY>)
 					{
-						TYPE_KEY xx = row.tableKey;
-						if(xx == null)
+						TYPE_KEY key = row.tableKey;
+						if(key == null)
 						{
 							continue;
 						}
 
-						_dic.Add(xx, row);
+						_dic.Add(key, row);
 						_list.Add(row);
 					}
 				}

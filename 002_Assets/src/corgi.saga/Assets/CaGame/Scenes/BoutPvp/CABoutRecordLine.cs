@@ -45,12 +45,12 @@ namespace CA.PvpBout
 			string s_tid	= bUser ? CAPlay.user.AgentTid	: _record.EnemyAgentTid;
 			string s_name	= bUser ? CAPlay.user.Name		: _record.EnemyName;
 			string s_npt	= bUser ? _record.UserPartyName	: _record.EnemyPartyName;
-			int s_sc		= bUser ? _record.UserScore		: _record.EnemyScore;
+			int i_sc		= bUser ? _record.UserScore		: _record.EnemyScore;
 
 			CAUIUtil.SetAgentThumbTexture(tx_ag, s_tid, true);
 			GNGUI.SetText(lb_name,		CAUserSimple.GetName(s_name));
 			GNGUI.SetText(lb_name_pt,	s_npt);
-			GNGUI.SetText(lb_sc, CAText.Get("TXT_BOUT_SCORE", s_sc));
+			GNGUI.SetText(lb_sc, CAText.Get("TXT_BOUT_SCORE", i_sc));
 		}
 
 		public override void SetContents ()

@@ -424,11 +424,11 @@ namespace CA.UI.World
                     if (wrlt.CheckError(true))
                         return;
 
-                    OnRecvOributInfo(wrlt.result);
+                    OnRecvOrbitInfo(wrlt.result);
                 }));
         }
 
-        void OnRecvOributInfo(JToken root)
+        void OnRecvOrbitInfo(JToken root)
         {
             _hasLoaded = true;
 
@@ -528,16 +528,16 @@ namespace CA.UI.World
         void OnDownloadEnd()
         {
             var chvs = _datas_haven.FindAll(hvs => hvs.orbitX == _X && hvs.orbitY == _Y);
-            var crd = _datas_raid.FindAll(hvs => hvs.orbitX == _X && hvs.orbitY == _Y);
+            var crd = _datas_raid.FindAll(rd => rd.orbitX == _X && rd.orbitY == _Y);
 
             foreach (var hv in chvs)
             {
                 AddHaven(hv);
             }
 
-            foreach (var hv in crd)
+            foreach (var rd in crd)
             {
-                AddRaid(hv);
+                AddRaid(rd);
             }
         }
 
