@@ -882,7 +882,7 @@ namespace CA.Act
 
 			this._frame_now = 0;
 			float characterSize = 1.0f;
-			float msl_y = (float)msl.GetPosYCreate();
+			float msl_y = msl.GetPosYCreate();
 			if (chr != null)
 			{
 				characterSize = chr.exData.characterSize;
@@ -901,8 +901,8 @@ namespace CA.Act
 			this.transform.localRotation = Quaternion.Euler(0f, 0f, msl.rotate * (leftView ? -1 : 1));
 			GUnity.ChangeScale(this.transform, new Vector3(msl.scaleX * _option.xScale, msl.scaleY * _option.yScale));
 
-			float tempPosX = (float)msl.GetPosXCreate();
-			float tempPosY = (float)msl.GetPosYCreate();
+			float tempPosX = msl.GetPosXCreate();
+			float tempPosY = msl.GetPosYCreate();
 			if (chr != null)
 			{
 				_startY = chr.y;
@@ -935,7 +935,7 @@ namespace CA.Act
 
 			if (msl.flyType.Equals("PARABOLA"))
 			{
-				float tPosX = (float)msl.GetPosXCreate();
+				float tPosX = msl.GetPosXCreate();
 
 				_startX = chr == null ? tPosX : (leftView ? chr.x - tPosX : chr.x + tPosX);
 
@@ -1010,9 +1010,9 @@ namespace CA.Act
 
 			if (msl.flyType.Equals("NORMAL"))
 			{
-				nowMissileAir += (float)msl.speedY;
-				this.transform.localRotation = Quaternion.Euler(0f, 0f, (float)msl.rotate * (leftView ? -1 : 1));
-				moveX = this.transform.localPosition.x + ((float)msl.speedX * (leftView ? -1 : 1));
+				nowMissileAir += msl.speedY;
+				this.transform.localRotation = Quaternion.Euler(0f, 0f, msl.rotate * (leftView ? -1 : 1));
+				moveX = this.transform.localPosition.x + (msl.speedX * (leftView ? -1 : 1));
 				moveY = _startY + nowMissileAir;
 
 				if (nowMissileAir < 0)
@@ -1073,10 +1073,10 @@ namespace CA.Act
 				nowMissileAir -= _speed_gravity;
 				_speed_gravity += 0.3f + msl.speedY;
 
-				moveX = this.transform.localPosition.x + ((float)msl.speedX * (leftView ? -1 : 1)); // 방향만 중력에 따릅니다.
+				moveX = this.transform.localPosition.x + (msl.speedX * (leftView ? -1 : 1)); // 방향만 중력에 따릅니다.
 				moveY = nowMissileAir;
 
-				float tx = (float)msl.speedX;
+				float tx = msl.speedX;
 				float ty = _speed_gravity * -1;
 
 				float theta = (float)GetAngle(Vector2.zero, new Vector2(tx, ty));

@@ -243,7 +243,7 @@ namespace CA.UI
 			if (label == null)
 				return null;
 			
-			label.fontSize = (int)font_size;
+			label.fontSize = font_size;
 			label.alignment = NGUIText.Alignment.Center;
 			
 			GNGUI.SetText( label, s_text );
@@ -261,7 +261,7 @@ namespace CA.UI
 		public void AddText(UILabel label, float f_y)
 		{
 			Vector2 v2 = label.printedSize;
-			AddContents( label.transform, v2.x / -2.0f, f_y, (float)v2.x, (float)v2.y, label.pivot );
+			AddContents( label.transform, v2.x / -2.0f, f_y, v2.x, v2.y, label.pivot );
 		}
 		
 		public void AddContents(Transform tf_go, float f_x, float f_y, float f_w, float f_h, UIWidget.Pivot pv = UIWidget.Pivot.TopLeft)

@@ -1559,13 +1559,13 @@ namespace CA.Act
 						{
 							if (!_cs.leftView)
 							{
-								AC.cameraWork.x = _cs.x - (float)cameraPoint.x;
+								AC.cameraWork.x = _cs.x - cameraPoint.x;
 							}
 							else
 							{
-								AC.cameraWork.x = _cs.x + (float)cameraPoint.x;
+								AC.cameraWork.x = _cs.x + cameraPoint.x;
 							}
-							AC.cameraWork.y = _cs.y + (float)_cs.damageRange.y + _cs.air - (float)cameraPoint.y - _ac.mng_env.zoomCameraY;
+							AC.cameraWork.y = _cs.y + (float)_cs.damageRange.y + _cs.air - cameraPoint.y - _ac.mng_env.zoomCameraY;
 							AC.cameraWork.z = cameraPoint.z;
 						}
 					}

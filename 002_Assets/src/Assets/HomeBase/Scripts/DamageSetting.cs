@@ -268,7 +268,7 @@ namespace CA.Act
         {
             pushX = sd.pushX;
             pushY = sd.pushY;
-            _impactType = (IMPACT_TYPE)sd.impactType;
+            _impactType = sd.impactType;
             pauseTime = sd.pauseTime;
             stiffTime = sd.stiffTime;
             absolutePulseLv = sd.absolutePulseLv;

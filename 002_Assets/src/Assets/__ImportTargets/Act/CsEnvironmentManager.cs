@@ -491,8 +491,8 @@ namespace CA.Act{
 			}
 		}
 		public void MapMaxSetting_Position() {
-			mapMaxLeftX		= (int)(AC.stageStartPoint - 512);
-			mapMaxRightX	= (int)(AC.stageStartPoint + AC.stageLength + 512 );
+			mapMaxLeftX		= AC.stageStartPoint - 512;
+			mapMaxRightX	= AC.stageStartPoint + AC.stageLength + 512;
 
 			Debug.LogWarning("============================================= mapMaxRightX : " + mapMaxRightX + " ( AC.stageStartPoint : " + AC.stageStartPoint + " , AC.stageLength : " + AC.stageLength + " ) ");
 		}

@@ -1684,7 +1684,7 @@ namespace CA
 		public static Color GetColorForWarning(long l_value, long l_limit, double d_rate_warning, Color c_Normal)
         {
             if (l_limit == 0) l_limit = 1;
-			if (l_value > (long)l_limit)
+			if (l_value > l_limit)
 			{
 				return new Color32(0xFF, 0x44, 0x44, 0xFF);//Over
 			}
@@ -1702,7 +1702,7 @@ namespace CA
 		public static string SetBBCodeForWarning(long l_value, long l_limit, double d_rate_warning, string c_Normal="[-]")
 		{
 			if (l_limit == 0) l_limit = 1;
-			if (l_value >= (long)l_limit)
+			if (l_value >= l_limit)
 			{
 				return "[FF4444]" + l_value.ToString() + "[-]";//Over
 			}

@@ -172,10 +172,10 @@ namespace CA.UI {
         public void StartAniUnion(int iDelayBase = 0) {
             RelocateObjects();
             if (go_body != null){
-                GMotion gm_body = (GMotion)GMotion.New(go_body, 5, false).SetMotionXY(213f, 122f, 0f, 0, 1).SetMotionXY(0, 0, 0.8f,1,4).SetDelay(iDelayBase);
+                GMotion gm_body = GMotion.New(go_body, 5, false).SetMotionXY(213f, 122f, 0f, 0, 1).SetMotionXY(0, 0, 0.8f,1,4).SetDelay(iDelayBase);
                 if (go_bridge != null){
 					int delay_bridge = iDelayBase + 16 + 5;
-                    GMotion gm_body2 = (GMotion)GMotion.New(go_body, 11, false).SetDelay(delay_bridge);
+                    GMotion gm_body2 = GMotion.New(go_body, 11, false).SetDelay(delay_bridge);
                     gm_body2.first_y = 0;
                     for (int i = 0; i < DEPTH_BODY; ++i) {
                         gm_body2.SetMotionY((DEPTH_BODY - i) * (i % 2 == 0 ? -1 : 1), 0, i, 1);
@@ -187,9 +187,9 @@ namespace CA.UI {
 
             if (go_bridge != null) {
                 float yy = GUnity.y(go_bridge);
-                ((GMotion)GMotion.New(go_bridge, 5, false).SetMotionY(yy + 500, 0f, 0, 1).SetMotionY(yy, 0.8f, 1, 4)).SetDelay(iDelayBase + 16);
+                GMotion.New(go_bridge, 5, false).SetMotionY(yy + 500, 0f, 0, 1).SetMotionY(yy, 0.8f, 1, 4).SetDelay(iDelayBase + 16);
 
-                GMotion gm_bridge2 = (GMotion)GMotion.New(go_bridge, 7, false).SetDelay(iDelayBase + 16 + 5);
+                GMotion gm_bridge2 = GMotion.New(go_bridge, 7, false).SetDelay(iDelayBase + 16 + 5);
                 gm_bridge2.first_y = 0;
                 for (int i = 0; i < 6; ++i) {
                     gm_bridge2.SetMotionY(yy + (6 - i) * (i % 2 == 0 ? -1 : 1), 0, i, 1);
@@ -223,14 +223,14 @@ namespace CA.UI {
                 float ry = GUnity.y(go_cannon_R);
 
                 GUnity.SetXY(go_cannon_L,1E+07f, 1E+07f);
-                ((GMotion)GMotion.New(go_cannon_L, 5, false).SetMotionXY(lx - Math.Abs(lx - rx), ly + Math.Abs(ly - ry), 0f,0,1).SetMotionXY(lx, ly, 0.8f,1,4)).SetDelay(iDelayBase);
+                GMotion.New(go_cannon_L, 5, false).SetMotionXY(lx - Math.Abs(lx - rx), ly + Math.Abs(ly - ry), 0f,0,1).SetMotionXY(lx, ly, 0.8f,1,4).SetDelay(iDelayBase);
 
                 GUnity.SetXY(go_cannon_R, 1E+07f, 1E+07f);
-                ((GMotion)GMotion.New(go_cannon_R, 5, false).SetMotionXY(rx + Math.Abs(lx - rx), ry - Math.Abs(ly - ry), 0f, 0, 1).SetMotionXY(rx, ry, 0.8f, 1,4)).SetDelay(iDelayBase);
+                GMotion.New(go_cannon_R, 5, false).SetMotionXY(rx + Math.Abs(lx - rx), ry - Math.Abs(ly - ry), 0f, 0, 1).SetMotionXY(rx, ry, 0.8f, 1,4).SetDelay(iDelayBase);
 
                 if (go_body != null) {
                     int delay_combine = iDelayBase + 10 - 5;
-                    GMotion gm_body2 = (GMotion)GMotion.New(go_body, 7, false).SetDelay(delay_combine);
+                    GMotion gm_body2 = GMotion.New(go_body, 7, false).SetDelay(delay_combine);
                     gm_body2.first_y = 0;
                     for (int i = 0; i < 6; ++i) {
                         gm_body2.SetMotionY((6 - i) * (i % 2 == 0 ? -1 : 1), 0, i, 1);
@@ -240,7 +240,7 @@ namespace CA.UI {
                 }
                 if (go_bridge != null) {
                     float yy = GUnity.y(go_bridge);
-                    GMotion gm_bridge2 = (GMotion)GMotion.New(go_bridge, 7, false).SetDelay(iDelayBase + 10 - 5);
+                    GMotion gm_bridge2 = GMotion.New(go_bridge, 7, false).SetDelay(iDelayBase + 10 - 5);
                     gm_bridge2.first_y = 0;
                     for (int i = 0; i < 6; ++i) {
                         gm_bridge2.SetMotionY(yy + (6 - i) * (i % 2 == 0 ? -1 : 1), 0, i, 1);
@@ -262,8 +262,8 @@ namespace CA.UI {
                 float rx = GUnity.x(go_cannon_R);
                 float ry = GUnity.y(go_cannon_R);
 
-                ((GMotion)GMotion.New(go_cannon_L,DEPTH_CANNON_L).SetMotionXY(lx + 100, ly + 50, 0f,0,5).SetMotionXY(lx, ly, 0.8f,5,15)).SetDelay(iDelayBase);
-                ((GMotion)GMotion.New(go_cannon_R, DEPTH_CANNON_L).SetMotionXY(rx + 100, ry + 50, 0f, 0, 5).SetMotionXY(rx, ry, 0.8f, 5, 15)).SetDelay(iDelayBase);
+                GMotion.New(go_cannon_L,DEPTH_CANNON_L).SetMotionXY(lx + 100, ly + 50, 0f,0,5).SetMotionXY(lx, ly, 0.8f,5,15).SetDelay(iDelayBase);
+                GMotion.New(go_cannon_R, DEPTH_CANNON_L).SetMotionXY(rx + 100, ry + 50, 0f, 0, 5).SetMotionXY(rx, ry, 0.8f, 5, 15).SetDelay(iDelayBase);
 
 
                 if (isNGUI) {

@@ -902,7 +902,7 @@ namespace CA.UI
                             return;
                         }
 
-                        Newtonsoft.Json.Linq.JArray jarr_gs = (Newtonsoft.Json.Linq.JArray)Zenbenia.Json.GJSConvert.FirstArrayInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.ANS_COACH_UPGRADE));
+                        Newtonsoft.Json.Linq.JArray jarr_gs = Zenbenia.Json.GJSConvert.FirstArrayInTree(wrlt.result, Zenbenia.Util.GString.EnumToString(CaGameLib.CONSTANT.PACKET_CODE.ANS_COACH_UPGRADE));
                         if (jarr_gs != null)
                         {
                             long tar_new_gladia = 0;
