@@ -377,10 +377,10 @@ namespace CA.Act
 				{
 					int actionNow = chr.nowAction;
 					if (_option.isKeepBuff == false)
-						if (actionNow == 39 || actionNow == 40 ||
-							actionNow == 31 || actionNow == 32 ||
-							actionNow == 42 || actionNow == 35 ||
-							actionNow == 36)
+						if (actionNow == ACTION.AERIAL_UP || actionNow == ACTION.AERIAL_DOWN ||
+							actionNow == ACTION.DMG1 || actionNow == ACTION.DMG2 ||
+							actionNow == ACTION.KO || actionNow == ACTION.KBACK ||
+							actionNow == ACTION.BDASH)
 							destroy = true;
 					if (chr.nowActionIsSk && chr.chaCon.frame == 1 && _frame_now > 2)
 						if (_option.isKeepBuff == false)
@@ -389,7 +389,7 @@ namespace CA.Act
 
 				if (!_option.isPg && chr.fxRemoveRequestAll)
 					destroy = true;
-				if (_option.isKeepBuff && chr.nowAction == 46)
+				if (_option.isKeepBuff && chr.nowAction == ACTION.DEATH_SPECIAL)
 					destroy = true;
 			}
 			else

@@ -407,11 +407,11 @@ namespace CA.UI
 			GNGUI.SetText(lb_level, ag.Level);
 			GNGUI.SetText(lb_level_max, "MAX" + ag.MaxLevel);
 
-			tx_exp_gauge.width = Math.Min(W_EXP_GAUGE, (int)(214.0f * ag.Exp_rate));
+			tx_exp_gauge.width = Math.Min(W_EXP_GAUGE, (int)(W_EXP_GAUGE * ag.Exp_rate));
 			tx_exp_gauge.alpha = ag.Exp_rate > 0 ? 1.0f : 0f;
 
 			GNGUI.SetText(lb_fatigue, ag.Fatigue);
-			tx_fatigue_gauge.width = Math.Min(W_FATIGUE_GAUGE, (int)(96f * ((float)ag.Fatigue / (float)ag.FatigueMax)));
+			tx_fatigue_gauge.width = Math.Min(W_FATIGUE_GAUGE, (int)(W_FATIGUE_GAUGE * ((float)ag.Fatigue / (float)ag.FatigueMax)));
 			tx_fatigue_gauge.alpha = ag.Fatigue > 0 ? 1.0f : 0f;
 			GUnity.SetActive(btn_fatigue_restore, ag.isNeedMedical);
 
@@ -419,7 +419,7 @@ namespace CA.UI
 			type_pos.selected_type = ag.config.Range;
 			type_size.size = ag.config.Size;
 
-			for (int i = 0; i < 7; ++i)
+			for (int i = 0; i < CONSTANT.ACTOR_ATTR_DEF_COUNT; ++i)
 				GNGUI.SetText(labels_atk_regist[i], ag.stat_total.DefAttr.GetAt(i));
 
 			for (int i = 0; i < 5; i++)
@@ -726,7 +726,7 @@ namespace CA.UI
 		{
 			if (agent == null || !agent.isNeedMedical)
 				return;
-			int i_needCount = (int)(Math.Ceiling((double)(agent.FatigueMax - agent.Fatigue) / 6.0));
+			int i_needCount = (int)(Math.Ceiling((double)(agent.FatigueMax - agent.Fatigue) / CAUO_Agent.FATIGUE_PER_SPHERE));
 			PopBasic pop_basic = PopBasic.Confirm(null, CAText.Get("MSG_FATIGUE_RESTORE_SOLO", i_needCount)
 			);
 			eventManager.AddEventListener(pop_basic, EVENT_DISPOSE, OnDisposeTarget);

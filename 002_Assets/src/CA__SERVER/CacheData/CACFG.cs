@@ -171,7 +171,7 @@ namespace CA {
 			//Tough1&2R
 			if (GJSConvert.Has(tx, "Tough1&2R")) {
 				var sp = GJSConvert.ToStringArray(tx, "Tough1&2R");
-				for (int i = 0; i < 2; i++) {
+				for (int i = 0; i < CONSTANT.ACTOR_ATTR_TOUGH_COUNT; i++) {
 					if (i >= sp.Length) break;
 					var arr = sp[i].ToInt32Array('~');
 					if (arr == null || arr.Length <= 0) continue;
@@ -197,7 +197,7 @@ namespace CA {
 					if (String.IsNullOrEmpty(s)) continue;
 					var stats = new CAEquipStat();
 					var arr = s.ToInt32Array('&');
-					for (int j = 0; j < 7; j++) {
+					for (int j = 0; j < CONSTANT.ACTOR_ATTR_DEF_COUNT; j++) {
 						//배열개수 부족시
 						if (j >= arr.Length) break;
 						stats.DefAttr.SetAt(j, arr[j]);

@@ -278,7 +278,7 @@ namespace CA.Act
 				{
 					UpdateManual();
 				}
-				else if (nowAction == 30 || nowAction == 39 || nowAction == 40 || nowAction == 35)
+				else if (nowAction == ACTION.DOWN || nowAction == ACTION.AERIAL_UP || nowAction == ACTION.AERIAL_DOWN || nowAction == ACTION.KBACK)
 				{
 					UpdateManual();
 				}
@@ -325,7 +325,7 @@ namespace CA.Act
 			}
 			if (_cs != null && _cs.stiffStateFrame == 0)
 			{
-				syuaRecoveryDestroyFrame = 60;
+				syuaRecoveryDestroyFrame = FRAME_SUPERARMOR_RECOVERY;
 			}
 		}
 
@@ -336,7 +336,7 @@ namespace CA.Act
 				return;
 			}
 			Color color = Color.white;
-			color.a = (float)syuaRecoveryDestroyFrame / 60f;
+			color.a = (float)syuaRecoveryDestroyFrame / FRAME_SUPERARMOR_RECOVERY;
 			if (superArmorRecoveryGauge != null)
 			{
 				superArmorRecoveryGauge.color = color;
@@ -348,7 +348,7 @@ namespace CA.Act
 			if (superArmorRecoveryEnd != null)
 			{
 				superArmorRecoveryEnd.color = color;
-				GUnity.SetScales(superArmorRecoveryEnd, 1f + (float)(60 - syuaRecoveryDestroyFrame) / 60f);
+				GUnity.SetScales(superArmorRecoveryEnd, 1f + (float)(FRAME_SUPERARMOR_RECOVERY - syuaRecoveryDestroyFrame) / FRAME_SUPERARMOR_RECOVERY);
 			}
 			syuaRecoveryDestroyFrame--;
 			if (syuaRecoveryDestroyFrame <= 0)
@@ -398,7 +398,7 @@ namespace CA.Act
 
 		public void SetGuardGauge(float a)
 		{
-			GUnity.SetScaleX(guardGauge, 7.6f * a);
+			GUnity.SetScaleX(guardGauge, W_GAUGE_GUARD_SCALE * a);
 		}
 
 		public void SetDebugLabel(string a)
@@ -414,7 +414,7 @@ namespace CA.Act
 			_cs.SetLeftView(x < 0f);
 			movingX = x;
 			movingY = y;
-			SetAction(29);
+			SetAction(ACTION.RUN);
 		}
 
 		private void PlayerClearAnimation()
@@ -430,13 +430,13 @@ namespace CA.Act
 			}
 			if (ACSetting.disableLightUp)
 			{
-				if (_clearAniFrame == 180 && _ac != null && _ac.mng_env != null)
+				if (_clearAniFrame == FRAME_CLEAR_LIGHT_UP && _ac != null && _ac.mng_env != null)
 				{
 					_ac.mng_env.SetFadeOutSpecial();
 				}
 				return;
 			}
-			if (_clearAniFrame == 180)
+			if (_clearAniFrame == FRAME_CLEAR_LIGHT_UP)
 			{
 				_cs.frameImmortal = 120;
 				if (_cs.exData != null && !_cs.exData.suicideBomb)
@@ -446,7 +446,7 @@ namespace CA.Act
 				CsFxManager.EvtEffect evt = new CsFxManager.EvtEffect(20029, "start:ef_2_AgentGotoSky", true).SetFixedPosToChr(_cs);
 				this.dispatchEvent<CsFxManager.EvtEffect>("onActFireEffect", evt);
 			}
-			if (_clearAniFrame >= 180)
+			if (_clearAniFrame >= FRAME_CLEAR_LIGHT_UP)
 			{
 				if (_cs.skeleton != null)
 				{
@@ -479,7 +479,7 @@ namespace CA.Act
 		private void DieDoIt()
 		{
 			_cs.dieFrame++;
-			if (_cs.nowAction != 47)
+			if (_cs.nowAction != ACTION.FINISH_DOWN)
 			{
 				if (_cs.enemy && _cs.dieFrame >= 50 && _cs.dieFrame < 80)
 				{
@@ -498,14 +498,14 @@ namespace CA.Act
 					{
 						_cs.skeleton.a = alpha;
 					}
-					bottomShadow.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0.4f * alpha);
+					bottomShadow.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, ALPHA_BOTTOM_SHADOW * alpha);
 				}
 				if (_cs.dieFrame == 100)
 				{
 					TheEnd();
 				}
 			}
-			else if (_cs.nowAction == 47 && _cs.dieFrame == 240)
+			else if (_cs.nowAction == ACTION.FINISH_DOWN && _cs.dieFrame == 240)
 			{
 				TheEnd();
 			}
@@ -594,7 +594,7 @@ namespace CA.Act
 				return;
 			}
 			_beforeAction = actionType;
-			if (actionType == 29)
+			if (actionType == ACTION.RUN)
 			{
 				if (_count_frame_action_run < 15)
 				{
@@ -602,11 +602,11 @@ namespace CA.Act
 				}
 				_count_frame_action_run = 0;
 			}
-			else if (actionType == 28)
+			else if (actionType == ACTION.IDLE)
 			{
 				_cs.count_aerial_pulsed = 0;
 			}
-			else if (actionType == 30 && !_cs.enemy)
+			else if (actionType == ACTION.DOWN && !_cs.enemy)
 			{
 				_cs.ClearReserveAction();
 			}
@@ -616,7 +616,7 @@ namespace CA.Act
 			{
 				_cs.coolTimeAI = _cs.exData.GetAction(nowAction).max_frame;
 			}
-			else if (nowAction == 46)
+			else if (nowAction == ACTION.DEATH_SPECIAL)
 			{
 				try
 				{
@@ -651,7 +651,7 @@ namespace CA.Act
 				_charge_frame_max = charge_type.time;
 				_charge_frame_now = 0;
 			}
-			if (_cs != null && actionType == 36)
+			if (_cs != null && actionType == ACTION.BDASH)
 			{
 				_cs.Util_RunChrFactors(delegate(GAOFactor of)
 				{
@@ -725,20 +725,20 @@ namespace CA.Act
 				skelAni.state.isNotAutoUpdate = true;
 			}
 			_cs.spriteRotate = 0f;
-			if (actionType == 28 || actionType == 29)
+			if (actionType == ACTION.IDLE || actionType == ACTION.RUN)
 			{
 				if (frame > GetAniMaxFrame(nowAction))
 				{
 					ResetNowFrame();
 				}
 			}
-			else if (actionType == 30 || actionType == 47)
+			else if (actionType == ACTION.DOWN || actionType == ACTION.FINISH_DOWN)
 			{
 				CsFxManager.EvtEffect evt = new CsFxManager.EvtEffect(20001, string.Empty, true, x - 10f, y - 20f);
 				this.dispatchEvent<CsFxManager.EvtEffect>("onActFireEffect", evt);
 				_cs.ResetPushAerial(false, true);
 			}
-			else if (actionType == 35 || actionType == 39)
+			else if (actionType == ACTION.KBACK || actionType == ACTION.AERIAL_UP)
 			{
 				ResetNowFrame();
 				_cs.downKeepTime = 0;
@@ -748,7 +748,7 @@ namespace CA.Act
 			{
 				ResetNowFrame();
 			}
-			if (actionType == 35 || actionType == 39 || actionType == 40)
+			if (actionType == ACTION.KBACK || actionType == ACTION.AERIAL_UP || actionType == ACTION.AERIAL_DOWN)
 			{
 				_cs.nowDownFrame = 0;
 			}
@@ -773,7 +773,7 @@ namespace CA.Act
 				return;
 			}
 			float scale = 0f;
-			scale = 7.6f * (_cs.redNow / (float)_cs.hpMax);
+			scale = W_GAUGE_SCALE * (_cs.redNow / (float)_cs.hpMax);
 			if (_scale_hp_gauge_red != scale)
 			{
 				_scale_hp_gauge_red = scale;
@@ -819,7 +819,7 @@ namespace CA.Act
 			else if (_cs.hpNow + _cs.shildNow < _cs.hpMax)
 			{
 				hp_remain_per = (float)_cs.hpNow / (float)_cs.hpMax;
-				scale = 7.6f * (((float)_cs.hpNow + (float)_cs.shildNow) / (float)_cs.hpMax);
+				scale = W_GAUGE_SCALE * (((float)_cs.hpNow + (float)_cs.shildNow) / (float)_cs.hpMax);
 				if (_scale_hp_gauge_shild != scale)
 				{
 					_scale_hp_gauge_shild = scale;
@@ -829,7 +829,7 @@ namespace CA.Act
 			else
 			{
 				hp_remain_per = (float)_cs.hpNow / ((float)_cs.hpNow + (float)_cs.shildNow);
-				scale = 7.6f;
+				scale = W_GAUGE_SCALE;
 				if (_scale_hp_gauge_shild != scale)
 				{
 					_scale_hp_gauge_shild = scale;
@@ -859,8 +859,8 @@ namespace CA.Act
 			{
 				if (!float.IsNaN(value))
 				{
-					GUnity.SetScaleX(hpGaugeG, 7.6f * value);
-					GUnity.SetScaleX(hpGaugeR, 7.6f * value);
+					GUnity.SetScaleX(hpGaugeG, W_GAUGE_SCALE * value);
+					GUnity.SetScaleX(hpGaugeR, W_GAUGE_SCALE * value);
 				}
 			}
 		}
@@ -871,7 +871,7 @@ namespace CA.Act
 			{
 				return;
 			}
-			if (_cs.nowAction == 43 || _cs.nowAction == 44)
+			if (_cs.nowAction == ACTION.GUARD || _cs.nowAction == ACTION.GUARD_HIT)
 			{
 				guardGaugeObj.SetActive(true);
 				if (_cs.guardNow > _cs.guardMax)
@@ -888,61 +888,61 @@ namespace CA.Act
 
 		private void OnEndSpecialMovement()
 		{
-			if (nowAction == 8)
+			if (nowAction == ACTION.SK1_SPE)
 			{
-				SetAction(0);
+				SetAction(ACTION.SK1);
 			}
-			else if (nowAction == 9)
+			else if (nowAction == ACTION.SK2_SPE)
 			{
-				SetAction(1);
+				SetAction(ACTION.SK2);
 			}
-			else if (nowAction == 10)
+			else if (nowAction == ACTION.SK3_SPE)
 			{
-				SetAction(2);
+				SetAction(ACTION.SK3);
 			}
-			else if (nowAction == 11)
+			else if (nowAction == ACTION.SK4_SPE)
 			{
-				SetAction(3);
+				SetAction(ACTION.SK4);
 			}
-			else if (nowAction == 12)
+			else if (nowAction == ACTION.SK5_SPE)
 			{
-				SetAction(4);
+				SetAction(ACTION.SK5);
 			}
-			else if (nowAction == 13)
+			else if (nowAction == ACTION.SK6_SPE)
 			{
-				SetAction(5);
+				SetAction(ACTION.SK6);
 			}
-			else if (nowAction == 14)
+			else if (nowAction == ACTION.SK7_SPE)
 			{
-				SetAction(6);
+				SetAction(ACTION.SK7);
 			}
-			else if (nowAction == 15)
+			else if (nowAction == ACTION.SK8_SPE)
 			{
-				SetAction(7);
+				SetAction(ACTION.SK8);
 			}
-			else if (nowAction == 22)
+			else if (nowAction == ACTION.ATK1_SPECIAL)
 			{
-				SetAction(16);
+				SetAction(ACTION.ATK1);
 			}
-			else if (nowAction == 23)
+			else if (nowAction == ACTION.ATK2_SPECIAL)
 			{
-				SetAction(17);
+				SetAction(ACTION.ATK2);
 			}
-			else if (nowAction == 24)
+			else if (nowAction == ACTION.ATK3_SPECIAL)
 			{
-				SetAction(18);
+				SetAction(ACTION.ATK3);
 			}
-			else if (nowAction == 25)
+			else if (nowAction == ACTION.ATK4_SPECIAL)
 			{
-				SetAction(19);
+				SetAction(ACTION.ATK4);
 			}
-			else if (nowAction == 26)
+			else if (nowAction == ACTION.ATK5_SPECIAL)
 			{
-				SetAction(20);
+				SetAction(ACTION.ATK5);
 			}
-			else if (nowAction == 27)
+			else if (nowAction == ACTION.ATK6_SPECIAL)
 			{
-				SetAction(21);
+				SetAction(ACTION.ATK6);
 			}
 		}
 
@@ -1081,15 +1081,15 @@ namespace CA.Act
 				}
 			}
 			bool isDeathAction = false;
-			if (nowAction == 37 || nowAction == 46)
+			if (nowAction == ACTION.DEATH || nowAction == ACTION.DEATH_SPECIAL)
 			{
 				isDeathAction = true;
 			}
-			if (ACSetting.isBout && _cs.nowPattern == CsActorController.PATTERN.HOLD_BACK && (nowAction == 43 || nowAction == 44))
+			if (ACSetting.isBout && _cs.nowPattern == CsActorController.PATTERN.HOLD_BACK && (nowAction == ACTION.GUARD || nowAction == ACTION.GUARD_HIT))
 			{
-				nowAction = 28;
+				nowAction = ACTION.IDLE;
 			}
-			if (nowAction == 28 && isReseredToDie)
+			if (nowAction == ACTION.IDLE && isReseredToDie)
 			{
 				DieDoIt();
 				return;
@@ -1141,9 +1141,9 @@ namespace CA.Act
 			if (_cs.guardOnFrame > 0)
 			{
 				_cs.guardOnFrame--;
-				if (nowAction == 43 && _cs.guardOnFrame > 0 && aniMaxFrame[44] != 0)
+				if (nowAction == ACTION.GUARD && _cs.guardOnFrame > 0 && aniMaxFrame[ACTION.GUARD_HIT] != 0)
 				{
-					SetAction(44);
+					SetAction(ACTION.GUARD_HIT);
 				}
 			}
 			if (_cs.state == 1)
@@ -1155,13 +1155,13 @@ namespace CA.Act
 				}
 				return;
 			}
-			if (nowAction == 31 || nowAction == 32)
+			if (nowAction == ACTION.DMG1 || nowAction == ACTION.DMG2)
 			{
 				_cs.stiffTime--;
 				if (_cs.stiffTime <= 0)
 				{
 					ResetNowFrame();
-					SetAction(28);
+					SetAction(ACTION.IDLE);
 				}
 			}
 			if (nowActionIsSkSP)
@@ -1212,9 +1212,9 @@ namespace CA.Act
 					}
 				}
 			}
-			if (!(_cs.pauseTimeFrame > 0 && (nowAction == 31 || nowAction == 32) && !_cs.pauseTimeFirst))
+			if (!(_cs.pauseTimeFrame > 0 && (nowAction == ACTION.DMG1 || nowAction == ACTION.DMG2) && !_cs.pauseTimeFirst))
 			{
-				if (nowAction == 34 && _cs.coolTimeAI != 0 && !_cs.enemy)
+				if (nowAction == ACTION.DROP2 && _cs.coolTimeAI != 0 && !_cs.enemy)
 				{
 					if (_cs.coolTimeAI <= 1)
 					{
@@ -1224,16 +1224,16 @@ namespace CA.Act
 						}
 						else
 						{
-							SetAction(28);
+							SetAction(ACTION.IDLE);
 						}
 					}
 				}
-				else if (nowAction != 30 && !_cs.cc_1_stop)
+				else if (nowAction != ACTION.DOWN && !_cs.cc_1_stop)
 				{
 					_frame++;
 				}
 			}
-			if (nowAction == 30)
+			if (nowAction == ACTION.DOWN)
 			{
 				if (_cs.hpNow > 0)
 				{
@@ -1251,7 +1251,7 @@ namespace CA.Act
 					{
 						_cs.nowDownFrame = 0;
 						_cs.bound_air = 0;
-						SetAction(38);
+						SetAction(ACTION.WAKE);
 						return;
 					}
 				}
@@ -1261,7 +1261,7 @@ namespace CA.Act
 				}
 				if (_cs.nowDownFrame < _cs.bound_air)
 				{
-					float boundWave = ((_cs.bound_air != 0) ? ((float)Math.Sin(3.1415926535897931 / (double)_cs.bound_air * (double)_cs.nowDownFrame)) : 0f);
+					float boundWave = ((_cs.bound_air != 0) ? ((float)Math.Sin(Math.PI / (double)_cs.bound_air * (double)_cs.nowDownFrame)) : 0f);
 					_cs.x += _cs.bound_push;
 					_cs.bound_push *= 0.95f;
 					_cs.air = boundWave * _cs.bound_upper * 2f;
@@ -1285,7 +1285,7 @@ namespace CA.Act
 					{
 						_cs.downKeepTime = 0;
 						_cs.nowDownFrame = 0;
-						SetAction(38);
+						SetAction(ACTION.WAKE);
 					}
 				}
 			}
@@ -1301,7 +1301,7 @@ namespace CA.Act
 					{
 					case 44:
 						_frame = 0;
-						SetAction(43);
+						SetAction(ACTION.GUARD);
 						break;
 					case 37:
 					case 47:
@@ -1347,18 +1347,18 @@ namespace CA.Act
 							if ((nowActionIsAtk || nowActionIsSk) && endBackDash && !AC.guardOn)
 							{
 								_cs.state = 3;
-								_cs.SetAction(36);
+								_cs.SetAction(ACTION.BDASH);
 								_cs.backDashFrame = _cs.backDashFrameMax;
 							}
 							else
 							{
-								SetAction(28);
+								SetAction(ACTION.IDLE);
 							}
 							break;
 						}
 					}
 				}
-				else if (nowAction == 46)
+				else if (nowAction == ACTION.DEATH_SPECIAL)
 				{
 					ResetNowFrame();
 				}
@@ -1371,11 +1371,11 @@ namespace CA.Act
 			{
 				_cs.MoveXByStrongPush();
 			}
-			if (nowAction == 39 || nowAction == 40)
+			if (nowAction == ACTION.AERIAL_UP || nowAction == ACTION.AERIAL_DOWN)
 			{
 				_cs.x += _cs.push / 10f;
 			}
-			if (nowAction == 41)
+			if (nowAction == ACTION.FINISH)
 			{
 				_cs.bound_air++;
 				if (_cs.air <= 0f)
@@ -1384,20 +1384,20 @@ namespace CA.Act
 					_cs.air = 0f;
 					_cs.bound_push = (int)((float)_cs.push * 0.25f);
 					ResetNowFrame();
-					SetAction(47);
+					SetAction(ACTION.FINISH_DOWN);
 				}
 			}
-			if (nowAction == 35)
+			if (nowAction == ACTION.KBACK)
 			{
 				_cs.bound_air++;
 				if (_cs.air <= 0f)
 				{
 					_cs.ResetPushAerial(true, true);
 					_cs.air = 0f;
-					SetAction(30);
+					SetAction(ACTION.DOWN);
 				}
 			}
-			else if (nowAction == 39)
+			else if (nowAction == ACTION.AERIAL_UP)
 			{
 				_cs.bound_air++;
 				if (_cs.push_aerial_y < 20f)
@@ -1412,16 +1412,16 @@ namespace CA.Act
 				{
 					if (_cs.air > 0f)
 					{
-						SetAction(40);
+						SetAction(ACTION.AERIAL_DOWN);
 					}
 					else
 					{
 						_cs.OnAerialDownEnd();
-						SetAction(30);
+						SetAction(ACTION.DOWN);
 					}
 				}
 			}
-			else if (nowAction == 40)
+			else if (nowAction == ACTION.AERIAL_DOWN)
 			{
 				_cs.bound_air++;
 				if (_cs.push_aerial_y > -20f)
@@ -1435,7 +1435,7 @@ namespace CA.Act
 				if (_cs.air <= 0f)
 				{
 					_cs.OnAerialDownEnd();
-					SetAction(30);
+					SetAction(ACTION.DOWN);
 				}
 			}
 			if (_cs == null)
@@ -1446,13 +1446,13 @@ namespace CA.Act
 			{
 				_cs.x += _cs.push_aerial_x;
 			}
-			if (nowAction != 33 || _cs.enemy || ACSetting.isPVP)
+			if (nowAction != ACTION.DROP1 || _cs.enemy || ACSetting.isPVP)
 			{
 				_cs.ProcGravity();
 			}
-			if ((nowAction == 33 && _cs.enemy && _cs.air < 0.1f) || (nowAction == 33 && _cs.air < 0.1f && ACSetting.isPVP))
+			if ((nowAction == ACTION.DROP1 && _cs.enemy && _cs.air < 0.1f) || (nowAction == ACTION.DROP1 && _cs.air < 0.1f && ACSetting.isPVP))
 			{
-				SetAction(34);
+				SetAction(ACTION.DROP2);
 				_cs.coolTimeAI = 0;
 				if (_cs.isBoss)
 				{
@@ -1462,7 +1462,7 @@ namespace CA.Act
 			}
 			else
 			{
-				if (nowAction == 29)
+				if (nowAction == ACTION.RUN)
 				{
 					float speed = _cs.moveSpeed;
 					if (_cs.cc_3_move)
@@ -1475,7 +1475,7 @@ namespace CA.Act
 					}
 					if (ACStatus.nowOutOfGameProcess)
 					{
-						speed = 600f;
+						speed = MOVESPEED_ON_STAGE_INIT;
 					}
 					if (movingX > 0f)
 					{
@@ -1587,10 +1587,10 @@ namespace CA.Act
 						_cs.vibFrame = 0f;
 					}
 				}
-				if (nowAction == 46 && _cs.coolTimeAI == 0)
+				if (nowAction == ACTION.DEATH_SPECIAL && _cs.coolTimeAI == 0)
 				{
 					ResetNowFrame();
-					SetAction(37);
+					SetAction(ACTION.DEATH);
 					return;
 				}
 				if (_cs.backDashFrame != 0)
@@ -1813,7 +1813,7 @@ namespace CA.Act
 					if (_cs.backDashFrame == 0 && _cs.state == 3)
 					{
 						_cs.coolTimeAI = 10;
-						SetAction(28);
+						SetAction(ACTION.IDLE);
 						_cs.state = 0;
 						_cs.backForDropReservation = false;
 					}
@@ -1841,7 +1841,7 @@ namespace CA.Act
 					_cs.pauseTimeFirst = false;
 					updateSkeleton = true;
 				}
-				else if (nowAction != 30)
+				else if (nowAction != ACTION.DOWN)
 				{
 					updateSkeleton = false;
 					if (frame > 0)
@@ -1855,21 +1855,21 @@ namespace CA.Act
 				}
 				if (_cs.cc_1_stun && _cs.air < 1f && _cs.hpNow > 0)
 				{
-					SetAction(31);
+					SetAction(ACTION.DMG1);
 				}
 				if (_cs.pauseTimeFrame > -1)
 				{
 					_cs.pauseTimeFrame--;
 				}
-				if (nowAction == 30 && frame == pastFrame)
+				if (nowAction == ACTION.DOWN && frame == pastFrame)
 				{
 					updateSkeleton = false;
 				}
-				if (nowAction == 30 && frame == aniMaxFrame[30])
+				if (nowAction == ACTION.DOWN && frame == aniMaxFrame[ACTION.DOWN])
 				{
 					updateSkeleton = true;
 				}
-				if (updateSkeleton && !_cs.cc_1_stop && _cs.state != 1 && (_cs.state != 5 || nowAction == 33 || nowAction == 34))
+				if (updateSkeleton && !_cs.cc_1_stop && _cs.state != 1 && (_cs.state != 5 || nowAction == ACTION.DROP1 || nowAction == ACTION.DROP2))
 				{
 					if (ACOption.MODEx2)
 					{
@@ -1977,7 +1977,7 @@ namespace CA.Act
 				_x_prev = _cs.x;
 				_y_prev = _cs.y + _cs.air + _cs.backDashAir;
 				ChangePos(base.transform, new Vector3(_x_prev, _y_prev));
-				ChangePos(bottomShadow.transform, new Vector3(0f, 0f - (_cs.air + _cs.backDashAir), 2f));
+				ChangePos(bottomShadow.transform, new Vector3(0f, SHADOW_DEFAULT_Y - (_cs.air + _cs.backDashAir), SHADOW_DEFAULT_DEPTH));
 				float shadowScale = 1f - (_cs.air + _cs.backDashAir) * 0.001f;
 				if (shadowScale < 0.25f)
 				{
@@ -1991,9 +1991,9 @@ namespace CA.Act
 		private void JumpSpawnUpdate()
 		{
 			int period = 60;
-			float wave = (float)Math.Sin(3.1415926535897931 / (double)period * (double)_cs.jumpSpawnFrame);
+			float wave = (float)Math.Sin(Math.PI / (double)period * (double)_cs.jumpSpawnFrame);
 			_cs.air = (int)(wave * 600f - 529.1f);
-			ChangePos(bottomShadow.transform, new Vector3(0f, 0f - (_cs.air + _cs.backDashAir), 2f));
+			ChangePos(bottomShadow.transform, new Vector3(0f, SHADOW_DEFAULT_Y - (_cs.air + _cs.backDashAir), SHADOW_DEFAULT_DEPTH));
 			float shadowScale = 1f - (_cs.air + _cs.backDashAir) * 0.003f;
 			shadowScale *= _cs.damageRange.x / 75f;
 			if (shadowScale < 0.1f)
@@ -2017,7 +2017,7 @@ namespace CA.Act
 			{
 				_cs.skeleton.a = alpha;
 			}
-			ChangePos(bottomShadow.transform, new Vector3(0f, 0f - (_cs.air + _cs.backDashAir), 2f));
+			ChangePos(bottomShadow.transform, new Vector3(0f, SHADOW_DEFAULT_Y - (_cs.air + _cs.backDashAir), SHADOW_DEFAULT_DEPTH));
 			float shadowScale = 1f - (_cs.air + _cs.backDashAir) * 0.003f;
 			if (shadowScale < 0.1f)
 			{
@@ -2172,7 +2172,7 @@ namespace CA.Act
 				Spine.Unity.SkeletonAnimation skelAni = _cs.spiCon.skelAni;
 				if (skelAni != null)
 				{
-					skelAni.state.SetAnimation(0, ACTION.ConvertActionToZCode(28), true);
+					skelAni.state.SetAnimation(0, ACTION.ConvertActionToZCode(ACTION.IDLE), true);
 				}
 			}
 			else
@@ -2180,7 +2180,7 @@ namespace CA.Act
 				Spine.Unity.SkeletonAnimation skelAni2 = _cs.spiCon.skelAni;
 				if (skelAni2 != null)
 				{
-					skelAni2.state.SetAnimation(0, ACTION.ConvertActionToZCode(28), false);
+					skelAni2.state.SetAnimation(0, ACTION.ConvertActionToZCode(ACTION.IDLE), false);
 				}
 			}
 			SetTouchArea();

@@ -845,7 +845,7 @@ namespace CA.Act{
 				CsFxManager.EvtEffect evt = new CsFxManager.EvtEffect(20004, "start:ef1,cb0,d20,xs220,ys200", true, x, y);
 				
 				this.dispatchEvent<CsFxManager.EvtEffect>("onActFireEffect", evt);
-				cs.SetAction(34, 0);
+				cs.SetAction(ACTION.DROP2, 0);
 
 				ACStatus.timePauseCaster.Clear();
 				go_drop_shadow.SetActive(false);

@@ -173,8 +173,8 @@ namespace CA.Sim
 				Vector2 v = cm.transform.position;
 				Vector2 v2 = _camera_focus_target.transform.position;
 				
-				v.x += (v2.x - v.x) * 0.1f;
-				v.y += (v2.y - v.y) * 0.1f;
+				v.x += (v2.x - v.x) * __CAMERA_FOCUS_SPEED;
+				v.y += (v2.y - v.y) * __CAMERA_FOCUS_SPEED;
 				
 				if (_camera_focus_frame <= 0 || 
 					System.Math.Abs(v2.x - v.x) < 0.01f && System.Math.Abs(v2.y - v.y) < 0.01f) {
@@ -263,7 +263,7 @@ namespace CA.Sim
 			
 			if (_go_city == null) return;
 			
-			int n_altitude = (int)_Altitude - 40000;
+			int n_altitude = (int)_Altitude - CAHavenSimple.ALTITUDE_MIN;
 			
 			float f1 = n_altitude / 40000f;
 			float f_y = _haven_y_min_from_altitude + _haven_y_size_from_altitude * f1;
