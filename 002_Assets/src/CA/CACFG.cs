@@ -178,8 +178,7 @@ namespace CA
 		
 		public CATIDID Clone()
 		{
-			CATIDID a = new CATIDID( tid, id );
-			return a;
+			return new CATIDID( tid, id );
 		}
 	}
 	
@@ -299,8 +298,7 @@ namespace CA
 		
 		public CATIDCount Clone()
 		{
-			CATIDCount a = new CATIDCount( tid, count );
-			return a;
+			return new CATIDCount( tid, count );
 		}
 	}
 	

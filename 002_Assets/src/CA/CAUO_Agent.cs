@@ -191,8 +191,7 @@ namespace CA
             {
                 return null;
             }
-            var item = new CAUO_Agent(con);
-            return item;
+            return new CAUO_Agent(con);
         }
 
         #endregion

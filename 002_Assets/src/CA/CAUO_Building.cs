@@ -53,8 +53,7 @@ namespace CA
             {
                 return null;
             }
-            var item = new CAUO_Building(con);
-            return item;
+            return new CAUO_Building(con);
         }
 
         #endregion

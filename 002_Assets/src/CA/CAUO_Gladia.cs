@@ -32,8 +32,7 @@ namespace CA
             {
                 return null;
             }
-            var item = new CAUO_Gladia(con);
-            return item;
+            return new CAUO_Gladia(con);
         }
 
         #endregion

@@ -29,8 +29,7 @@ namespace CA
             {
                 return null;
             }
-            var item = new CAUO_HOI(con);
-            return item;
+            return new CAUO_HOI(con);
         }
 
         #endregion

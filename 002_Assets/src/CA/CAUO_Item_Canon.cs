@@ -24,8 +24,7 @@ namespace CA
             {
                 return null;
             }
-            var item = new CAUO_Item_Canon(con);
-            return item;
+            return new CAUO_Item_Canon(con);
         }
 
         #endregion

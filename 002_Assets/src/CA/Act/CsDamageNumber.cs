@@ -336,8 +336,7 @@ namespace CA.Act
                 {
                     g = new GameObject();
                     sr = g.AddComponent<SpriteRenderer>();
-                    Sprite s2 = __sprites[sx];
-                    sr.sprite = s2;
+                    sr.sprite = __sprites[sx];
                     sr.material.shader = Zenbenia.Unity.GTextureObject.default_shader;
                     num_i = new Num(sx, sr);
                 }

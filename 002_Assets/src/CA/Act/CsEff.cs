@@ -817,8 +817,7 @@ namespace CA.Act
 		{
 			double dx = (double)p2.x - (double)p1.x;
 			double dy = (double)p2.y - (double)p1.y;
-			double angle = RadianToDegree(System.Math.Atan2(dy, dx));
-			return angle;
+			return RadianToDegree(System.Math.Atan2(dy, dx));
 		}
 
 		public bool hasMoveSpeedSet { get; private set; }

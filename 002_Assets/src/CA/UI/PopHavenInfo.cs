@@ -42,8 +42,7 @@ namespace CA.UI {
 		int _page = 0 ;
 
 		public static PopHavenInfo New(Transform parent_transform, string name_of_object = null) {
-			var po = LoadResource<PopHavenInfo>(PREFAB, parent_transform, name_of_object) ;
-			return po ;
+			return LoadResource<PopHavenInfo>(PREFAB, parent_transform, name_of_object) ;
 		}
 
 		public bool hasHavenExtend { get; private set ; }

@@ -46,9 +46,7 @@ namespace CA.UI
 
 		public static SelectorShipAct New(UnityEngine.Transform parent = null, bool bAutoInit=true)
 		{
-			var	ud = GMonoBehaviour.New<SelectorShipAct>(PREFAB, parent);
-
-			return	ud;
+			return GMonoBehaviour.New<SelectorShipAct>(PREFAB, parent);
 		}
 
 		public static SelectorShipAct New(long l_Id_Haven, MODE md, UnityEngine.Transform parent = null, bool bAutoInit=true)

@@ -20,9 +20,7 @@ namespace CA.UI.Talk
 		public CATalkUISelection() : base() { }
 		public static CATalkUISelection New(Transform parent)
 		{
-			CATalkUISelection obj = GMonoBehaviour.New<CATalkUISelection>(CATalkUISelection.PREFAB, parent);
-
-			return obj;
+			return GMonoBehaviour.New<CATalkUISelection>(CATalkUISelection.PREFAB, parent);
 		}
 
 		/// <summary>

@@ -1853,11 +1853,10 @@ namespace CA
 
 		public static PopBasic  DisplayPopNeedTech(string s_cd_title, string s_cd_text, string s_tid_tech)
 		{
-			PopBasic pop = new CAPopFactory(CAText.Get(s_cd_title), CAText.Get(s_cd_text, CACFG.GetName(s_tid_tech)))
+			return new CAPopFactory(CAText.Get(s_cd_title), CAText.Get(s_cd_text, CACFG.GetName(s_tid_tech)))
 				.AddIcon(s_tid_tech)
 				.EndWithAlert()
 				.SetChrImageHOI();
-			return pop;
 		}
 
 		public static void ShowAttachStart(CASvr_Attach att, string s_pop_title, string s_pop_msg)

@@ -11,8 +11,7 @@ namespace CA.UI{
 		public CAButton(){}
 		public static CAButton New(string button_prefab, Transform tf_mother)
 		{
-			var b = LoadResource<CAButton>(button_prefab, tf_mother);
-			return b;
+			return LoadResource<CAButton>(button_prefab, tf_mother);
 		}
 		public override void SetButtonText (string s)
 		{

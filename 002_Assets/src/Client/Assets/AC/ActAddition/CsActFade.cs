@@ -23,8 +23,7 @@ namespace CA.Act
 			ChangePos(obj.transform, Vector3.zero);
             ChangeScale(obj.transform, Vector3.one);
 
-			CsActFade fade = obj.AddComponent<CsActFade>();
-			return fade;
+			return obj.AddComponent<CsActFade>();
 		}
 
 		private bool req_FadeIn = false;

@@ -712,8 +712,7 @@ namespace  Zenbenia.Json
             {
                 return default(T);
             }
-			T vo = (T)Enum.Parse(typeof(T), tx.ToString());
-			return vo;
+			return (T)Enum.Parse(typeof(T), tx.ToString());
 		}
 		
 		/**

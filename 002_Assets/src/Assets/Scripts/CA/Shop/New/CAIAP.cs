@@ -387,8 +387,7 @@ namespace CA.UI.Shop
 			{
 				return null;
 			}
-			ProductMetadata metadata = this._storeController.products.WithID(sId).metadata;
-			return metadata;
+			return this._storeController.products.WithID(sId).metadata;
 		}
 
 		private void OnPurchaseErrorOnestore(GEvent evt)

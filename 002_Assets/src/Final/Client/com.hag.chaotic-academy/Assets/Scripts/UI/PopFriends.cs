@@ -26,8 +26,7 @@ namespace CA.UI
 
         public static PopFriends New()
         {
-            PopFriends pop = New<PopFriends>(PREFAB, CAPlay.trans);
-            return pop;
+            return New<PopFriends>(PREFAB, CAPlay.trans);
         }
         //--------------------------------------------------------------------------------
         public override void Awake()
