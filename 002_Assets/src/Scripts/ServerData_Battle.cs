@@ -65,7 +65,7 @@ namespace CA.ServerData
         {
             Zenbenia.Json.GJSConvert.To(ref _Id_Haven, root, "ToHolId", false);
             DtScout = CAPlay.server_time;
-            DtRemove = CAPlay.server_time.AddMinutes(3);
+            DtRemove = CAPlay.server_time.AddMinutes(MIN_CACHE);
             
             Newtonsoft.Json.Linq.JObject jo_pvp_rwd = Zenbenia.Json.GJSConvert.GetObject(root, "PvpReward");
             property = new CASvr_Attach(jo_pvp_rwd);

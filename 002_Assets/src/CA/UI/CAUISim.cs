@@ -763,7 +763,7 @@ namespace CA.UI
         if ((CAPlay.user.research_progress.EndDt - CAPlay.server_time).TotalSeconds <= 0)
         {
           _dont_check_research_in_progress = true;
-          tx_tech_progress.width = 101;
+          tx_tech_progress.width = (int)W_TECH_PROGRESS;
           if (!Zenbenia.Unity.GUnity.GetActive(go_research_help))
           {
             Zenbenia.Unity.GUnity.ActiveOn(go_research_help);

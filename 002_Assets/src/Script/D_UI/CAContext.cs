@@ -375,7 +375,7 @@ namespace CA.UI
 				AddDesc(CAText.Get("TOOLTIP_HELP_FOOD_USE", hv.Food_using_per_10_turn));
 				if (hv.Food_using_per_10_turn > 0) {
 					int iTurn = (int)Math.Ceiling((double)hv.Food / hv.Food_using_per_10_turn) * 10;
-					int iMin = iTurn * 3;
+					int iMin = iTurn * CaGameLib.CONSTANT.TURN_MINUTE;
 					AddDesc(CAText.Get("TOOLTIP_HELP_FOOD_USAGE_TURN", iTurn, CAG.FormatTime(iMin * 60, "99FF00")));
 				}
 				break;
@@ -544,7 +544,7 @@ namespace CA.UI
 			if(s_name == null) s_name = _config.Name;
 			SetName(s_name);
 			CACFG_Cocoon cc = cfg is CACFG_Cocoon ? (CACFG_Cocoon)cfg : null;
-			if (cc != null) AddDesc(CAText.Get("TIME_COCOON_RELEASE", CAG.FormatTime((int)(cc.TimeMin * SIZE_ICON), "99FF00")));
+			if (cc != null) AddDesc(CAText.Get("TIME_COCOON_RELEASE", CAG.FormatTime((int)(cc.TimeMin * 60), "99FF00")));
 			if (!string.IsNullOrEmpty(_config.Desc)) AddDesc(_config.Desc);
 			if(cc != null) {
 				AddDesc(CAText.Get("HELP_COCOON_DEFAULT", cc.Tier));

@@ -330,7 +330,7 @@ namespace CA.Act
 					{
 						ChrState cs_load = new ChrState();
 						cs_load.ID_agent_from_server = (l == 0) ? _ac.aow_AgentPlayer[id].Id : _ac.aow_AgentEnemy[id].Id;
-						cs_load.state = 1;
+						cs_load.state = STATE.Hide;
 						cs_load.empty = false;
 						cs_load.enemy = (l == 0) ? false : true;
 						cs_load.GID = id;
@@ -362,12 +362,12 @@ namespace CA.Act
 					int i_load_count = 0;
 					for (int l_team = 0; l_team < 2; ++l_team)
 					{
-						long tankerId = aowPositionInfo[l_team].GetAgentIdByPosition(1);
-						long dealerId = aowPositionInfo[l_team].GetAgentIdByPosition(2);
-						long wondealerId = aowPositionInfo[l_team].GetAgentIdByPosition(3);
-						long suporterId = aowPositionInfo[l_team].GetAgentIdByPosition(4);
+						long tankerId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_1_TANKER);
+						long dealerId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_2_DEALER);
+						long wondealerId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_3_RANGED);
+						long suporterId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_4_SUPPORT);
 						
-						for (int slotNumber = 0; slotNumber < 4; slotNumber++)
+						for (int slotNumber = 0; slotNumber < AC.COUNT_BOTTOM_SLOT; slotNumber++)
 						{
 							long targetId = 0;
 							
@@ -810,7 +810,7 @@ namespace CA.Act
 			while (!gs.isLoaded)
 				yield return null;
 				
-			cs.state = 0;
+			cs.state = STATE.NormalAlive;
 			cs.y = -125 + UnityEngine.Random.Range(50, 0);
 			cs.air = 500;
 			cs.frame_ai_sk_block = 40;
@@ -820,7 +820,7 @@ namespace CA.Act
 			if (cs.isPlayer)
 			{
 				cs.x = firstX;
-				if (0 <= slotNumber && slotNumber < 4)
+				if (0 <= slotNumber && slotNumber < AC.COUNT_BOTTOM_SLOT)
 					_ac.con_ui.bottomSlot[slotNumber].SetChr(cs);
 			}
 			else
@@ -830,7 +830,7 @@ namespace CA.Act
 				cs.SetLeftView(true); // 적은 기본적으로 왼쪽을 향함.
 			}
 			
-			cs.SetAction(33, 0);
+			cs.SetAction(ACTION.DROP1, 0);
 			yield return null;
 		}
 		
@@ -996,7 +996,7 @@ namespace CA.Act
 				{
 					ChrState cs_load = new ChrState();
 					cs_load.ID_agent_from_server = (l == 0) ? _ac.aow_AgentPlayer[id].Id : _ac.aow_AgentEnemy[id].Id;
-					cs_load.state = 1;
+					cs_load.state = STATE.Hide;
 					cs_load.empty = false;
 					cs_load.enemy = (l == 0) ? false : true;
 					cs_load.GID = id;
@@ -1022,10 +1022,10 @@ namespace CA.Act
 			//Loop 2
 			for (int l_team = 1; l_team < 2; ++l_team)
 			{
-				long tankerId = aowPositionInfo[l_team].GetAgentIdByPosition(1);
-				long dealerId = aowPositionInfo[l_team].GetAgentIdByPosition(2);
-				long wondealerId = aowPositionInfo[l_team].GetAgentIdByPosition(3);
-				long suporterId = aowPositionInfo[l_team].GetAgentIdByPosition(4);
+				long tankerId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_1_TANKER);
+				long dealerId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_2_DEALER);
+				long wondealerId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_3_RANGED);
+				long suporterId = aowPositionInfo[l_team].GetAgentIdByPosition(AD_AGENT.RANGE_4_SUPPORT);
 				
 				ChrState cs = InPvpSetStateToNormal(tankerId, 0, false);
 				if (cs != null && cs.chaCon != null)
@@ -1219,34 +1219,34 @@ namespace CA.Act
 			{
 				AD_AGENT ad_ag_set = null;
 				
-				if (i_attack_range == 1 || i_attack_range == 2)
+				if (i_attack_range == AD_AGENT.RANGE_1_TANKER || i_attack_range == AD_AGENT.RANGE_2_DEALER)
 				{
-					if (i_attack_range == 1)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 1);
-					else if (i_attack_range == 2)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 2);
+					if (i_attack_range == AD_AGENT.RANGE_1_TANKER)
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_1_TANKER);
+					else if (i_attack_range == AD_AGENT.RANGE_2_DEALER)
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_2_DEALER);
 					
 					if (ad_ag_set == null)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 1 || aa.AttackRange == 2);
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_1_TANKER || aa.AttackRange == AD_AGENT.RANGE_2_DEALER);
 					
 					if (ad_ag_set == null)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 3);
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_3_RANGED);
 					
 					if (ad_ag_set == null)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 4);
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_4_SUPPORT);
 				}
-				else if (i_attack_range == 3 || i_attack_range == 4)
+				else if (i_attack_range == AD_AGENT.RANGE_3_RANGED || i_attack_range == AD_AGENT.RANGE_4_SUPPORT)
 				{
-					if (i_attack_range == 3)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 3);
-					else if (i_attack_range == 4)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 4);
+					if (i_attack_range == AD_AGENT.RANGE_3_RANGED)
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_3_RANGED);
+					else if (i_attack_range == AD_AGENT.RANGE_4_SUPPORT)
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_4_SUPPORT);
 					
 					if (ad_ag_set == null)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 3 || aa.AttackRange == 4);
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_3_RANGED || aa.AttackRange == AD_AGENT.RANGE_4_SUPPORT);
 					
 					if (ad_ag_set == null)
-						ad_ag_set = _list.Find(aa => aa.AttackRange == 1);
+						ad_ag_set = _list.Find(aa => aa.AttackRange == AD_AGENT.RANGE_1_TANKER);
 					
 					if (ad_ag_set == null)
 						ad_ag_set = _list.Find(aa => aa.AttackRange == 2);

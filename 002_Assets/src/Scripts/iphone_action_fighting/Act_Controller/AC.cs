@@ -115,7 +115,7 @@ namespace CA.Act
 
         public static int GetRandomY()
         {
-            return Random(-180, 60);
+            return Random(ACConst.KEEP_THE_LIMIT_BOTTOM, ACConst.KEEP_THE_LIMIT_TOP);
         }
 
         public static void SetMyItem(Dictionary<string, int> shipItem)
@@ -167,7 +167,7 @@ namespace CA.Act
         public bool Func_SkillUse(ChrState cs, int idx_sk_from_0, bool coolPass)
         {
             int skillAction = ACTION.GetActionEnumSkill(idx_sk_from_0 + 1);
-            if (skillAction == 28)
+            if (skillAction == ACTION.IDLE)
             {
                 return false;
             }
@@ -188,12 +188,12 @@ namespace CA.Act
             }
 
             int nowAction = cs.nowAction;
-            if (nowAction == 35 || nowAction == 39 || nowAction == 40 || nowAction == 30)
+            if (nowAction == ACTION.KBACK || nowAction == ACTION.AERIAL_UP || nowAction == ACTION.AERIAL_DOWN || nowAction == ACTION.DOWN)
             {
                 return false;
             }
 
-            if (nowAction == 36)
+            if (nowAction == ACTION.BDASH)
             {
                 return false;
             }
@@ -222,7 +222,7 @@ namespace CA.Act
                 }
             }
 
-            if (cs.state != 0 || !cs.HasAction(skillAction))
+            if (cs.state != STATE.NormalAlive || !cs.HasAction(skillAction))
             {
                 return false;
             }
@@ -469,7 +469,7 @@ namespace CA.Act
                 Destroy(FPS_Label.gameObject);
             }
 
-            Application.targetFrameRate = 60;
+            Application.targetFrameRate = CAScreen.FPS;
             GUnity.ActiveOff(lb_debug_info);
 
             if (Application.platform != RuntimePlatform.WindowsEditor)
@@ -594,8 +594,8 @@ namespace CA.Act
                 else if (summoned.chaCon.isLoadCompleted)
                 {
                     _list_chrs_summonning.RemoveAt(i);
-                    summoned.state = 0;
-                    summoned.SetAction(28, 0);
+                    summoned.state = STATE.NormalAlive;
+                    summoned.SetAction(ACTION.IDLE, 0);
                     chr_set.Add(summoned);
                 }
             }
@@ -719,7 +719,7 @@ namespace CA.Act
 
                 Util_RunChrsAll((ChrState cs) =>
                 {
-                    if (cs.state == 1)
+                    if (cs.state == STATE.Hide)
                     {
                         return;
                     }
@@ -752,7 +752,7 @@ namespace CA.Act
                 Update_BuffState();
                 Util_RunChrsAll((ChrState cs) =>
                 {
-                    if (cs.isAlive && cs.state != 5)
+                    if (cs.isAlive && cs.state != STATE.Sleep)
                     {
                         OnChrIntoBattle(cs);
                     }
@@ -852,7 +852,7 @@ namespace CA.Act
                 }
 
                 bool done = false;
-                if (reserve.act == 36)
+                if (reserve.act == ACTION.BDASH)
                 {
                     done = Func_BackDash(cs, BACK_DASH_METHOD.BACK);
                 }
@@ -920,7 +920,7 @@ namespace CA.Act
                 return true;
             }
 
-            if (cs.state != 0 && cs.state != 5)
+            if (cs.state != STATE.NormalAlive && cs.state != STATE.Sleep)
             {
                 return true;
             }
@@ -938,9 +938,9 @@ namespace CA.Act
             int nowAction = cs.nowAction;
             if (CsEnvironmentManager.nowGameOver)
             {
-                if (nowAction == 29 || nowAction == 43 || nowAction == 44)
+                if (nowAction == ACTION.RUN || nowAction == ACTION.GUARD || nowAction == ACTION.GUARD_HIT)
                 {
-                    cs.SetAction(28, 0);
+                    cs.SetAction(ACTION.IDLE, 0);
                 }
                 return true;
             }
@@ -966,18 +966,18 @@ namespace CA.Act
 
             if (watchTime > 0)
             {
-                if (cs.nowActionIsAtk || nowAction == 29)
+                if (cs.nowActionIsAtk || nowAction == ACTION.RUN)
                 {
-                    cs.SetAction(28, 0);
+                    cs.SetAction(ACTION.IDLE, 0);
                 }
                 return true;
             }
 
             if (ACStatus.clearTimeOverFailed || ACStatus.nowOutOfGameProcess)
             {
-                if (nowAction == 29 || nowAction == 43 || nowAction == 44)
+                if (nowAction == ACTION.RUN || nowAction == ACTION.GUARD || nowAction == ACTION.GUARD_HIT)
                 {
-                    cs.SetAction(28, 0);
+                    cs.SetAction(ACTION.IDLE, 0);
                     return true;
                 }
             }
@@ -1058,9 +1058,9 @@ namespace CA.Act
             }
             else if (cs.enemy)
             {
-                if (cs.nowAction == 29)
+                if (cs.nowAction == ACTION.RUN)
                 {
-                    cs.SetAction(28, 0);
+                    cs.SetAction(ACTION.IDLE, 0);
                 }
                 return;
             }
@@ -1100,11 +1100,11 @@ namespace CA.Act
 
             if (_ilst_pos_diff_for_ai.Count > 0)
             {
-                if (cs.state == 5)
+                if (cs.state == STATE.Sleep)
                 {
                     if (nearest.diff < cs.cognition)
                     {
-                        cs.state = 0;
+                        cs.state = STATE.NormalAlive;
                     }
                     return;
                 }
@@ -1243,14 +1243,14 @@ namespace CA.Act
                             }
                             else
                             {
-                                cs.SetAction(28, 0);
+                                cs.SetAction(ACTION.IDLE, 0);
                             }
                         }
                         else
                         {
                             if (disableAI || !cs.autoAtk)
                             {
-                                cs.SetAction(28, 0);
+                                cs.SetAction(ACTION.IDLE, 0);
                             }
                             else
                             {
@@ -1266,9 +1266,9 @@ namespace CA.Act
                 {
                     cs.chaCon.MoveRequest(100f, 0f);
                 }
-                else if (cs.chaCon.nowAction == 29)
+                else if (cs.chaCon.nowAction == ACTION.RUN)
                 {
-                    cs.SetAction(28, 0);
+                    cs.SetAction(ACTION.IDLE, 0);
                 }
             }
         }
@@ -1484,7 +1484,7 @@ namespace CA.Act
                                     continue;
                                 }
 
-                                if (opponent.attackRange == 1)
+                                if (opponent.attackRange == AD_AGENT.RANGE_1_TANKER)
                                 {
                                     tankCount++;
                                 }
@@ -1631,11 +1631,11 @@ namespace CA.Act
         {
             if (cs.cc_block_atk)
             {
-                cs.SetAction(28, 0);
+                cs.SetAction(ACTION.IDLE, 0);
                 return;
             }
 
-            int action = 16;
+            int action = ACTION.ATK1;
             if (cs != null && cs.exData.isNormalAttackRandom)
             {
                 cs.normalAttackTurn = 1;
@@ -1692,13 +1692,13 @@ namespace CA.Act
             int frameMissileArrive = Util_GetFrameMissileArrive(cs);
             if (frameMissileArrive > 0)
             {
-                if (cs.attackRange == 1)
+                if (cs.attackRange == AD_AGENT.RANGE_1_TANKER)
                 {
                     cs.nowPattern = AI_PATTERN.KEEP_GUARD;
                     return;
                 }
 
-                if (cs.attackRange == 2)
+                if (cs.attackRange == AD_AGENT.RANGE_2_DEALER)
                 {
                     if (cs.guardNow <= 0)
                     {
@@ -2038,17 +2038,17 @@ namespace CA.Act
                         return;
                     }
 
-                    if (cs.attackRange == 1)
+                    if (cs.attackRange == AD_AGENT.RANGE_1_TANKER)
                     {
                         needGuard = true;
                     }
-                    else if (cs.attackRange == 2 && cs.guardNow > 0 && cs.guardMax > 0 && Random(0, 100) < (int)(cs.guardNowPer * 100f))
+                    else if (cs.attackRange == AD_AGENT.RANGE_2_DEALER && cs.guardNow > 0 && cs.guardMax > 0 && Random(0, 100) < (int)(cs.guardNowPer * 100f))
                     {
                         needGuard = true;
                     }
                 }
 
-                if (cs.attackRange == 1 && cs.hp_remain < 0.3f && chr_set.GetHasAliveRanged(cs.isPlayer) && Random(0, 100) < 30)
+                if (cs.attackRange == AD_AGENT.RANGE_1_TANKER && cs.hp_remain < 0.3f && chr_set.GetHasAliveRanged(cs.isPlayer) && Random(0, 100) < 30)
                 {
                     needGuard = true;
                 }
@@ -2370,7 +2370,7 @@ namespace CA.Act
                     for (int i = 0, count = chr_set.Count(invokerIsPlayer); i < count; i++)
                     {
                         ChrState ally = chr_set.Get(invokerIsPlayer, i);
-                        if (ally == null || !ally.isAlive || ally.state == 5 || ally == cs_bf_invoker)
+                        if (ally == null || !ally.isAlive || ally.state == STATE.Sleep || ally == cs_bf_invoker)
                         {
                             continue;
                         }
@@ -2383,7 +2383,7 @@ namespace CA.Act
                     for (int i = 0, count = chr_set.Count(!invokerIsPlayer); i < count; i++)
                     {
                         ChrState opponent = chr_set.Get(!invokerIsPlayer, i);
-                        if (opponent == null || !opponent.isAlive || opponent.state == 5 || opponent == cs_bf_invoker)
+                        if (opponent == null || !opponent.isAlive || opponent.state == STATE.Sleep || opponent == cs_bf_invoker)
                         {
                             continue;
                         }
@@ -2922,7 +2922,7 @@ namespace CA.Act
                     for (int i = 0, count = cs_bf_invoker.enemy ? chr_set.CountEnemy : chr_set.CountPlayer; i < count; i++)
                     {
                         ChrState ally = chr_set.Get(allyIsPlayer, i);
-                        if (ally != null && !ally.empty && ally.state != 1 && ally.state != 2)
+                        if (ally != null && !ally.empty && ally.state != STATE.Hide && ally.state != STATE.Die)
                         {
                             targets.Add(ally);
                         }
@@ -2935,7 +2935,7 @@ namespace CA.Act
                     for (int i = 0, count = cs_bf_invoker.enemy ? chr_set.CountPlayer : chr_set.CountEnemy; i < count; i++)
                     {
                         ChrState opponent = chr_set.Get(opponentIsPlayer, i);
-                        if (opponent != null && !opponent.empty && opponent.state != 1 && opponent.state != 2)
+                        if (opponent != null && !opponent.empty && opponent.state != STATE.Hide && opponent.state != STATE.Die)
                         {
                             targets.Add(opponent);
                         }
@@ -3042,7 +3042,7 @@ namespace CA.Act
                             sd.skillNum = 0;
                             sd.hitMaxCount = fe.hitMaxCount;
                             sd.Id_damage = SetDamageInfo.GetNextDID();
-                            sd.action = 28;
+                            sd.action = ACTION.IDLE;
                             sd.con_missile = null;
                             sd.el_type = fe.elementType;
                             ProcDamage(null, sd);
@@ -3148,7 +3148,7 @@ namespace CA.Act
 
             Util_RunChrs(victimIsPlayer, (ChrState victimCs) =>
             {
-                if (victimCs.state != 0 && victimCs.state != 3 && victimCs.state != 5)
+                if (victimCs.state != STATE.NormalAlive && victimCs.state != STATE.BackDash && victimCs.state != STATE.Sleep)
                 {
                     return;
                 }
@@ -3420,7 +3420,7 @@ namespace CA.Act
             }
 
             int elRegist = def_cs.GetElRegist(sd.el_type);
-            double regist = Math.Min(0.99, elRegist / 100d);
+            double regist = Math.Min(ACConst.MAX_EL_REGIST, elRegist / 100d);
 
             if (addBuff == null)
             {
@@ -3560,16 +3560,16 @@ namespace CA.Act
             def_cs.stiffTime = dmg.stiffTime;
             def_cs.vibFrame = 7f;
 
-            if (def_cs.state == 5)
+            if (def_cs.state == STATE.Sleep)
             {
-                def_cs.state = 0;
+                def_cs.state = STATE.NormalAlive;
                 if (def_cs.enemy)
                 {
                     Util_RunChrs(false, (ChrState cc_friend) =>
                     {
-                        if (cc_friend.state == 5 && Math.Abs(def_cs.x - cc_friend.x) < 500f)
+                        if (cc_friend.state == STATE.Sleep && Math.Abs(def_cs.x - cc_friend.x) < 500f)
                         {
-                            cc_friend.state = 0;
+                            cc_friend.state = STATE.NormalAlive;
                         }
                     });
                 }
@@ -3981,7 +3981,7 @@ namespace CA.Act
                     return;
                 }
 
-                if (cs.nowAction == 34 && !cs.enemy)
+                if (cs.nowAction == ACTION.DROP2 && !cs.enemy)
                 {
                     CheckFrameEventDrop(cs);
                 }
@@ -4099,7 +4099,7 @@ namespace CA.Act
 
             Util_RunChrsAll((ChrState cs) =>
             {
-                if (cs.state != 0)
+                if (cs.state != STATE.NormalAlive)
                 {
                     return;
                 }
@@ -4356,7 +4356,7 @@ namespace CA.Act
         public void SetDamageAbsolute(ChrState cs, int damage, int pulse, EFFECT victimEffect = EFFECT.SLASH, int el_type = 0)
         {
             int elRegist = cs.GetElRegist(el_type);
-            double regist = Math.Min(0.99, elRegist / 100d);
+            double regist = Math.Min(ACConst.MAX_EL_REGIST, elRegist / 100d);
             damage = (int)(damage * (1d - regist));
 
             if (cs.hpNow - damage <= 0)
@@ -4393,7 +4393,7 @@ namespace CA.Act
                 return;
             }
 
-            if (cs.state == 2 || cs.chaCon.isReseredToDie)
+            if (cs.state == STATE.Die || cs.chaCon.isReseredToDie)
             {
                 return;
             }
@@ -4418,7 +4418,7 @@ namespace CA.Act
 
             if (isFinishAni)
             {
-                cs.SetAction(41, 0);
+                cs.SetAction(ACTION.FINISH, 0);
             }
 
             cs.ClearBuff(this);
@@ -4434,7 +4434,7 @@ namespace CA.Act
             {
                 try
                 {
-                    cs.SetAction(46, 0);
+                    cs.SetAction(ACTION.DEATH_SPECIAL, 0);
                 }
                 catch
                 {
@@ -4675,7 +4675,7 @@ namespace CA.Act
             for (int i = 0, count = chr_set.Count(isPlayer); i < count; i++)
             {
                 ChrState other = chr_set.Get(isPlayer, i);
-                if (other.empty || other.state != 0)
+                if (other.empty || other.state != STATE.NormalAlive)
                 {
                     continue;
                 }
@@ -4694,7 +4694,7 @@ namespace CA.Act
                 if (gapX - (myCs.damageRange.x + other.damageRange.x) < 0f)
                 {
                     int gapY = Math.Abs((int)myCs.y - (int)other.y);
-                    if (gapY < 55)
+                    if (gapY < ACConst.KEEP_THE_GAP_Y)
                     {
                         if (myCs.y - other.y >= 0f)
                         {
@@ -5022,7 +5022,7 @@ namespace CA.Act
                         for (int i = 0; i < (cs.enemy ? chr_set.CountPlayer : chr_set.CountEnemy); i++)
                         {
                             ChrState opponent = chr_set.Get(opponentIsPlayer, i);
-                            if (opponent == null || opponent.hpNow == 0 || opponent.state == 2)
+                            if (opponent == null || opponent.hpNow == 0 || opponent.state == STATE.Die)
                             {
                                 continue;
                             }
@@ -5489,7 +5489,7 @@ namespace CA.Act
                             continue;
                         }
 
-                        if (player.state == 1)
+                        if (player.state == STATE.Hide)
                         {
                             continue;
                         }
@@ -5530,7 +5530,7 @@ namespace CA.Act
                     {
                         float hpRate = (float)target.hpNow / target.hpMax;
                         float spawnRate = spawn.value / 100f;
-                        if (hpRate < spawnRate || target.state == 2 || target.hpNow == 0)
+                        if (hpRate < spawnRate || target.state == STATE.Die || target.hpNow == 0)
                         {
                             Spawn_Run(spawn, false);
                         }
@@ -5603,7 +5603,7 @@ namespace CA.Act
                 return;
             }
 
-            cs.state = 5;
+            cs.state = STATE.Sleep;
 
             float posX = 0f;
             if (spawnData.positionPlayerLeft && chr_set.countAlive_PL > 0)
@@ -5640,22 +5640,22 @@ namespace CA.Act
             if (string.IsNullOrEmpty(spawnData.@where) || spawnData.@where.Equals("TOP"))
             {
                 cs.air = 600f;
-                cs.SetAction(33, 0);
+                cs.SetAction(ACTION.DROP1, 0);
             }
             else if (spawnData.@where.Equals("BOTTOM"))
             {
                 cs.air = -600f;
-                cs.SetAction(33, 0);
+                cs.SetAction(ACTION.DROP1, 0);
                 cs.jumpSpawn = true;
             }
             else if (spawnData.@where.Equals("FADE"))
             {
-                cs.SetAction(28, 0);
+                cs.SetAction(ACTION.IDLE, 0);
                 cs.fadeSpawn = true;
             }
             else if (spawnData.@where.Equals("NONE"))
             {
-                cs.SetAction(28, 0);
+                cs.SetAction(ACTION.IDLE, 0);
                 cs.fadeSpawn = true;
             }
 
@@ -5858,7 +5858,7 @@ namespace CA.Act
                             return false;
                         }
 
-                        int hpRate = target.state == 2 ? 0 : (int)(target.hp_remain * 100f);
+                        int hpRate = target.state == STATE.Die ? 0 : (int)(target.hp_remain * 100f);
                         goal = hpRate <= hpRateGoal;
                     }
                     break;
@@ -5911,7 +5911,7 @@ namespace CA.Act
                     continue;
                 }
 
-                if (enemy.IsInPrepare || enemy.state == 5 && enemy.hpNow > 0)
+                if (enemy.IsInPrepare || enemy.state == STATE.Sleep && enemy.hpNow > 0)
                 {
                     return false;
                 }
@@ -5967,7 +5967,7 @@ namespace CA.Act
                 return;
             }
 
-            if (c.state != 1)
+            if (c.state != STATE.Hide)
             {
                 return;
             }
@@ -5977,11 +5977,11 @@ namespace CA.Act
                 return;
             }
 
-            c.state = 0;
+            c.state = STATE.NormalAlive;
             c.backForDropReservation = true;
             c.SetPlayer(mng_env.enemyFrontX - 1100f, -100f);
             c.air = 700f;
-            c.SetAction(33, 0);
+            c.SetAction(ACTION.DROP1, 0);
             ACStatus.timePauseCaster.Set(c, 55, true);
             c.chaCon.UpdateManual();
 
@@ -6063,7 +6063,7 @@ namespace CA.Act
                 bool done = Func_BackDash(cs, BACK_DASH_METHOD.BACK);
                 if (!done)
                 {
-                    cs.SetReserveAction(36);
+                    cs.SetReserveAction(ACTION.BDASH);
                 }
             }
             else
@@ -6144,7 +6144,7 @@ namespace CA.Act
                     continue;
                 }
 
-                if (player.state != 0 && player.state != 5 && player.state != 3)
+                if (player.state != STATE.NormalAlive && player.state != STATE.Sleep && player.state != STATE.BackDash)
                 {
                     continue;
                 }
@@ -6334,7 +6334,7 @@ namespace CA.Act
             for (int i = 0, count = chr_set.Count(myCs.isPlayer); i < count; i++)
             {
                 ChrState ally = chr_set.Get(myCs.isPlayer, i);
-                if (ally.state != 1 && ally.attackRange == 1)
+                if (ally.state != STATE.Hide && ally.attackRange == AD_AGENT.RANGE_1_TANKER)
                 {
                     return ally;
                 }
@@ -6348,7 +6348,7 @@ namespace CA.Act
             for (int i = 0, count = chr_set.Count(myCs.isPlayer); i < count; i++)
             {
                 ChrState ally = chr_set.Get(myCs.isPlayer, i);
-                if (ally.state != 1 && ally.attackRange == 2)
+                if (ally.state != STATE.Hide && ally.attackRange == AD_AGENT.RANGE_2_DEALER)
                 {
                     return ally;
                 }
@@ -6374,7 +6374,7 @@ namespace CA.Act
                 return 999999f;
             }
 
-            if (target.state == 0 || target.state == 5 || target.state == 3)
+            if (target.state == STATE.NormalAlive || target.state == STATE.Sleep || target.state == STATE.BackDash)
             {
                 float targetRangeX = target.damageRange.x;
 
@@ -6417,7 +6417,7 @@ namespace CA.Act
                     continue;
                 }
 
-                if (cs.state == 0 || cs.state == 5 || cs.state == 3)
+                if (cs.state == STATE.NormalAlive || cs.state == STATE.Sleep || cs.state == STATE.BackDash)
                 {
                     if (me.x < cs.x)
                     {
@@ -6519,7 +6519,7 @@ namespace CA.Act
                         return;
                     }
 
-                    if (!c.isAlive || c == c_center || c.state == 5)
+                    if (!c.isAlive || c == c_center || c.state == STATE.Sleep)
                     {
                         return;
                     }
@@ -6552,7 +6552,7 @@ namespace CA.Act
                     continue;
                 }
 
-                if (cs.state == 0 || cs.state == 5 || cs.state == 3)
+                if (cs.state == STATE.NormalAlive || cs.state == STATE.Sleep || cs.state == STATE.BackDash)
                 {
                     POSITION_DIFF diff = new POSITION_DIFF(cs);
                     float leftGap = Math.Abs(nowX - cs.x - cs.damageRange.x / 2f);

@@ -286,8 +286,8 @@ namespace CA.UI {
 		// 艦船Thumbnail
 		private CAThumbShip _thumb_ship;
 		// エージェントThumbnail
-		private CAThumbAgent[] _list_thumb_agents=new CAThumbAgent[4];
-		private long[] _agent_ids_in_ship=new long[4];
+		private CAThumbAgent[] _list_thumb_agents=new CAThumbAgent[CAUO_Ship.MAX_AGENT_IN_SHIP];
+		private long[] _agent_ids_in_ship=new long[CAUO_Ship.MAX_AGENT_IN_SHIP];
 		// 行動中の時に出るBar
 		public GameObject go_acting;
 		public UILabel lb_name_acting;
@@ -591,7 +591,7 @@ namespace CA.UI {
 			long lv=(long)hv.GetShipTotalPower(ship);
 			int i_count_agent_in_ship=0;
 			FatigueRestoreSphere=0;
-			for(int i=0;i<4;i++) {
+			for(int i=0;i<CAUO_Ship.MAX_AGENT_IN_SHIP;i++) {
 				CAUO_Agent oag=(i<_agent_ids_in_ship.Length)? CAPlay.GetAgent(_agent_ids_in_ship[i],Id_Haven): null;
 				// 疲労度
 				if(oag!=null) {
@@ -707,7 +707,7 @@ namespace CA.UI {
 				b_complete=ship.transport.isComplete;
 			}
 			// Gauge Update
-			if(tx_gauge_acting!=null) tx_gauge_acting.width=System.Math.Min(230,(int)(W_GAUGE_ACT*f_rate));
+			if(tx_gauge_acting!=null) tx_gauge_acting.width=System.Math.Min((int)W_GAUGE_ACT,(int)(W_GAUGE_ACT*f_rate));
 			GNGUI.SetText(lb_time_acting,(b_complete)? CAText.Get("COMPLETE_JOB"): CAG.FormatTime(sec_remain,"-"));
 		}
 	}

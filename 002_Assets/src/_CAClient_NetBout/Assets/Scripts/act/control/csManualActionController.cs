@@ -278,8 +278,8 @@ namespace CA.Act
 			screenOriginX = UnityEngine.Screen.width;
 			screenOriginY = UnityEngine.Screen.height;
 			
-			int gameX		= 1024;
-			int gameY		= 576;
+			int gameX		= CAScreen.W;
+			int gameY		= CAScreen.H;
 			
 			double screenSizeRatio		= (double)gameX / (double)gameY;
 			

@@ -376,12 +376,12 @@ namespace CA.UI{
             RefreshThumbAgents(hv);
         }
 
-        long[] _agent_ids_in_ship = new long[4];
-        bool[] _lazys_in_ship = new bool[4];
+        long[] _agent_ids_in_ship = new long[CAUO_Ship.MAX_AGENT_IN_SHIP];
+        bool[] _lazys_in_ship = new bool[CAUO_Ship.MAX_AGENT_IN_SHIP];
         void RefreshThumbAgents (CAHaven hv) {
             long[] ids = hv.GetAgentIdsInShip(Id_ship);
-            bool[] lazys = new bool[4];
-            for (int i = 0; i < 4; ++ i ) {
+            bool[] lazys = new bool[CAUO_Ship.MAX_AGENT_IN_SHIP];
+            for (int i = 0; i < CAUO_Ship.MAX_AGENT_IN_SHIP; ++ i ) {
                 lazys[i] = ship.LazyAgentSlot.Get(i);
             }
 
