@@ -74,14 +74,14 @@ namespace CA.UI
         protected void SetRequire(CARequire req, CAHaven hv)
         {
 			if(req == null) return;
-			if(req.PriceSphere > 0) list_view_use.AddLine(CAItemType.sphere, (long)req.PriceSphere).CheckUserStatus(hv);
+			if(req.PriceSphere > 0) list_view_use.AddLine(CAItemType.sphere, req.PriceSphere).CheckUserStatus(hv);
 			if(req.PriceMaTidCount != null){
 				for(int i=0, n=req.PriceMaTidCount.Length; i < n; ++i){
 					list_view_use.AddLine(req.PriceMaTidCount[i]).CheckUserStatus(hv);
 				}
 			}
-			if(req.PriceFood  > 0) list_view_use.AddLine(CAItemType.food,   (long)req.PriceFood).CheckUserStatus(hv);
-            if(req.PriceNyang > 0) list_view_use.AddLine(CAItemType.nyang,   (long)req.PriceNyang).CheckUserStatus(hv);
+			if(req.PriceFood  > 0) list_view_use.AddLine(CAItemType.food,   req.PriceFood).CheckUserStatus(hv);
+            if(req.PriceNyang > 0) list_view_use.AddLine(CAItemType.nyang,   req.PriceNyang).CheckUserStatus(hv);
             foreach (var v in list_view_use.AddLines(req.PriceRefine, false))
             {
                 v.CheckUserStatus(hv);

@@ -688,7 +688,7 @@ namespace CA.UI
     {
       if (hv == null || hv.Id != CAPlay.view_haven_Id) { return; }
 
-      GN.SetText(lb_tier, (object)hv.tier);
+      GN.SetText(lb_tier, hv.tier);
 
       GN.SetText(lb_haven_name, hv.Name);
 

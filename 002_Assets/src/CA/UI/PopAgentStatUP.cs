@@ -116,7 +116,7 @@ namespace CA.UI
 
       for(int i = 0; i < MAX_AGENT_BASE_STAT; ++i)
        {
-        GameObject obj = GameObject.Instantiate(go_stat_org) as GameObject;
+        GameObject obj = GameObject.Instantiate(go_stat_org);
         GameObject loc = go_stats_locator[i];
         if(loc == null) continue;
 

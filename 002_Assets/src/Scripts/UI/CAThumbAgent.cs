@@ -234,7 +234,7 @@ namespace CA {
 				if (isView_fatigue) {
 					GNGUI.SetText(lb_fatigue, agent.Fatigue);
 					if (sp_fatigue_gauge != null) {
-						int cw = Math.Min((int)(MAX_FATIGUE_GAUGE_WIDTH * (float)((float)agent.Fatigue / (float)agent.FatigueMax)), MAX_FATIGUE_GAUGE_WIDTH);
+						int cw = Math.Min((int)(MAX_FATIGUE_GAUGE_WIDTH * ((float)agent.Fatigue / (float)agent.FatigueMax)), MAX_FATIGUE_GAUGE_WIDTH);
 						sp_fatigue_gauge.width = cw;
 						sp_fatigue_gauge.alpha = agent.Fatigue > 0 ? 1.0f : 0.0f;
 					}

@@ -719,7 +719,7 @@ namespace Zenbenia.Unity
 
             if (itm is GameObject)
             {
-                var go = (GameObject)itm;
+                var go = itm;
                 if (parent_transform != null)
                 {
                     NGUITools.AdjustDepth(go, depth);

@@ -146,7 +146,7 @@ namespace CA.Act
             {
                 vRet.y = pushY * 0.2f;
                 int airTime = GetAirTime(pushY);
-                vRet.x = (airTime == 0 ? pushX / 3.33f : pushX / (float)airTime);
+                vRet.x = (airTime == 0 ? pushX / 3.33f : pushX / airTime);
             }
 
             if (pushY == 0 && pushX != 0)

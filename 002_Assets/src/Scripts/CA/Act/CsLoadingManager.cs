@@ -1162,7 +1162,7 @@ namespace CA.Act
 				return null;
 			
 			cs_origin.motherObj.SetActive(true);
-			GameObject go = GameObject.Instantiate(cs_origin.motherObj, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject go = GameObject.Instantiate(cs_origin.motherObj, Vector3.zero, Quaternion.identity);
 			cs_origin.motherObj.SetActive(false);
 			
 			AC.ObjSetParent(go, _ac.Trans_Controls);

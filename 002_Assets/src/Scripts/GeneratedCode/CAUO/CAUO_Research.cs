@@ -34,7 +34,7 @@ namespace CA
 
 		public	int				TotalSecond						{ get { return (int)(config.TimeMin * 60); } }		// 총 몇초 걸리는지.
 		public	int				remain_sec						{ get { return CAPlay.GetRemainSecServerTime( this.EndDt ); } }
-		public	float			rate_progress					{ get { return (float)Math.Max( 1f - (float)remain_sec / (float)TotalSecond, 0 ); } }
+		public	float			rate_progress					{ get { return Math.Max( 1f - (float)remain_sec / (float)TotalSecond, 0 ); } }
 
 
 		public	int				MaxBuildConstruct				{ get { return this.IsCompleted && this.config != null && this.config.option_type == CACFG_Research.OptionType.MaxBuildConstruct ? this.config.option_value : 0; } }

@@ -101,7 +101,7 @@ namespace CA.UI.Image
                                 r_y = max_y;
                             }
 
-                            float max_x = i_view_w - (float)w * go_area_map.scaleX();
+                            float max_x = i_view_w - w * go_area_map.scaleX();
                             if (r_x < max_x)
                             {
                                 r_x = max_x;

@@ -515,9 +515,9 @@ namespace CA.Act
 
         public void StartEventListen(CsStageManager sma)
         {
-            eventManager.RemoveEventListener((IEventDispatcher)sma, "onActStageChange");
-            eventManager.RemoveEventListener((IEventDispatcher)sma, "onActStageDirectingStart");
-            eventManager.RemoveEventListener((IEventDispatcher)sma, "onActStageDirectingEnd");
+            eventManager.RemoveEventListener(sma, "onActStageChange");
+            eventManager.RemoveEventListener(sma, "onActStageDirectingStart");
+            eventManager.RemoveEventListener(sma, "onActStageDirectingEnd");
             eventManager.AddEventListener(sma, "onActStageChange", new GEvent.EventFunction(OnStageChange));
             eventManager.AddEventListener(sma, "onActStageDirectingStart", new GEvent.EventFunction(OnStageManagerCameraLimitOff));
             eventManager.AddEventListener(sma, "onActStageDirectingEnd", new GEvent.EventFunction(OnStageManagerCameraLimitOn));

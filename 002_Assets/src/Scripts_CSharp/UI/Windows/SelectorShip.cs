@@ -407,7 +407,7 @@ namespace CA.UI {
 		public override void Awake() {
 			base.Awake();
 			btn_command_with_fatigue.ActiveOff();
-			line_size_half=(float)55;
+			line_size_half=55;
 			// EventRegister ---------------
 			// 艦船更新Event
 			eventManager.AddEventListener(CAPlay.user,"OnShipUpdate",OnUpdateShip);
@@ -588,7 +588,7 @@ namespace CA.UI {
 			}
 			// エージェント関連
 			int i_fat_min=int.MaxValue;
-			long lv=(long)hv.GetShipTotalPower(ship);
+			long lv=hv.GetShipTotalPower(ship);
 			int i_count_agent_in_ship=0;
 			FatigueRestoreSphere=0;
 			for(int i=0;i<CAUO_Ship.MAX_AGENT_IN_SHIP;i++) {

@@ -9,7 +9,7 @@ namespace Zenbenia.Unity.SpineUtil
 
 		public static GSkeletonDataAsset New()
 		{
-			return ScriptableObject.CreateInstance<GSkeletonDataAsset> () as GSkeletonDataAsset;
+			return ScriptableObject.CreateInstance<GSkeletonDataAsset> ();
 		}
         protected object            _locker  = new object();
         private static TextAsset    __text_asset_dummy;

@@ -142,7 +142,7 @@ namespace CA.Act
 		}
 		
 		private void BossGaugeUpdate() {		//보스게이지 update
-			Zenbenia.Unity.GUnity.ChangePos(bossGaugeObj.transform, new Vector3(0, (float)bossGaugePosiNow, 0));
+			Zenbenia.Unity.GUnity.ChangePos(bossGaugeObj.transform, new Vector3(0, bossGaugePosiNow, 0));
 			
 			if (bossGaugeOn) {
 				if (bossGaugePosiNow > bossGaugePosiOn) {
@@ -155,7 +155,7 @@ namespace CA.Act
 			}
 
 			bossGaugeSpr.width	= (int)(485.0f * ((float)bossHpNow / (float)bossHpMax));
-			bossGaugeRed.width	= (int)(485.0f * ((float)bossRedNow / (float)bossHpMax));
+			bossGaugeRed.width	= (int)(485.0f * (bossRedNow / (float)bossHpMax));
 		}
 		
 		public void SetBossGauge(int now, int max, float red) {

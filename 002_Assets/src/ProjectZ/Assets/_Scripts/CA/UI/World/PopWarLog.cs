@@ -74,7 +74,7 @@ namespace CA.UI.World
 		public void ReqWarLog ()
 		{
 			Newtonsoft.Json.Linq.JObject req = CANet.NewClientReq();			
-			CAPlay.net.Request("pvp/history/defence", (object)req, CANet.REQ.WORLD_WAR_LOG_DEF).Add(new CAWebResultCallBack(this.OnRecv_List));
+			CAPlay.net.Request("pvp/history/defence", req, CANet.REQ.WORLD_WAR_LOG_DEF).Add(new CAWebResultCallBack(this.OnRecv_List));
 		}
 
 		public void ReqWarLogToPrev ()
@@ -85,7 +85,7 @@ namespace CA.UI.World
 			}
 			Newtonsoft.Json.Linq.JObject req = CANet.NewClientReq();
 			req.Add("pageNo", _PageNo -1);
-			CAPlay.net.Request("pvp/history/defence", (object)req, CANet.REQ.WORLD_WAR_LOG_DEF).Add(new CAWebResultCallBack(this.OnRecv_List));
+			CAPlay.net.Request("pvp/history/defence", req, CANet.REQ.WORLD_WAR_LOG_DEF).Add(new CAWebResultCallBack(this.OnRecv_List));
 		}
 
 		public void ReqWarLogToNext ()
@@ -96,7 +96,7 @@ namespace CA.UI.World
 			}
 			Newtonsoft.Json.Linq.JObject req = CANet.NewClientReq();
 			req.Add("pageNo", _PageNo +1);
-			CAPlay.net.Request("pvp/history/defence", (object)req, CANet.REQ.WORLD_WAR_LOG_DEF).Add(new CAWebResultCallBack(this.OnRecv_List));
+			CAPlay.net.Request("pvp/history/defence", req, CANet.REQ.WORLD_WAR_LOG_DEF).Add(new CAWebResultCallBack(this.OnRecv_List));
 		}
 
 

@@ -58,7 +58,7 @@ namespace CA.UI.Shop {
                 }
             }
 
-            Zenbenia.Unity.GNGUI.SetText(lb_desc_disable, ((object)sb_disable_desc).ToString());
+            Zenbenia.Unity.GNGUI.SetText(lb_desc_disable, sb_disable_desc.ToString());
             Zenbenia.Unity.GUnity.SetActive(lb_desc_disable, !data.CanPurchase);
             
 
