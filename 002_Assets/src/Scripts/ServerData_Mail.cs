@@ -17,8 +17,7 @@ namespace CA
             if (l.Count < MAX_MESSAGE_SEND_LIMIT)
                 return 0;
 
-            int iSec = l.Min(ms => (int)(ms.time_send.AddMinutes(MESSAGE_SEND_CHECK_MIN) - CAPlay.server_time).TotalSeconds);
-            return iSec;
+            return l.Min(ms => (int)(ms.time_send.AddMinutes(MESSAGE_SEND_CHECK_MIN) - CAPlay.server_time).TotalSeconds);
         }
 
         public static void AddMailSended(long l_UserId)

@@ -950,8 +950,7 @@ namespace CA.UI
 		}
 
 		void OnClickBuildCmdViewHavenInfo(GEvent evt) {
-			CAUO_Building _BuildUO = build;
-			if (_BuildUO == null) {
+			if (build == null) {
 				return;
 			}
 

@@ -50,8 +50,7 @@ namespace CA {
 				if (__object_original == null) {
 					__object_original = (GameObject)Resources.Load(PREFAB);
 				}
-				CAThumbAgent instant = GMonoBehaviour.Instantiate<CAThumbAgent>(__object_original, parent_transform, name);
-				return instant;
+				return GMonoBehaviour.Instantiate<CAThumbAgent>(__object_original, parent_transform, name);
 			}
 			private static Texture GetTypePosTexture(int idx) {
 				if (__textures_type_pos == null) {

@@ -35,8 +35,7 @@ namespace CA.UI
 					path = PREFAB_GREEN;
 					break;
 			}
-			CAIndicatorNewCount o = GMonoBehaviour.LoadResource<CAIndicatorNewCount>(path, parent, name_of_object);
-			return o;
+			return GMonoBehaviour.LoadResource<CAIndicatorNewCount>(path, parent, name_of_object);
 		}
 		// 表示する数をセット
 		public void SetCount(int i)

@@ -676,9 +676,8 @@ namespace Zenbenia.Unity
 
         public static T New<T>(string path_prefab, Transform parent_transform = null, string name_of_object = null)
         {
-            T v = LoadResource<T>(path_prefab, parent_transform, name_of_object);
+            return LoadResource<T>(path_prefab, parent_transform, name_of_object);
 
-            return v;
         }
 
         public static T LoadResource<T>(string path_prefab, Transform parent_transform, string name_of_object = null)

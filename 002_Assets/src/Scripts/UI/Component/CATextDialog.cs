@@ -45,8 +45,7 @@ namespace CA.UI
         /// <returns></returns>
         public static CATextDialog New(Transform target, string text, float offsetX = 0f, float offsetY = 0f, int frameView = 180)
         {
-            string s_prefab_name = PREFAB;
-            CATextDialog tool_tip = LoadResource<CATextDialog>(s_prefab_name, target);
+            CATextDialog tool_tip = LoadResource<CATextDialog>(PREFAB, target);
             if (tool_tip != null)
             {
                 if (!string.IsNullOrEmpty(text))

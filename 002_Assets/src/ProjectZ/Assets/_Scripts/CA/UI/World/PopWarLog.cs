@@ -134,9 +134,8 @@ namespace CA.UI.World
 			btn_prev.SetActive(_hasPrev);
 			btn_next.SetActive(_hasNext);
 
-			var jobj_res = root;
 
-			JArray jarr = GJSConvert.GetArray(jobj_res, "List");
+			JArray jarr = GJSConvert.GetArray(root, "List");
 			if(jarr == null) {
 				return;
 			}
@@ -355,7 +354,6 @@ namespace CA.UI.World
 
 			CAPopFactory factory = new CAPopFactory(CAText.Get("TITLE_WAR_LOG_DAMAGE"), " ");
 			factory.AddIconsAttach(log.Reward);			 			
-			Action actionNo = null;
 			factory.EndWithAlert();			
 
 			dispatchEvent(EVENT_SELECTED);
