@@ -213,9 +213,9 @@ namespace CA {
 					}
 					else if (agent.isNeedMedical) {
 						var hv = CAPlay.GetHaven(this.Id_Haven);
-						var hm = hv != null ? hv.GetAgentInMedical(agent) : false;
-						GUnity.SetActive(go_healing, hm);
-						GUnity.SetActive(go_healing_prepare, !hm);
+						var b_in_medical = hv != null ? hv.GetAgentInMedical(agent) : false;
+						GUnity.SetActive(go_healing, b_in_medical);
+						GUnity.SetActive(go_healing_prepare, !b_in_medical);
 						GNGUI.SetText(lb_healing_status, CAText.Get("WAIT_MEDICAL"));
 					}
 					else {

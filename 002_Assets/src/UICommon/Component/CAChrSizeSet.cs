@@ -32,9 +32,9 @@ namespace CA.UI
 		// スモールから標準へ膨らむようにモーションをかける(setTransform 後で!)
 		public void SetApprochAni(int delay = 0)
 		{
-			Vector2 tmp = transform.localScale;
+			Vector2 scale_org = transform.localScale;
 			transform.localScale = new Vector3(0, 0, 1);
-			var motion = GMotion.New(this, 8, false).SetMotionScales(tmp.x, 0.2f);
+			var motion = GMotion.New(this, 8, false).SetMotionScales(scale_org.x, 0.2f);
 			motion.SetDelay(delay);
 		}
 

@@ -82,14 +82,14 @@ namespace CA.Act
 
         public int GetDamage(int i_add_dps = 0, int i_add_tech = 0)
         {
-            int temp = _damage;
+            int i_damage = _damage;
 
             if (_damageFormula != null && _chrInvoker != null)
             {
-                temp = _damageFormula.Caculate(_chrInvoker, 0, i_add_dps, i_add_tech);
+                i_damage = _damageFormula.Caculate(_chrInvoker, 0, i_add_dps, i_add_tech);
             }
 
-            return temp;
+            return i_damage;
         }
 
         public bool thisFrameDisable { get { return frame_event != null ? frame_event.thisFrameDisable : false; } }

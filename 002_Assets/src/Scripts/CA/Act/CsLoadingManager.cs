@@ -551,10 +551,10 @@ namespace CA.Act
 						ChrState cs_load = ChrState.CreateAsQuestAgent(i_state, idx_chr);
 						cs_load.skillGuardBreak = fixpl[idx_chr].special_skillGuardBreak;
 						cs_load.antPulLv = fixpl[idx_chr].special_antiPulseLv;
-						AD_AGENT _temp = AD_AGENT.CreateAsFixedPlayer(idx_chr, fixpl[idx_chr]);
+						AD_AGENT ad_ag = AD_AGENT.CreateAsFixedPlayer(idx_chr, fixpl[idx_chr]);
 						cs_load.InitGameObject(PrefabChr, idx_chr, string.Empty, null, _ac);
-						cs_load.ID_agent_from_server = _temp.Id;
-						cs_load.InitByAD_AGENT(_temp, _ac);
+						cs_load.ID_agent_from_server = ad_ag.Id;
+						cs_load.InitByAD_AGENT(ad_ag, _ac);
 						cs_load.chaCon.SetStartInLoad();
 						_chr_set_linked.ChrsPlayer.Add(cs_load);
 						
@@ -684,9 +684,9 @@ namespace CA.Act
 			
 			if (LoadingScene.instance != null) LoadingScene.instance.Dispose();
 			
-			LoadingCallbackData temp = new LoadingCallbackData();
-			temp.exQuestData = exQuestData;
-			dispatchEvent<LoadingCallbackData>(EVENT_LOAD_FIRST, temp);
+			LoadingCallbackData data = new LoadingCallbackData();
+			data.exQuestData = exQuestData;
+			dispatchEvent<LoadingCallbackData>(EVENT_LOAD_FIRST, data);
 		}
 		
 		private void SetSubJsons()

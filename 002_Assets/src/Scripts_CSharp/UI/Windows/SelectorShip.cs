@@ -336,12 +336,12 @@ namespace CA.UI {
 			get { return _FatigueNeed; }
 			set {
 				_FatigueNeed=value;
-				bool a_active=commandButton.GetActive();
+				bool b_active=commandButton.GetActive();
 				commandButton=(_FatigueNeed>0)? btn_command_with_fatigue: btn_command_normal;
 				_x_command_button=(_FatigueNeed>0)? 139: 170;
 				btn_command_normal.ActiveOff();
 				btn_command_with_fatigue.ActiveOff();
-				commandButton.SetActive(a_active);
+				commandButton.SetActive(b_active);
 				GNGUI.SetText(lb_fatigue,value);
 			}
 		}

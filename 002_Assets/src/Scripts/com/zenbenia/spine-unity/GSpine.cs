@@ -236,12 +236,12 @@ namespace Zenbenia.Unity.SpineUtil
 			base.SetAlpha (value, bWithUIWidget);
 			SkeletonAnimation[] arr_sa = GetComponentsInChildren<SkeletonAnimation>(true);
 			if(arr_sa != null){
-				foreach(SkeletonAnimation iSa in arr_sa)
+				foreach(SkeletonAnimation sa in arr_sa)
 				{
-					if( iSa.skeleton == null ){
+					if( sa.skeleton == null ){
 						continue;
 					}
-					iSa.skeleton.A = alp;
+					sa.skeleton.A = alp;
 				}
 			}
 		}
