@@ -9,6 +9,9 @@ namespace CA.Tests
     {
         static string[] With(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
+        // The server's version is newer than this client's (1412).
+        static readonly (string, string) NewerClient = ("app/appVersion", "{\"ErrCode\":0,\"Result\":{\"APP_VERSION\":{\"Version\":{\"Server\":\"1\",\"ClientData\":1,\"Client\":1413,\"Cdn\":\"{SERVER}cdn/\"}}}}");
+
         [Fact]
         public void J01_VersionCheckShowsNoticeAndLoginScreen()
         {
@@ -23,7 +26,7 @@ namespace CA.Tests
         [Fact]
         public void J01_NewerClientOpensUpdatePrompt()
         {
-            using var host = new GameHost(("app/appVersion", "{\"ErrCode\":0,\"Result\":{\"APP_VERSION\":{\"Version\":{\"Server\":\"1\",\"ClientData\":1,\"Client\":1413,\"Cdn\":\"{SERVER}cdn/\"}}}}"));
+            using var host = new GameHost(NewerClient);
             string first = host.Play()[0];
             Assert.Contains("A new version of the game is out.", first);
             Assert.DoesNotContain("Spring event", first);
@@ -32,7 +35,7 @@ namespace CA.Tests
         [Fact]
         public void J01_NewerClientWhoseInstallInfoFailsAlertsAndRetries()
         {
-            using var host = new GameHost(("app/appVersion", "{\"ErrCode\":0,\"Result\":{\"APP_VERSION\":{\"Version\":{\"Server\":\"1\",\"ClientData\":1,\"Client\":1413,\"Cdn\":\"{SERVER}cdn/\"}}}}"),
+            using var host = new GameHost(NewerClient,
                 ("app/appInfo", "{\"ErrCode\":1,\"Message\":\"\",\"Result\":{}}"));
             var screens = host.Play("tap CAPlay/PopBasic*/btn*");
             Assert.Contains("Could not reach the server.", screens[0]);
