@@ -50,6 +50,17 @@ namespace CA.Tests
         }
 
         [Fact]
+        public void J29_FailedScoutShowsTheScoutsInjured()
+        {
+            using var host = new GameHost(("pvp/scout_result", "{\"ErrCode\":0,\"Result\":{\"PVP_SCOUT_RESULT\":{\"Success\":false,\"IsInjured\":true}}}"));
+            var screens = host.Play(InHaven("tap root_ui/CAUISim*/btn_orbit", IronReef, "tap CAPlay/CAOrbitContextHaven*/btn_war_scout",
+                "tap CAPlay/SelectorAgent*/scroll_view/obj*/btn_bg", "tap CAPlay/SelectorAgent*/scroll_view/obj*/commandButton",
+                "tap CAPlay/PopBasic*/btn_mid_yellow*"));
+            Assert.Contains("\"The defenders injured your scouts.\"  (CAPlay/PopScoutResult", screens.Last());
+            Assert.DoesNotContain("go_success", screens.Last());
+        }
+
+        [Fact]
         public void J29_WarLogPagesAndRevengePillageHandsOverToBattle()
         {
             using var host = new GameHost();

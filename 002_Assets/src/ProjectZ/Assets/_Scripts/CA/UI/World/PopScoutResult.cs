@@ -118,7 +118,7 @@ namespace CA.UI.World
 			isScoutSuccess = GJSConvert.To<bool>(root_org, "Success");
 			if (!isScoutSuccess)
 			{
-				var injured = GJSConvert.To<bool>(root_org, "Success");
+				var injured = GJSConvert.To<bool>(root_org, "IsInjured");
 				lb_failed_injured.SetActive(injured);
 				go_failed.ActiveOn();
 				return;
